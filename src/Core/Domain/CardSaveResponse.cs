@@ -1,0 +1,20 @@
+namespace JalvaLix.Core.Domain
+{
+    /// <summary>
+    /// Outcome of saving one card: its id, the response type, and an optional message that defaults
+    /// to empty.
+    /// </summary>
+    public class CardSaveResponse
+    {
+        public CardSaveResponse(long cardId, SaveResponseType responseType, string message = "")
+        {
+            CardId = cardId;
+            ResponseType = responseType;
+            Message = message;
+        }
+
+        public long CardId { get; private set; }
+        public SaveResponseType ResponseType { get; private set; }
+        public string Message { get; private set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace JalvaLix.Core.Messages
+{
+	/// <summary>
+	/// Kind of card save in messages.
+	/// </summary>
+	public enum CardSaveType
+	{
+		Details,
+		Properties,
+		Add,
+		Delete,
+		Board
+	}
+}

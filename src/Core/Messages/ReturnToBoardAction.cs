@@ -1,0 +1,11 @@
+namespace JalvaLix.Core.Messages
+{
+	/// <summary>
+	/// Choice made when returning to a board.
+	/// </summary>
+	public enum ReturnToBoardAction
+	{
+		Return, 
+		Cancel
+	}
+}

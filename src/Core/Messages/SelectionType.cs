@@ -1,0 +1,11 @@
+namespace JalvaLix.Core.Messages
+{
+	/// <summary>
+	/// Kind of press.
+	/// </summary>
+	public enum SelectionType
+	{
+		Press, 
+		LongPress
+	}
+}
