@@ -9,7 +9,6 @@ namespace JalvaLix.Droid {
     using JalvaLix.Core;
     using JalvaLix.Core.Logging;
     using JalvaLix.Core.Models;
-    using JalvaLix.Droid.Controls;
     using JalvaLix.Droid.Fragments;
     using MonoCross.Navigation;
     using TinyIoC;

@@ -15,7 +15,6 @@ using JalvaLix.Core.Interfaces;
 using JalvaLix.Core.Models;
 using JalvaLix.Core.Utility;
 using JalvaLix.Droid.Activities;
-using JalvaLix.Droid.Aspects;
 using JalvaLix.Droid.Application;
 using JalvaLix.Droid.Interfaces;
 using JalvaLix.Droid.Utility;

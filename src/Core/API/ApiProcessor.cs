@@ -9,10 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Analytics.NET.Helpers;
-
 using JalvaLix.Core.ApplicationServices;
-using JalvaLix.Core.Constants;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.Exceptions;
 using JalvaLix.Core.Interfaces;
@@ -51,7 +48,7 @@ namespace JalvaLix.Core.API
 
         public async Task Delete(AccountAuthorization accountAuthorization, string apiUrl)
         {
-            var uri = new Uri(apiUrl, UriKind.Absolute);
+            var uri = new Uri(new Uri(accountAuthorization.Url), apiUrl);
             var request = new HttpRequestMessage {
                                                      Method = HttpMethod.Delete,
                                                      RequestUri = uri
@@ -69,7 +66,7 @@ namespace JalvaLix.Core.API
 
         public async Task<T> Get<T>(ActionContext actionContext, string apiUrl) where T : new()
         {
-            var uri = new Uri(apiUrl, UriKind.Absolute);
+            var uri = new Uri(new Uri(actionContext.ToAccountAuthorization().Url), apiUrl);
             var request = new HttpRequestMessage {
                                                      Method = HttpMethod.Get,
                                                      RequestUri = uri,
@@ -81,7 +78,7 @@ namespace JalvaLix.Core.API
 
         public async Task<T> Post<T>(AccountAuthorization accountAuthorization, string apiUrl, object body, int timeout = HTTP_CLIENT_TIMEOUT_IN_SECONDS) where T : new()
         {
-            var request = CreateHttpRequestMessage(HttpMethod.Post, apiUrl, body);
+            var request = CreateHttpRequestMessage(HttpMethod.Post, accountAuthorization, apiUrl, body);
 
             return await Process<T>(accountAuthorization, request, null, timeout);
         }
@@ -93,7 +90,7 @@ namespace JalvaLix.Core.API
 
         public async Task<T> Put<T>(AccountAuthorization accountAuthorization, string apiUrl, object body, int timeout = HTTP_CLIENT_TIMEOUT_IN_SECONDS) where T : new()
         {
-            var request = CreateHttpRequestMessage(HttpMethod.Put, apiUrl, body);
+            var request = CreateHttpRequestMessage(HttpMethod.Put, accountAuthorization, apiUrl, body);
 
             return await Process<T>(accountAuthorization, request, null, timeout);
         }
@@ -105,7 +102,7 @@ namespace JalvaLix.Core.API
 
         public async Task<DownloadResult> Download(ActionContext actionContext, string url)
         {
-            var uri = new Uri(url, UriKind.Absolute);
+            var uri = new Uri(new Uri(actionContext.ToAccountAuthorization().Url), url);
             var request = new HttpRequestMessage {
                                                      Method = HttpMethod.Get,
                                                      RequestUri = uri
@@ -174,7 +171,7 @@ namespace JalvaLix.Core.API
 
         public async Task<T> Upload<T>(ActionContext actionContext, string apiUrl, object body, string fileName, string filePath, bool cancellable, IProgress<ProgressReporterBytes> progressReporter = null) where T : new()
         {
-            var uri = new Uri(apiUrl, UriKind.Absolute);
+            var uri = new Uri(new Uri(actionContext.ToAccountAuthorization().Url), apiUrl);
             var json = ObjectSerializer.ToJsonOrEmptyString(body);
             // A fresh GUID keeps the boundary from appearing in the JSON or file bytes, for
             // example "--------" followed by a 36 character GUID.
@@ -297,9 +294,9 @@ namespace JalvaLix.Core.API
             return Task.FromResult(0);
         }
 
-        private HttpRequestMessage CreateHttpRequestMessage(HttpMethod method, string apiUrl, object body)
+        private HttpRequestMessage CreateHttpRequestMessage(HttpMethod method, AccountAuthorization accountAuthorization, string apiUrl, object body)
         {
-            var uri = new Uri(apiUrl, UriKind.Absolute);
+            var uri = new Uri(new Uri(accountAuthorization.Url), apiUrl);
             var request = new HttpRequestMessage {
                                                      Method = method,
                                                      RequestUri = uri,

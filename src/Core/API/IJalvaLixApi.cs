@@ -23,6 +23,7 @@ namespace JalvaLix.Core.API
         Task<TaskBoard> GetTaskBoard (long boardId, long taskBoardId, ActionContext actionContext, bool includeCards = false);
         Task<TaskBoard> GetTaskBoardForCard (long boardId, long cardId, ActionContext actionContext);
         Task<Card> GetCard (long boardId, long cardId, ActionContext actionContext);
+        Task<List<Card>> GetCards (List<BoardCardIdentityComposition> ids, ActionContext actionContext);
         Task DeleteCard (long boardId, long cardId, ActionContext actionContext);
         Task DeleteTaskBoardCard (long boardId, long taskBoardId, long cardId, ActionContext actionContext);
         /// <summary>
@@ -59,6 +60,10 @@ namespace JalvaLix.Core.API
         Task SaveAttachment (long boardId, Attachment attachment, ActionContext actionContext);
         Task DeleteAttachment (long boardId, long cardId, long attachmentId, ActionContext actionContext);
         Task<DownloadResult> Download (string url, ActionContext actionContext);
+        /// <summary>
+        /// Stores the attachment's file at destinationPath; IsSuccess tells whether that worked.
+        /// </summary>
+        Task<DownloadResult> DownloadAttachment (long boardId, long cardId, Attachment attachment, string destinationPath, IProgress<ProgressReporterBytes> progressReporter, ActionContext actionContext);
         /// <summary>
         /// position is the target slot in the lane; wipOverrideComment goes with a move that breaks
         /// a work-in-progress limit.

@@ -4,13 +4,11 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using ServiceStack.Text;
-using JalvaLix.API.Client;
 using JalvaLix.Core.ApplicationServices;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.Utility;
 using TinyMessenger;
 using JalvaLix.Core.API.DTO;
-using JalvaLix.Core.ApplicationServices.Messages;
 
 namespace JalvaLix.Core.API
 {
@@ -23,6 +21,7 @@ namespace JalvaLix.Core.API
 	{
 		private readonly LegacyApiProcessor _legacyApiProcessor;
 		private readonly RestApiProcessor _restApiProcessor;
+		private readonly JalvaLix.Core.Interfaces.ILocalFileUtility _localFileUtility;
 
 		/// <summary>
 		/// Both processors are built from the same four dependencies, so they share settings,
@@ -33,6 +32,7 @@ namespace JalvaLix.Core.API
 			// Initialize the processors
 			_legacyApiProcessor = new LegacyApiProcessor(systemInfoProvider, messengerHub, localFileUtility, applicationSettings);
 			_restApiProcessor = new RestApiProcessor(systemInfoProvider, messengerHub, localFileUtility, applicationSettings);
+			_localFileUtility = localFileUtility;
 		}
 
 		public async Task<Board> GetBoard(long boardId, ActionContext actionContext,bool includeCards = false)
@@ -67,6 +67,19 @@ namespace JalvaLix.Core.API
 		{
 			var url = StringUtility.Format("API/Card/Detail/{0}/{1}", boardId, cardId);
 			return await _legacyApiProcessor.Get<Card>(actionContext, url);
+		}
+
+		/// <summary>
+		/// Fetches the cards one by one, in the order of ids.
+		/// </summary>
+		public async Task<List<Card>> GetCards(List<BoardCardIdentityComposition> ids, ActionContext actionContext)
+		{
+			var cards = new List<Card>();
+			foreach (var id in ids)
+			{
+				cards.Add(await GetCard(id.BoardId, id.CardId, actionContext));
+			}
+			return cards;
 		}
 
 		public async Task DeleteCard(long boardId, long cardId, ActionContext actionContext)
@@ -205,6 +218,14 @@ namespace JalvaLix.Core.API
 		public async Task<DownloadResult> Download(string url, ActionContext actionContext)
 		{
 			return await _legacyApiProcessor.Download(actionContext, url);
+		}
+
+		public async Task<DownloadResult> DownloadAttachment(long boardId, long cardId, Attachment attachment, string destinationPath, IProgress<ProgressReporterBytes> progressReporter, ActionContext actionContext)
+		{
+			var url = StringUtility.Format("/API/Card/DownloadAttachment/{0}/{1}/{2}", boardId, cardId, attachment.Id);
+			var result = await Download(url, actionContext);
+			result.IsSuccess = await _localFileUtility.Store(destinationPath, result, progressReporter);
+			return result;
 		}
 
 		/// <summary>

@@ -76,5 +76,7 @@ namespace JalvaLix.Core.API
         /// Any 401
         /// </summary>
         UnauthorizedAccess = 1000,
+
+        UnableToDownloadFile,
     }
 }

@@ -62,7 +62,7 @@ namespace JalvaLix.Core.ApplicationServices {
 
     protected override async Task<PaginationResult<Card>> GetCardsFromApi(int page, ActionContext actionContext) {
       // Page size comes from the settings shared with the other my-cards list.
-      return await api.GetMyAssignedCards(page, applicationSettings.MyCardsPageSize, actionContext: actionContext);
+      return await api.GetMyAssignedCards(page, applicationSettings.MyCardsPageSize, null, null, actionContext);
     }
 
     async Task<Lane> TryGetDoneLane(Card card, ActionContext actionContext) {

@@ -346,7 +346,7 @@ namespace JalvaLix.Core.ApplicationServices
             {
                 if( reachabilityManager.HasConnection )
                 {
-                    await this.api.DeleteAttachment( card.BoardId, card.Id, attachment, actionContext );
+                    await this.api.DeleteAttachment( card.BoardId, card.Id, attachment.Id, actionContext );
                     await GetRemote( card, actionContext );
                     response = new CardSaveResponse( card.Id, SaveResponseType.Succeeded, string.Empty );
                 }
@@ -423,6 +423,26 @@ namespace JalvaLix.Core.ApplicationServices
         public async Task DeleteOfflineAttachment( long id, ActionContext actionContext )
         {
             await offlineAttachmentRepository.DeleteAsync(id, actionContext );
+        }
+
+        public async Task<CardSaveResponse> SaveAttachmentAsync( OfflineAttachment offlineAttachment, ActionContext actionContext )
+        {
+            // Save would queue the attachment again while offline.
+            if( !reachabilityManager.HasConnection )
+            {
+                return new CardSaveResponse( offlineAttachment.Card.Id, SaveResponseType.OfflineSucceeded, string.Empty );
+            }
+            return await Save( offlineAttachment.Card, offlineAttachment.Board, offlineAttachment.Attachment, offlineAttachment.FilePath, actionContext, false );
+        }
+
+        /// <summary>
+        /// The offline queue is append-only, so a settled attachment is logged and removed rather
+        /// than uploaded again on the next sync.
+        /// </summary>
+        public async Task UpdateOfflineAttachmentAsync( long id, SaveResponseType responseType, string message, ActionContext actionContext )
+        {
+            log.Debug( "Offline attachment {0} ended with {1}: {2}", id, responseType, message );
+            await offlineAttachmentRepository.DeleteAsync( id, actionContext );
         }
 
         public void Purge( ActionContext actionContext )

@@ -120,6 +120,27 @@ namespace JalvaLix.Core.ApplicationServices
             await _offlineCardRepository.DeleteAsync(id, actionContext);
         }
 
+        public async Task<CardSaveResponse> SaveCardAsync(OfflineCard offlineCard, Board board, ActionContext actionContext)
+        {
+            // Add would queue the card again while offline.
+            if (!_reachabilityManager.HasConnection)
+                return new CardSaveResponse(0, SaveResponseType.OfflineSucceeded, string.Empty);
+
+            return offlineCard.TaskBoardParentCard == null
+                ? await Add(offlineCard.Card, board, actionContext)
+                : await Add(offlineCard.Card, board, offlineCard.TaskBoardParentCard, actionContext);
+        }
+
+        /// <summary>
+        /// The offline queue is append-only, so a card the server refused for good is logged and
+        /// dropped instead of being sent again on every sync.
+        /// </summary>
+        public async Task UpdateOfflineAsync(long id, SaveResponseType responseType, string message, ActionContext actionContext)
+        {
+            log.Warn("Offline card {0} ended with {1}: {2}", id, responseType, message);
+            await _offlineCardRepository.DeleteAsync(id, actionContext);
+        }
+
         public async Task DeleteCard(Board board, long? taskBoardId, long cardId, ActionContext actionContext)
         {
             Throw.IfNull(() => board);
@@ -352,6 +373,15 @@ namespace JalvaLix.Core.ApplicationServices
         {
             log.Debug("Clear called.");
             _sessionStateManager.RemoveAllCards(actionContext.SessionState);
+        }
+
+        public Task Clear(long cardId, ActionContext actionContext)
+        {
+            foreach (var boardId in actionContext.SessionState.Cards.Keys.ToList())
+            {
+                _sessionStateManager.RemoveCards(actionContext.SessionState, boardId, new List<long> { cardId });
+            }
+            return Task.FromResult(0);
         }
 
         public async Task<CardUpdateResponse> Update(Card card, Board board, ActionContext actionContext)

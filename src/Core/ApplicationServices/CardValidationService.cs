@@ -1,8 +1,6 @@
 using System;
 using JalvaLix.Core.Domain;
-using JalvaLix.Core.Localization;
 using JalvaLix.Core.Utility;
-using Strings = JalvaLix.Core.Localization.Strings;
 
 namespace JalvaLix.Core.ApplicationServices
 {
@@ -18,6 +16,13 @@ namespace JalvaLix.Core.ApplicationServices
 		public ICardValidator CardValidator ()
 		{
 			return new CardValidator ();
+		}
+
+		public ICardValidator ValidateRestDates (Card card)
+		{
+			var validator = new CardValidator ();
+			validator.ValidateForSave (card);
+			return validator;
 		}
 
 		public CardPropertyValidator<string> TitleValidator ()

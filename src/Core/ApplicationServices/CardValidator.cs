@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Strings = JalvaLix.Core.Localization.Strings;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.Utility;
 
@@ -10,6 +9,24 @@ namespace JalvaLix.Core.ApplicationServices
 	{
 		public CardValidator ()
 		{
+		}
+
+		public CardProperty Field { get; private set; }
+
+		public string Message { get; private set; }
+
+		public Card Card { get; private set; }
+
+		/// <summary>
+		/// Only the start and due dates are checked, so a failure is always on RestDates.
+		/// </summary>
+		public string ValidateForSave (Card card)
+		{
+			string message;
+			Card = card;
+			Message = IsValid (card, out message) ? string.Empty : message;
+			Field = string.IsNullOrEmpty (Message) ? CardProperty.None : CardProperty.RestDates;
+			return Message;
 		}
 
 		public bool IsValid (Card card, out string validationMessage)

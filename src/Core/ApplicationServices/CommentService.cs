@@ -178,6 +178,21 @@ namespace JalvaLix.Core.ApplicationServices
             await offlineCommentRepository.DeleteAsync( id, actionContext );
         }
 
+        public async Task<CardSaveResponse> SaveCommentAsync( OfflineComment offlineComment, ActionContext actionContext )
+        {
+            return await PostCommentToAPi( offlineComment.Comment, actionContext );
+        }
+
+        /// <summary>
+        /// The offline queue is append-only, so a comment the server refused for good is logged
+        /// and dropped instead of being sent again on every sync.
+        /// </summary>
+        public async Task UpdateOfflineCommentAsync( long id, SaveResponseType responseType, string message, ActionContext actionContext )
+        {
+            log.Warn( "Offline comment {0} ended with {1}: {2}", id, responseType, message );
+            await offlineCommentRepository.DeleteAsync( id, actionContext );
+        }
+
 
         public void Purge( ActionContext actionContext )
         {

@@ -13,7 +13,7 @@ namespace JalvaLix.Core.ApplicationServices
 		/// secret is the password or token that matches authorizationType.
 		/// </summary>
 		void Save(long userId, string userName, string secret, AuthorizationType authorizationType, OrganizationLink organization);
-		void Delete (long userId);
+		bool Delete (long userId);
 		IEnumerable<JalvaLixAccount> GetAll();
     }
 }

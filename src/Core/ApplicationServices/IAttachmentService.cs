@@ -35,6 +35,14 @@ namespace JalvaLix.Core.ApplicationServices
 
 		Task<List<OfflineAttachment>> GetOfflineAttachments(ActionContext actionContext);
 		Task DeleteOfflineAttachment(long id, ActionContext actionContext);
+		/// <summary>
+		/// Uploads an attachment saved offline; while still offline it stays queued.
+		/// </summary>
+		Task<CardSaveResponse> SaveAttachmentAsync(OfflineAttachment offlineAttachment, ActionContext actionContext);
+		/// <summary>
+		/// Settles a queued attachment with the server's final answer; it leaves the queue.
+		/// </summary>
+		Task UpdateOfflineAttachmentAsync(long id, SaveResponseType responseType, string message, ActionContext actionContext);
 
 		/// <summary>
 		/// Removes cached attachment data for the context.

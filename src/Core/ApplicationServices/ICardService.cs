@@ -23,6 +23,14 @@ namespace JalvaLix.Core.ApplicationServices
 
 		Task<List<OfflineCard>> GetOfflineCards (ActionContext actionContext);
 		Task DeleteOfflineCard (long id, ActionContext actionContext);
+		/// <summary>
+		/// Sends a card added offline to the server; while still offline it stays queued.
+		/// </summary>
+		Task<CardSaveResponse> SaveCardAsync (OfflineCard offlineCard, Board board, ActionContext actionContext);
+		/// <summary>
+		/// Settles a queued card with the server's final answer; it leaves the queue.
+		/// </summary>
+		Task UpdateOfflineAsync (long id, SaveResponseType responseType, string message, ActionContext actionContext);
 
 		/// <summary>
 		/// A non-null taskBoardId marks the card as a task inside a task board, which needs a
@@ -49,6 +57,10 @@ namespace JalvaLix.Core.ApplicationServices
 		/// </summary>
 		Task CommentAdded (long cardId, ActionContext actionContext);
 		Task AttachmentsChanged (long cardId, int count, ActionContext actionContext);
+		/// <summary>
+		/// Drops the session state of one card, so its data is read from the server again.
+		/// </summary>
+		Task Clear (long cardId, ActionContext actionContext);
 
 		void Purge(ActionContext actionContext);
 	}

@@ -25,5 +25,9 @@ namespace JalvaLix.Core.ApplicationServices
         /// Validates a whole card and not a single field.
         /// </summary>
         ICardValidator CardValidator ();
+        /// <summary>
+        /// Checks the card's start and due dates; the validator's Field is RestDates when they fail.
+        /// </summary>
+        ICardValidator ValidateRestDates (Card card);
     }
 }

@@ -15,6 +15,14 @@ namespace JalvaLix.Core.ApplicationServices
 
 		Task<List<OfflineComment>> GetOfflineComments (ActionContext actionContext);
 		Task DeleteOfflineComment (long id, ActionContext actionContext);
+		/// <summary>
+		/// Sends a comment written offline to the server.
+		/// </summary>
+		Task<CardSaveResponse> SaveCommentAsync (OfflineComment offlineComment, ActionContext actionContext);
+		/// <summary>
+		/// Settles a queued comment with the server's final answer; it leaves the queue.
+		/// </summary>
+		Task UpdateOfflineCommentAsync (long id, SaveResponseType responseType, string message, ActionContext actionContext);
 
 		void Purge(ActionContext actionContext);
 	}

@@ -18,5 +18,9 @@ namespace JalvaLix.Core.ApplicationServices
 		/// </summary>
 		Task RemoveAllData (long userId);
 		void PurgeExpiredData (ActionContext actionContext);
+		/// <summary>
+		/// Deletes the user's local settings; false when external storage fails.
+		/// </summary>
+		bool DeleteSettings (long userId);
 	}
 }

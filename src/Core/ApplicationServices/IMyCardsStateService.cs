@@ -25,6 +25,10 @@ namespace JalvaLix.Core.ApplicationServices
         /// </summary>
         MyCardsState UpdatePageStats(MyCardsState state, PaginationResult<Card> result);
         /// <summary>
+        /// Stores the ids of one API page of cards and its paging totals.
+        /// </summary>
+        Task AddOrUpdateCards(PaginationResult<Card> result, ActionContext actionContext);
+        /// <summary>
         /// Returns board and card id pairs, not full cards.
         /// </summary>
         Task<List<BoardCardIdentityComposition>> GetAll(ActionContext actionContext);

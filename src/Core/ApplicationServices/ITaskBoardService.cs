@@ -15,6 +15,10 @@ namespace JalvaLix.Core.ApplicationServices
         Task<TaskBoard> GetLite (Board board, long taskBoardId, ActionContext actionContext);
         Task<TaskBoard> GetLocal (Board board, long taskBoardId, ActionContext actionContext);
         /// <summary>
+        /// Fetches the task board's lanes (and cards when includeCards) from the server and stores them.
+        /// </summary>
+        Task GetTaskBoardUpdates (Board board, long taskBoardId, bool includeCards, ActionContext actionContext);
+        /// <summary>
         /// Checks by task-board id alone, with no board.
         /// </summary>
         Task<bool> Exists (long taskBoardId, ActionContext actionContext);

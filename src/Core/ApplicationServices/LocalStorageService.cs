@@ -6,7 +6,7 @@ using Java.IO;
 using JalvaLix.Core.Logging;
 using JalvaLix.Core.Data;
 using JalvaLix.Core.Domain;
-using JalvaLix.Core.FileSystem;
+using JalvaLix.Core.Exceptions;
 
 namespace JalvaLix.Core.ApplicationServices
 {
@@ -22,6 +22,7 @@ namespace JalvaLix.Core.ApplicationServices
         private readonly ITaskBoardService _taskBoardService;
         private readonly IAttachmentService _attachmentService;        
         private readonly IUserService _userService;
+        private readonly ISettingsService _settingsService;
 
         private static readonly ILog log = LogManager.GetLogger(typeof(LocalStorageService));
 
@@ -35,7 +36,8 @@ namespace JalvaLix.Core.ApplicationServices
                 IBoardsLiteService boardsLiteService,
                 ITaskBoardService taskBoardService,
                 IAttachmentService attachmentService,
-                IUserService userService)
+                IUserService userService,
+                ISettingsService settingsService)
         {
             _assignedCardService = assignedCardService;
             _subscribedCardService = subscribedCardService;
@@ -47,6 +49,21 @@ namespace JalvaLix.Core.ApplicationServices
             _taskBoardService = taskBoardService;
             _attachmentService = attachmentService;
             _userService = userService;
+            _settingsService = settingsService;
+        }
+
+        public bool DeleteSettings(long userId)
+        {
+            try
+            {
+                _settingsService.DeleteUserSettings(userId);
+                return true;
+            }
+            catch (ExternalStorageNotAvailableException e)
+            {
+                log.Error(e);
+                return false;
+            }
         }
 
         public async Task RemoveAllData(long userId)

@@ -6,7 +6,6 @@ using JalvaLix.Core.API;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.Enums;
 using JalvaLix.Core.Exceptions;
-using JalvaLix.Core.Extensions;
 using JalvaLix.Core.Interfaces;
 using JalvaLix.Core.Logging;
 using JalvaLix.Core.Models;

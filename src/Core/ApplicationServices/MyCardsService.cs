@@ -182,12 +182,12 @@ namespace JalvaLix.Core.ApplicationServices
                 // lanes and columns if necessary.
                 if (board != null)
                 {
-                    var taskBoard = await this.taskBoardService.Get(boardTaskBoardId.BoardId, boardTaskBoardId.TaskBoardId, actionContext);
+                    var taskBoard = await this.taskBoardService.Get(board, boardTaskBoardId.TaskBoardId, actionContext);
                     // Only a task board that is not stored locally is fetched. One that is already
                     // stored is not refreshed here.
                     if (taskBoard == null)
                     {
-                        await this.taskBoardService.GetTaskBoardUpdates(boardTaskBoardId.BoardId, boardTaskBoardId.TaskBoardId, true, actionContext);
+                        await this.taskBoardService.GetTaskBoardUpdates(board, boardTaskBoardId.TaskBoardId, true, actionContext);
                     }
                 }
             }

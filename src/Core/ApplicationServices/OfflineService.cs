@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using JalvaLix.Core.Data;
 using JalvaLix.Core.Domain;
-using JalvaLix.Core.WebServices;
-using JalvaLix.Core.Domain.Events;
 
 namespace JalvaLix.Core.ApplicationServices
 {

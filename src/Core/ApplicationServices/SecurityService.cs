@@ -134,9 +134,9 @@ namespace JalvaLix.Core.ApplicationServices
                 case BoardAction.View:
                     // Relies on BoardRole values being ordered, with None lowest and BoardReader
                     // directly above it.
-                    return user.Administrator || (board.BoardRole > BoardRole.None);
+                    return user.Administrator || (board.BoardRole > RoleType.None);
                 case BoardAction.AddCard:
-                    return user.Administrator || (board.BoardRole > BoardRole.BoardReader);
+                    return user.Administrator || (board.BoardRole > RoleType.BoardReader);
                 default:
                     throw new ArgumentException(
                         $"HasPermission does not support board action {boardAction}.");
@@ -155,7 +155,7 @@ namespace JalvaLix.Core.ApplicationServices
 			{
 				// Thrown only after HasPermission is false, which includes a null user or board,
 				// not only a missing role.
-				throw new SystemException(FormatSafely(
+				throw new SystemException(JalvaLix.Core.Utility.StringUtility.FormatSafely(
 					"User {0} does not have {1} permission.",
 					user.EmailAddress,
 					boardAction));

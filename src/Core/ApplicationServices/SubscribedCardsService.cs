@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using JalvaLix.Core.API;
 using JalvaLix.Core.Domain;
@@ -47,6 +48,18 @@ namespace JalvaLix.Core.ApplicationServices
         public override void UpdateSessionState(SessionState sessionState, Int32 page)
         {
             this.sessionStateManager.SetSubscribedCardsPage(sessionState, page);
+        }
+
+        /// <summary>
+        /// The server subscribes users to the cards assigned to them, so an assigned card is added.
+        /// Unassigning does not end a subscription, so no card is removed here.
+        /// </summary>
+        public override async Task TryAddOrRemove(Card card, ActionContext actionContext)
+        {
+            if (card.AssignedUsers != null && card.AssignedUsers.Any(u => u.Id == actionContext.UserContext.User.Id))
+            {
+                await Add(card, actionContext);
+            }
         }
 
         protected override async Task<PaginationResult<Card>> GetCardsFromApi(

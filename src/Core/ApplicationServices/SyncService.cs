@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using JalvaLix.Core.Data;
 using JalvaLix.Core.Domain;
-using Environment = JalvaLix.Core.Domain.Environment;
 
 using JalvaLix.Core.Interfaces;
 using JalvaLix.Core.Logging;
@@ -129,21 +128,20 @@ namespace JalvaLix.Core.ApplicationServices
         {
             bool result = false;
 
-            var listOfflineAttachments = await attachmentService.GetOfflineAttachmentsAsync();
+            var listOfflineAttachments = await attachmentService.GetOfflineAttachments(_actionContext);
             foreach (var offlineAttachment in listOfflineAttachments)
             {
                 var response = await attachmentService.SaveAttachmentAsync(offlineAttachment, _actionContext);
-                if (response.ResponseType == SaveResponseType.SAVE_SUCCESS)
+                if (response.ResponseType == SaveResponseType.Succeeded)
                 {
-					// A synced attachment is updated with its response and kept, whereas synced
-					// cards and comments are deleted from offline storage.
-					await attachmentService.UpdateOfflineAttachmentAsync(offlineAttachment.Id, response.ResponseType, response.Message);
+					// A synced attachment is settled with its response, which takes it off the queue.
+					await attachmentService.UpdateOfflineAttachmentAsync(offlineAttachment.Id, response.ResponseType, response.Message, _actionContext);
                     result = true;
 				}
                 else if (response.ResponseType.IsErrorClientSide())
                 {
 					// something is wrong on our end condition updates there 
-					await attachmentService.UpdateOfflineAttachmentAsync(offlineAttachment.Id, response.ResponseType, response.Message);
+					await attachmentService.UpdateOfflineAttachmentAsync(offlineAttachment.Id, response.ResponseType, response.Message, _actionContext);
                 }
             }
 
@@ -154,19 +152,19 @@ namespace JalvaLix.Core.ApplicationServices
         {
             bool result = false;
 
-            var listOfflineComments = await commentService.GetOfflineCommentsAsync();
+            var listOfflineComments = await commentService.GetOfflineComments(_actionContext);
             foreach (var offlineComment in listOfflineComments)
             {
                 var response = await commentService.SaveCommentAsync(offlineComment, _actionContext);
-				if (response.ResponseType == SaveResponseType.SAVE_SUCCESS)
+				if (response.ResponseType == SaveResponseType.Succeeded)
                 {
-					await commentService.DeleteOfflineCommentAsync(offlineComment.Id);
+					await commentService.DeleteOfflineComment(offlineComment.Id, _actionContext);
                     result = true;
                 }
                 else if (response.ResponseType.IsErrorClientSide())
                 {
 					// something is wrong on our end condition updates there 
-					await commentService.UpdateOfflineCommentAsync(offlineComment.Id, response.ResponseType, response.Message);
+					await commentService.UpdateOfflineCommentAsync(offlineComment.Id, response.ResponseType, response.Message, _actionContext);
                 }
             }
 
@@ -177,41 +175,26 @@ namespace JalvaLix.Core.ApplicationServices
         {
 			bool loaded = false;
 
-			var listOfflineCards = await cardService.GetOfflineCardsAsync();
+			var listOfflineCards = await cardService.GetOfflineCards(_actionContext);
 			foreach (var offlineCard in listOfflineCards)
 			{
-				// An offline card holds either an update or a move; the update is checked first,
-				// and an entry with neither is skipped and left stored.
+				// An offline card holds a card added offline; an entry without one is skipped and
+				// left stored.
 				if (offlineCard.CardUpdate != null)
 				{
 					var update = offlineCard.CardUpdate.Reconstitute();
-					var response = await cardService.SaveCardAsync(update, _actionContext);
-					if (response.ResponseType == SaveResponseType.SAVE_SUCCESS)
+					var response = await cardService.SaveCardAsync(update, await boardService.Get(update.Card.BoardId, _actionContext), _actionContext);
+					if (response.ResponseType == SaveResponseType.Succeeded)
 					{
-						await cardService.DeleteOfflineAsync(offlineCard.Id);
+						await cardService.DeleteOfflineCard(offlineCard.Id, _actionContext);
                         loaded = true;
 					}
 					else if (response.ResponseType.IsErrorClientSide())
 					{
 						// something is wrong on our end condition updates there 
-						await cardService.UpdateOfflineAsync(offlineCard.Id, response.ResponseType, response.Message);
+						await cardService.UpdateOfflineAsync(offlineCard.Id, response.ResponseType, response.Message, _actionContext);
 					}
 				}
-				else if (offlineCard.CardMove != null)
-				{
-					var move = offlineCard.CardMove.Reconstitute();
-                    var response = await cardService.MoveCardAsync(move, _actionContext);
-					if (response.ResponseType == SaveResponseType.SAVE_SUCCESS)
-					{
-						await cardService.DeleteOfflineAsync(offlineCard.Id);
-                        loaded = true;
-                    }
-					else if (response.ResponseType.IsErrorClientSide())
-					{
-						// something is wrong on our end condition updates there 
-						await cardService.UpdateOfflineAsync(offlineCard.Id, response.ResponseType, response.Message);
-                    }
-                }
             }
 
             return loaded;

@@ -92,6 +92,19 @@ namespace JalvaLix.Core.ApplicationServices
             return result;
         }
 
+        public async Task GetTaskBoardUpdates (Board board, long taskBoardId, bool includeCards, ActionContext actionContext)
+        {
+            var result = await api.GetTaskBoard(board.Id, taskBoardId, actionContext, includeCards);
+            if (result == null)
+            {
+                log.Error("API request for boardId [{0}], taskBoardId [{1}] returned null.", board.Id, taskBoardId);
+                return;
+            }
+            result.CardsLoaded = includeCards;
+            await Save(result, board, actionContext);
+            _sessionStateManager.SetTaskBoard(actionContext.SessionState, board.Id, result, includeCards);
+        }
+
         public async Task<TaskBoard> GetLocal (Board board, long taskBoardId, ActionContext actionContext)
         {
             var result = await GetLocalImpl(board, taskBoardId, actionContext);

@@ -27,10 +27,10 @@ namespace JalvaLix.Core.Data
 		protected SQLiteConnectionWithLock GetConnection()
 		{
 			var dbFile = Path.Combine(folder, "data.db");
-			var connectionString = new SQLiteConnectionString(dbFile, false);
+			var connectionString = new SQLiteConnectionString(dbFile, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, false);
 			// With a 1500 ms busy timeout, a call that finds the database file locked waits up to
 			// 1.5 seconds before failing.
-			var retVal = new SQLiteConnectionWithLock(connectionString, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create) { BusyTimeout = TimeSpan.FromMilliseconds(1500) };
+			var retVal = new SQLiteConnectionWithLock(connectionString) { BusyTimeout = TimeSpan.FromMilliseconds(1500) };
 			// CreateTable runs on every open, so a fresh data.db gets the TBlob table before the
 			// first query.
 			retVal.CreateTable<TBlob>();

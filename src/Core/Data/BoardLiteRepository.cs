@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.Utility;
-using JalvaLix.Core.Domain.Events;
 
 #if __DROID__
 using SQLite;
 #else
-using SQLite.Net.Async;
 #endif
 
 namespace JalvaLix.Core.Data 

@@ -17,6 +17,11 @@ namespace JalvaLix.Core.Data
 		{
 		}
 
+		public async Task<List<Card>> GetByIdAsync (List<BoardCardIdentityComposition> ids, ActionContext actionContext)
+		{
+			return await GetAsync(ids.Select(i => i.CardId), actionContext) ?? new List<Card>();
+		}
+
 		public async Task<List<Card>> GetByBoardIdAsync (long boardId, int boardVersion, ActionContext actionContext)
 		{
 			log.Debug("GetByBoardId called for boardId {0}.", boardId);

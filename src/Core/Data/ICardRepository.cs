@@ -24,5 +24,9 @@ namespace JalvaLix.Core.Data
 		/// Deletes only that task board's cards, not the parent card.
 		/// </summary>
 		Task DeleteTaskCardsAsync (long boardId, long taskBoardId, ActionContext actionContext);
+		/// <summary>
+		/// The cached cards with these card ids; empty when none is cached.
+		/// </summary>
+		Task<List<Card>> GetByIdAsync (List<BoardCardIdentityComposition> ids, ActionContext actionContext);
 	}
 }

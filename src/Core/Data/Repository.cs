@@ -1,5 +1,4 @@
 using JalvaLix.Core.Domain;
-using JalvaLix.Core.Settings;
 using JalvaLix.Core.Utility;
 using SQLite;
 using System;

@@ -47,9 +47,9 @@ namespace JalvaLix.Core.Data {
 			// must all be present.
 			Throw.IfAnyNull(() => actionContext, () => actionContext.UserContext, () => actionContext.UserContext.User);
 			string dbPath = GetUserDbPath(actionContext.UserContext.User.Id);
-			var connectionString = new SQLiteConnectionString(dbPath, storeDateTimeAsTicks: false);
+			var connectionString = new SQLiteConnectionString(dbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, storeDateTimeAsTicks: false);
 			// Waits up to 1.5 seconds on a locked database before failing.
-			var conn = new SQLiteConnectionWithLock(connectionString, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create) {
+			var conn = new SQLiteConnectionWithLock(connectionString) {
 				BusyTimeout = TimeSpan.FromMilliseconds(1500)
 			};
 			// The table for TBlob is created on every open, so reads and deletes work on a fresh

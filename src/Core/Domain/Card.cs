@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.Serialization;
 using JalvaLix.Core.Utility;
@@ -200,5 +201,23 @@ namespace JalvaLix.Core.Domain
         public string ClassOfServiceCustomIconName { get; set; }
 		
 		public string DateFormat { get; set; }
+
+		public CheckinStatus CheckinStatus { get; set; }
+
+		/// <summary>
+		/// A card needs a title to be posted; with checkDates its start date may also not be after
+		/// its due date (both read with DateFormat).
+		/// </summary>
+		public bool IsValidToPost(out string validationText, bool checkDates)
+		{
+			DateTime start, due;
+			validationText = null;
+			if (string.IsNullOrWhiteSpace(Title))
+				validationText = Strings.CardTitleHint;
+			else if (checkDates && DateTime.TryParseExact(StartDate, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out start)
+				&& DateTime.TryParseExact(DueDate, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out due) && start > due)
+				validationText = string.Format("Card {0} must be before {1}", Strings.CardStartDateText, Strings.CardFinishDateText);
+			return validationText == null;
+		}
     }
 }

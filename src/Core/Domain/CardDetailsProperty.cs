@@ -6,6 +6,8 @@ namespace JalvaLix.Core.Domain
 {
     public class CardDetailsProperty
     {
+        public enum PropertyNames { CardType, ClassOfService, Priority }
+
         public CardDetailsProperty()
         {
         }

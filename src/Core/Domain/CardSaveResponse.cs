@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace JalvaLix.Core.Domain
 {
     /// <summary>
@@ -16,5 +18,14 @@ namespace JalvaLix.Core.Domain
         public long CardId { get; private set; }
         public SaveResponseType ResponseType { get; private set; }
         public string Message { get; private set; }
+
+        /// <summary>
+        /// The card as saved, when the service has it.
+        /// </summary>
+        public Card Card { get; set; }
+
+        public bool IsError { get { return ResponseType != SaveResponseType.Succeeded && ResponseType != SaveResponseType.OfflineSucceeded; } }
+
+        public IEnumerable<string> ServiceErrors { get { return string.IsNullOrEmpty(Message) ? new string[0] : new[] { Message }; } }
     }
 }

@@ -2,6 +2,10 @@ namespace JalvaLix.Core.Domain
 {
 	public class CardUpdateResponse
 	{
+		public CardUpdateResponse()
+		{
+		}
+
 		/// <summary>
 		/// Copies the response type and message from the save response and pairs them with the
 		/// card.
@@ -13,8 +17,13 @@ namespace JalvaLix.Core.Domain
 			Message = response.Message;
 		}
 
-		public Card Card { get; private set; }
-		public SaveResponseType ResponseType { get; private set; }
+		public Card Card { get; set; }
+		public SaveResponseType ResponseType { get; set; }
 		public string Message { get; private set; }
+
+		/// <summary>
+		/// The same text as Message.
+		/// </summary>
+		public string SaveMessage { get { return Message; } set { Message = value; } }
 	}
 }

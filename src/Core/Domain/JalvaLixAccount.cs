@@ -24,5 +24,10 @@ namespace JalvaLix.Core.Domain
 		public string Secret { get; set; }
 		public string AvatarUrl { get; set; }
 		public AuthorizationType AuthorizationType { get; set; }
+
+		/// <summary>
+		/// "user name (host name)", for logs.
+		/// </summary>
+		public string Description { get { return string.Format("{0} ({1})", UserName, Organization?.HostName); } }
 	}
 }

@@ -111,15 +111,14 @@ namespace JalvaLix.Core.Domain
 			{
 				var currentWip = GetWip(lanes, baseWipOnCardSize);
 
-			    // Example with a limit of 5: a WIP of 4 is Available, 5 is Full and 6 is
-			    // Overlimit.
+			    // Example with a limit of 5: a WIP of 4 is Under, 5 is AtLimit and 6 is Over.
 			    _wipState = !LaneHelper.HasWip(this)
 			        ? WipState.None
 					: CardLimit > currentWip
-			            ? WipState.Available
+			            ? WipState.Under
 			            : CardLimit == currentWip
-			                  ? WipState.Full
-			                  : WipState.Overlimit;
+			                  ? WipState.AtLimit
+			                  : WipState.Over;
 			}
 			return _wipState.Value;
 		}
@@ -135,10 +134,10 @@ namespace JalvaLix.Core.Domain
 		    WipState wipState = !LaneHelper.HasWip(this)
 			                        ? WipState.None
 									: CardLimit > possibleWipState
-									      ? WipState.Available
+									      ? WipState.Under
 									      : CardLimit == possibleWipState
-									            ? WipState.Full
-									            : WipState.Overlimit;
+									            ? WipState.AtLimit
+									            : WipState.Over;
 			return wipState;
 		}
 

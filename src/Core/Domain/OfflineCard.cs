@@ -1,4 +1,6 @@
+using System.Runtime.Serialization;
 using JalvaLix.Core.Domain;
+using JalvaLix.Core.Utility;
 
 namespace JalvaLix.Core.Domain
 {
@@ -16,5 +18,19 @@ namespace JalvaLix.Core.Domain
 		public Card Card { get; set; }
 		
 		public Card TaskBoardParentCard { get; set; }
+
+		/// <summary>
+		/// The queued save of Card: this entry when it holds a card, else null.
+		/// </summary>
+		[IgnoreDataMember]
+		public OfflineCard CardUpdate { get { return Card != null ? this : null; } }
+
+		/// <summary>
+		/// A deep copy of the entry to send, so the stored one stays as queued.
+		/// </summary>
+		public OfflineCard Reconstitute()
+		{
+			return this.Copy();
+		}
 	}
 }

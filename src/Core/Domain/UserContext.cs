@@ -7,6 +7,10 @@ namespace JalvaLix.Core.Domain
     /// </summary>
     public class UserContext
 	{
+        public UserContext(JalvaLixAccount jalvaLixAccount) : this(jalvaLixAccount, null)
+        {
+        }
+
         public UserContext(JalvaLixAccount jalvaLixAccount, User user)
         {
             JalvaLixAccount = jalvaLixAccount;
@@ -26,5 +30,6 @@ namespace JalvaLix.Core.Domain
         public TaskBoard Taskboard { get; set; }
         public BoardLite BoardLite { get; set; }
         public SessionState SessionState { get; set; }
+        public BoardProfile BoardProfile { get; } = new BoardProfile();
     }
 }

@@ -32,5 +32,6 @@ namespace JalvaLix.Core.Interfaces
         /// Deletes files older than the given number of days.
         /// </summary>
         void PurgeDirectory(string path, int cacheDurationInDays);
+        System.IO.Stream CreateFileStream(string path, System.IO.FileMode mode, System.IO.FileAccess access, System.IO.FileShare share, int bufferSize, bool useAsync);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using JalvaLix.Core.Domain;
 using TinyMessenger;
 
 namespace JalvaLix.Core.Messages
@@ -14,7 +15,15 @@ namespace JalvaLix.Core.Messages
 			CardSaveType = cardSaveType;
 		}
 
+		public CardSaveMessage(Object sender, CardSaveType cardSaveType, CardUpdateResponse response)
+			: this(sender, cardSaveType)
+		{
+			Response = response;
+		}
+
 		public CardSaveType CardSaveType { get; private set; }
+
+		public CardUpdateResponse Response { get; private set; }
 
 		/// <summary>
 		/// Gives the message type name and save type, like "[CardSaveMessage: CardSaveType=...]".

@@ -9,6 +9,7 @@ namespace JalvaLix.Core.Messages
 		Properties,
 		Add,
 		Delete,
-		Board
+		Board,
+		Update
 	}
 }

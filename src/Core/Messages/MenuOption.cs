@@ -8,6 +8,7 @@ namespace JalvaLix.Core.Messages
         None,
         Done,
         Cancel,
-        Next
+        Next,
+        Back
     }
 }

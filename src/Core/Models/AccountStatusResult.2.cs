@@ -5,7 +5,7 @@ namespace JalvaLix.Core.Models
 	/// <summary>
 	/// Result of an account check.
 	/// </summary>
-	public class AccountStatusResult
+	public partial class AccountStatusResult
 	{
 		public AccountStatus Status { get; set; }
 		/// <summary>

@@ -5,7 +5,7 @@ namespace JalvaLix.Core.Models
 	/// <summary>
 	/// Pairs an account status with an optional host name, which stays null unless given.
 	/// </summary>
-	public class AccountStatusResult
+	public partial class AccountStatusResult
 	{
 		public AccountStatusResult(AccountStatus accountStatus, string hostname = null)
 		{

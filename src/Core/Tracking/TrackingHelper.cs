@@ -48,6 +48,14 @@ namespace JalvaLix.Core.Tracking
             }
         }
 
+        /// <summary>
+        /// Tracks the event for the current user context.
+        /// </summary>
+        public static void Track(NewSuperFamousTrackingEvent @event)
+        {
+            Track(@event, JalvaLixApp.UserContext);
+        }
+
         public static void Identify(UserContext userContext)
         {
             if (_applicationSettings.SegmentAnalyticsEnabled)

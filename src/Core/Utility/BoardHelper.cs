@@ -109,6 +109,15 @@ namespace JalvaLix.Core.Utility
 			return board.Backlog.Concat ( board.Lanes ).Concat ( board.Archive ).SingleOrDefault ( l => l.Id == laneId );
 		}
 
+		/// <summary>
+		/// Sets the cards of every lane and backlog lane to the given cards with its lane id, in
+		/// Index order.
+		/// </summary>
+		public static void AddCards ( this Board board, List<Card> cards )
+		{
+			board.Lanes.Union ( board.Backlog ).ToList ().SetCards ( cards.OrderBy ( c => c.Index ).ToList () );
+		}
+
 		public static bool ConnectionsEnabled ( this Board board )
 		{
 			// Connections count as enabled when either single or multiple drill-through boards are

@@ -4,6 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
+using JalvaLix.Core.API;
+using JalvaLix.Core.ApplicationServices;
 
 namespace JalvaLix.Core.Utility
 {
@@ -239,6 +242,23 @@ namespace JalvaLix.Core.Utility
 			}
 
 			return DrillThroughStatisticsState.Normal;
+		}
+
+		/// <summary>
+		/// Saves a card fetched from the server against its board. A board missing from boards is
+		/// read through boardService, or from the API when there is none, and added to boards.
+		/// </summary>
+		public static async Task CompleteRemoteBootstrapAsync ( Card card, List<Board> boards, ICardService cardService, IBoardService boardService, IJalvaLixApi api, ActionContext actionContext )
+		{
+			var board = boards.FirstOrDefault ( b => b.Id == card.BoardId );
+
+			if ( board == null )
+			{
+				board = boardService != null ? await boardService.Get ( card.BoardId, actionContext ) : await api.GetBoard ( card.BoardId, actionContext );
+				boards.Add ( board );
+			}
+
+			await cardService.Save ( card, board, actionContext );
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using JalvaLix.API.Client.Library.TransferObjects;
 using JalvaLix.Core.Domain;
 using TinyIoC;
 

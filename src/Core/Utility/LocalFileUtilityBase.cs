@@ -130,6 +130,11 @@ namespace JalvaLix.Core.Utility
 			return true;
 		}
 
+		public Stream CreateFileStream(string path, FileMode mode, FileAccess access, FileShare share, int bufferSize, bool useAsync)
+		{
+			return new FileStream(path, mode, access, share, bufferSize, useAsync);
+		}
+
 		public void PurgeDirectory(string path, int cacheDurationInDays)
 		{
 			var dir = new DirectoryInfo(path);

@@ -1,4 +1,5 @@
 using System.IO;
+using ServiceStack;
 using ServiceStack.Text;
 using JalvaLix.Core.Domain;
 
@@ -23,6 +24,14 @@ namespace JalvaLix.Core.Utility {
 				return default(T);
 			var stream = new MemoryStream(blob.Value);
 			return JsonSerializer.DeserializeFromStream<T>(stream);
+		}
+
+		/// <summary>
+		/// A deep copy made by a JSON round trip, so members left out of the JSON (IgnoreDataMember,
+		/// read-only) are not copied.
+		/// </summary>
+		public static T Copy<T>(this T value) {
+			return JsonSerializer.DeserializeFromString<T>(JsonSerializer.SerializeToString(value));
 		}
 
 		public static string ToJsonOrEmptyString(this object obj) {

@@ -209,11 +209,12 @@ namespace JalvaLix.Core.ViewModels
 
             if (Card.IsNew)
             {
-                saveResponse = await _cardService.Add(Card, UserContext);
+                saveResponse = TaskBoardParentCard == null ? await _cardService.Add(Card, Board, UserContext.ToActionContext()) : await _cardService.Add(Card, Board, TaskBoardParentCard, UserContext.ToActionContext());
             }
             else
             {
-                saveResponse = await _cardService.Update(Card, UserContext);
+                var updateResponse = await _cardService.Update(Card, Board, UserContext.ToActionContext());
+                saveResponse = new CardSaveResponse(Card.Id, updateResponse.ResponseType, updateResponse.Message) { Card = updateResponse.Card };
             }
 
             if (saveResponse.IsError)
@@ -222,13 +223,13 @@ namespace JalvaLix.Core.ViewModels
             }
 
             Card cardToPublish = null;
-            // IsValidToPost replaces validationText, so text from ValidateForSave and from a
-            // failed save above is dropped here.
-            if (Card.IsValidToPost(out validationText, !_isBoardAddCard))
+            // IsValidToPost replaces validationText, so text from ValidateForSave is dropped here;
+            // a failed save keeps its error text.
+            if (!saveResponse.IsError && Card.IsValidToPost(out validationText, !_isBoardAddCard))
             {
                 if (String.IsNullOrWhiteSpace(validationText))
                 {
-                    var result = await _cardService.Add(Card, UserContext);
+                    var result = saveResponse;
                     _messageService.Publish(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Stop));
                     cardToPublish = result.Card ?? Card;
                     var message = new CardAddedMessage<Card>(this, cardToPublish);

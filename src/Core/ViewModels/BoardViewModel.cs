@@ -5,7 +5,6 @@ namespace JalvaLix.Core.ViewModels
 	using Exceptions;
 	using Interfaces;
 	using Messages;
-	using PCLCrypto;
 	using System;
 	using System.Collections.Generic;
 	using System.Drawing;

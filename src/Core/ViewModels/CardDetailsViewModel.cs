@@ -89,10 +89,10 @@ namespace JalvaLix.Core.ViewModels
 				_messageService.PublishAsync(new CardSaveMessage(this, CardSaveType.Update, response));
 				return;
 			}
-			CardUpdateResponse response2 = await _cardService.UpdateCard(Board, Card, new ActionContext(UserContext));
+			CardUpdateResponse response2 = await _cardService.Update(Card, Board, new ActionContext(UserContext));
 			// A successful save that leaves the card checked in sends a check-in message instead
 			// of a save message.
-			if (response2.ResponseType == SaveResponseType.Success && response2.Card.CheckinStatus == CheckinStatus.Completed)
+			if (response2.ResponseType == SaveResponseType.Succeeded && response2.Card.CheckinStatus == CheckinStatus.Completed)
 			{
 				_messageService.PublishAsync(new CardCheckinMessage(this, response2.Card));
 				return;

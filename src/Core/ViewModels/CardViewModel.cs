@@ -79,7 +79,7 @@ namespace JalvaLix.Core.ViewModels
             {
                 // Only exactly 100 counts as complete; a null percentage also falls to not
                 // complete.
-                ProgressSummaryState = Card.TaskBoardCompletionPercent == 100 ? ProgressSummaryState.TaskboardComplete : ProgressSummaryState.TaskboardNotComplete;
+                ProgressSummaryState = Card.TaskBoardCompletionPercent == 100 ? ProgressSummaryState.TasksComplete : ProgressSummaryState.TasksNotComplete;
                 ProgressComplete = Card.TaskBoardCompletedCardSize.ToString();
                 // Assumes TaskBoardTotalSize and TaskBoardCompletionPercent have values whenever a
                 // task board exists; a null here throws InvalidOperationException.

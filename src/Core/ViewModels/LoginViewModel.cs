@@ -10,6 +10,7 @@ using JalvaLix.Core.Utility;
 using JalvaLix.Core.Enums;
 using JalvaLix.Core.Messages;
 using JalvaLix.Core.ApplicationServices;
+using JalvaLix.Core.IoC;
 using JalvaLix.Core.Tracking;
 
 namespace JalvaLix.Core.ViewModels
@@ -228,7 +229,7 @@ namespace JalvaLix.Core.ViewModels
                         _accountService.Store(organization.UserId.Value, EmailAddress, Password, AuthorizationType.Basic, organization);
                         // The account is stored before it is made current; Authorized is published
                         // only after both finish.
-                        await _accountService.Set(organization.UserId.Value);
+                        await _accountService.Set(organization.UserId.Value, true);
 
                         TrackingHelper.Track(TrackingEvents.SuccessfulBasicLogin, JalvaLixApp.UserContext);
                         PublishLoginMessage(new LoginMessage(this, LoginStatus.Authorized));

@@ -1,4 +1,3 @@
-using JalvaLix.API.Client.Library.TransferObjects;
 using JalvaLix.Core.ApplicationServices;
 using JalvaLix.Core.Domain;
 

@@ -1,7 +1,6 @@
 namespace JalvaLix.Core.ViewModels
 {
 	using Domain;
-	using Portable.Domain;
 
 	/// <summary>
 	/// Bindable wrapper for one organization in a list. Each setter goes through SetField, so a

@@ -1,11 +1,9 @@
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
-using JalvaLix.API.Client.Library.TransferObjects;
 using JalvaLix.Core.ApplicationServices;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.Exceptions;
-using JalvaLix.Core.Extensions;
 using JalvaLix.Core.Logging;
 using JalvaLix.Core.Messages;
 using JalvaLix.Core.Utility;

@@ -22,6 +22,7 @@ using JalvaLix.Core.Utility;
 using JalvaLix.Core.ViewModels;
 using JalvaLix.Droid.Fragments;
 using JalvaLix.Droid.Utility;
+using ServiceStack;
 using ServiceStack.Text;
 using FragmentManager = Android.Support.V4.App.FragmentManager;
 using FragmentTransaction = Android.Support.V4.App.FragmentTransaction;

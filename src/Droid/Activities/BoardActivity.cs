@@ -26,6 +26,7 @@ using JalvaLix.Core.Utility;
 using JalvaLix.Core.ViewModels;
 using JalvaLix.Droid.Fragments;
 using JalvaLix.Droid.Utility;
+using ServiceStack;
 using ServiceStack.Text;
 using TinyIoC;
 
@@ -276,7 +277,7 @@ namespace JalvaLix.Droid.Activities
 			var startPageBackdoor = startPageBackdoorString.FromJson<StartPageBackdoor>();
 			// Input that is unparsed, has no page, or has user ID 0 is only logged. Nothing is
 			// saved.
-			if (startPageBackdoor != null && startPageBackdoor.StartPage != NavigationItem.None && startPageBackdoor.UserId != 0)
+			if (startPageBackdoor != null && startPageBackdoor.StartPage != NavigationItem.NotSet && startPageBackdoor.UserId != 0)
 			{
 				var settingsService = TinyIoCContainer.Current.Resolve<ISettingsService>();
 				settingsService.SavePreferredPageUserSetting(startPageBackdoor.StartPage, startPageBackdoor.UserId);

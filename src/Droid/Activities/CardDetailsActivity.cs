@@ -17,7 +17,6 @@ using Android.Widget;
 using JalvaLix.Core.ApplicationServices;
 using JalvaLix.Core.Enums;
 using JalvaLix.Core.Interfaces;
-using JalvaLix.Core.JalvaLixAPI;
 using JalvaLix.Core.Messages;
 using JalvaLix.Core.Utility;
 using JalvaLix.Core.ViewModels;

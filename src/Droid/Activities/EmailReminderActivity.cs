@@ -15,6 +15,7 @@ using JalvaLix.Core.Tracking;
 using JalvaLix.Core.Utility;
 using JalvaLix.Core.ViewModels;
 using JalvaLix.Droid.Utility;
+using ServiceStack;
 using ServiceStack.Text;
 using TinyIoC;
 using Toolbar = Android.Support.V7.Widget.Toolbar;

@@ -17,7 +17,6 @@ using JalvaLix.Core;
 using JalvaLix.Core.Interfaces;
 using JalvaLix.Core.Logging;
 using JalvaLix.Core.Messages;
-using JalvaLix.Core.Services;
 using JalvaLix.Core.Tracking;
 using JalvaLix.Core.Utility;
 using JalvaLix.Core.ViewModels;

@@ -33,7 +33,7 @@ namespace JalvaLix.Droid.Activities
     /// ConfigurationChanges keeps the activity alive across rotation and screen-size changes, so
     /// OnConfigurationChanged redraws the tab bar instead of the activity being recreated.
     /// </summary>
-    [Activity(Theme = "@style/Theme.PageIndicatorDefaults", LaunchMode = LaunchMode.SingleTask, AlwaysRetainTaskState = true, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.KeyboardHidden | ConfigChanges.ScreenSize)]
+    [Activity(Name = "jalvalix.droid.activities.MyCardsActivity", Theme = "@style/Theme.PageIndicatorDefaults", LaunchMode = LaunchMode.SingleTask, AlwaysRetainTaskState = true, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.KeyboardHidden | ConfigChanges.ScreenSize)]
     public class MyCardsActivity : NavigationDrawerFragmentActivity, IClearCardsOnGrid
     {
         MyCardsAdapter pagerAdapter;
@@ -276,7 +276,7 @@ namespace JalvaLix.Droid.Activities
             // second copy.
             addCardActivityIntent.AddFlags(ActivityFlags.ReorderToFront);
             StartActivity(addCardActivityIntent);
-            OverridePendingTransition(Resource.Anim.slide_in, Resource.Anim.slide_out);
+            OverridePendingTransition(Resource.Animation.slide_in, Resource.Animation.slide_out);
         }
 
         /// <summary>

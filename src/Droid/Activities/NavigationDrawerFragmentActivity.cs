@@ -16,11 +16,8 @@ using Koush;
 using JalvaLix.Core;
 using JalvaLix.Core.ApplicationServices;
 using JalvaLix.Core.Interfaces;
-using JalvaLix.Core.JalvaLixAccountServices;
 using JalvaLix.Core.Messages;
-using JalvaLix.Core.Messages.AccountMessages;
 using JalvaLix.Core.Tracking;
-using JalvaLix.Core.UserImages;
 using JalvaLix.Core.ViewModels;
 using JalvaLix.Droid.Utility;
 using JalvaLix.Droid.Views;
@@ -222,7 +219,7 @@ namespace JalvaLix.Droid.Activities
                 Android.Support.V4.App.TaskStackBuilder.Create(this).AddParentStack(this).StartActivities();
 
             Finish();
-            OverridePendingTransition(Resource.Anim.slide_left_in, Resource.Anim.slide_left_out);
+            OverridePendingTransition(Resource.Animation.slide_left_in, Resource.Animation.slide_left_out);
         }
 
         void NavigationItemSelected(object sender, NavigationView.NavigationItemSelectedEventArgs e)

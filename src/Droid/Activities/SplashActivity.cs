@@ -8,7 +8,6 @@ using Android.Widget;
 
 using JalvaLix.Core;
 using JalvaLix.Core.Utility;
-using JalvaLix.Core.Analytics;
 using JalvaLix.Core.ViewModels;
 using JalvaLix.Core.ApplicationServices;
 

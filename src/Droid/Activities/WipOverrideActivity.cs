@@ -6,6 +6,7 @@ using Android.Support.V4.App;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
+using ServiceStack;
 using ServiceStack.Text;
 using JalvaLix.Core.Messages;
 using JalvaLix.Droid.Fragments;

@@ -87,7 +87,7 @@ namespace JalvaLix.Droid.Application
 
 			            // Each keystroke republishes the menu state, switching between Save and
 			            // Cancel to follow IsDirty.
-			            _messageService.Publish(new EditCardPropertyMenuMessage(this, IsDirty ? MenuOption.SaveEdits : MenuOption.Cancel));
+			            _messageService.Publish(new EditCardPropertyMenuMessage(this, IsDirty ? MenuOption.Done : MenuOption.Cancel));
 			        });
 
 			        return AddTextEditor(view, card, cardDetailsProperty, watcher, HasEditPermission);

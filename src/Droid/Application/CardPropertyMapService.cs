@@ -62,7 +62,7 @@ namespace JalvaLix.Droid.Application
 
             // Viewing the board grants editing here without asking the security service; any other
             // action needs the EditCard permission on this board.
-            _hasCardEditPermission = boardAction == BoardAction.ViewBoard || _securityService.HasPermission(_userContext.User, BoardAction.EditCard, _board);
+            _hasCardEditPermission = boardAction == BoardAction.View || _securityService.HasPermission(_userContext.User, BoardAction.EditCard, _board);
 
             var titleProperty = new CardDetailsTextProperty
                 {
@@ -77,7 +77,7 @@ namespace JalvaLix.Droid.Application
                 };
             // Title is always shown, even offline, because the second argument passes false for
             // requiresBoardData to AddIfAble.
-            AddIfAble(new SingleTextCardPropertyMap(_inflater, _card, titleProperty, _hasCardEditPermission, requiresBoardData: true), false);
+            AddIfAble(new SingleTextCardPropertyMap(_inflater, _card, titleProperty, _hasCardEditPermission, isTappable: true), false);
             
             var descriptionProperty = new CardDetailsTextProperty
                 {
@@ -89,7 +89,7 @@ namespace JalvaLix.Droid.Application
                     CardPropertyValidator = _cardValidationService.DescriptionValidator(),
                     Type = CardDetailsTextProperty.DataType.Html
                 };
-            AddIfAble(new SingleTextCardPropertyMap(_inflater, _card, descriptionProperty, _hasCardEditPermission, requiresBoardData: true), false);
+            AddIfAble(new SingleTextCardPropertyMap(_inflater, _card, descriptionProperty, _hasCardEditPermission, isTappable: true), false);
             
             var cardLaneProperty = new CardDetailsTextProperty
                 {
@@ -242,7 +242,7 @@ namespace JalvaLix.Droid.Application
                     CardPropertyValidator = _cardValidationService.ExternalIdValidator(_board)
                 };
 
-                AddIfAble(new SingleTextCardPropertyMap(_inflater, _card, cardIdProperty, _hasCardEditPermission, requiresBoardData: true), true);
+                AddIfAble(new SingleTextCardPropertyMap(_inflater, _card, cardIdProperty, _hasCardEditPermission, isTappable: true), true);
             }
 
             // The parent row has no SetValue, so it is display only. HasParentCard is expected to

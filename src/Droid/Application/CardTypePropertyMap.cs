@@ -72,7 +72,7 @@ namespace JalvaLix.Droid.Application
                                                                        // visible and is never hidden again.
                                                                        var row = convertView ?? LayoutInflater.Inflate(itemLayout, null);
                                                                        row.FindViewById<TextView>(itemText).Text = ct.Name;
-                                                                       if (GraphicType == EmbeddedGraphicType.COLOR)
+                                                                       if (GraphicType == GraphicCardPropertyType.Color)
                                                                        {
                                                                            var rectangle = row.FindViewById<LinearLayout>(Resource.Id.RowRec);
                                                                            rectangle.SetBackgroundColor(ColorUtility.ToAndroidColor(ct.ColorHex));

@@ -11,7 +11,6 @@ using JalvaLix.Core.ViewModels;
 using JalvaLix.Droid.Adapters;
 using JalvaLix.Droid.Utility;
 using Android.OS;
-using JalvaLix.Core.Services;
 using Koush;
 
 namespace JalvaLix.Droid.Application

@@ -132,7 +132,7 @@ namespace JalvaLix.Droid.Application
 						picker.Enabled = false;
 						dateText.Enabled = false;
 					} else {
-						date = Utility.CardHelper.ParseDate (_card, cardDetailsProperty.GetValue (_card));
+						date = CardHelper.ParseDate (_card, cardDetailsProperty.GetValue (_card));
 						checkboxText.Enabled = false;
 
 					}
@@ -152,7 +152,7 @@ namespace JalvaLix.Droid.Application
 						IsDirty = (dateChanged && !args.IsChecked && validator.IsValid(picker.DateTime)) || (args.IsChecked == dateIsSet);
 						// The edit menu shows Save while dirty and Cancel otherwise, so every
 						// dirty change must be published.
-						_messageService.Publish (new EditCardPropertyMenuMessage ( this, IsDirty ? MenuOption.Save : MenuOption.Cancel));
+						_messageService.Publish (new EditCardPropertyMenuMessage ( this, IsDirty ? MenuOption.Done : MenuOption.Cancel));
 					};
 
 					// DatePicker months are zero-based, so the .NET month is shifted down by one
@@ -172,7 +172,7 @@ namespace JalvaLix.Droid.Application
 								dateChanged = true;
 							}
 
-							_messageService.Publish (new EditCardPropertyMenuMessage ( this, IsDirty ? MenuOption.Save : MenuOption.Cancel));
+							_messageService.Publish (new EditCardPropertyMenuMessage ( this, IsDirty ? MenuOption.Done : MenuOption.Cancel));
 						} catch (Exception ex) {
 							log.Error(ex);
 							throw;

@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.Messages;
-using JalvaLix.Core.Services;
 using JalvaLix.Core.ViewModels;
 using JalvaLix.Droid.Adapters;
 using JalvaLix.Droid.Utility;
@@ -168,7 +167,7 @@ namespace JalvaLix.Droid.Application
                             (origExternalLink != externalLinkTransformed || 
                                 origExternalSystemName != externalSystemNameTransformed);
 
-                        _messageService.Publish(new EditCardPropertyMenuMessage(this, IsDirty ? MenuOption.CanSave : MenuOption.Normal));
+                        _messageService.Publish(new EditCardPropertyMenuMessage(this, IsDirty ? MenuOption.Done : MenuOption.None));
                     });
 
                     view = AddTextEditor(view, card, externalSystemNameProperty, watcher, HasEditPermission);

@@ -11,7 +11,6 @@ using JalvaLix.Droid.Utility;
 using Android.Graphics.Drawables;
 using Android.Support.V4.Content;
 using Android.OS;
-using JalvaLix.Core.Services;
 using Koush;
 
 namespace JalvaLix.Droid.Application
@@ -178,8 +177,8 @@ namespace JalvaLix.Droid.Application
                         listView.SetItemChecked(position, true);
                         _messageService.Publish(new EditCardPropertyMenuMessage(this,
                                                                                IsDirty
-                                                                                   ? MenuOption.CanSave
-                                                                                   : MenuOption.Normal));
+                                                                                   ? MenuOption.Done
+                                                                                   : MenuOption.None));
                     };
                     // Without edit permission the list still shows the current value but ignores
                     // taps.

@@ -89,7 +89,7 @@ namespace JalvaLix.Droid.Application
                         _moveCardViewModel.SelectedLane = selectedItem;
                         _messageService.Publish(new EditCardPropertyMenuMessage(
                                 this,
-                                IsDirty ? MenuOption.Save : MenuOption.Cancel));
+                                IsDirty ? MenuOption.Done : MenuOption.Cancel));
                     };
                     _listView.Enabled = HasEditPermission;
                     return _editorView;

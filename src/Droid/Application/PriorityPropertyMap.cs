@@ -14,7 +14,6 @@ using JalvaLix.Droid.Utility;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Support.V4.Content;
-using JalvaLix.Core.Services;
 using Koush;
 
 

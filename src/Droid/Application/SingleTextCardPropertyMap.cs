@@ -54,7 +54,7 @@ namespace JalvaLix.Droid.Application
                         // transforms back to the stored value does not enable Save.
                         var trimmed = validator.TransformedValue(newText.ToString());
                         IsDirty = CardPropertyMapService.AreDifferent(cardDetailsProperty.GetValue(card), new Java.Lang.String(trimmed)) && validator.IsValid(trimmed);
-                        _messageService.Publish(new EditCardPropertyMenuMessage(this, IsDirty ? MenuOption.CanSave : MenuOption.Normal));
+                        _messageService.Publish(new EditCardPropertyMenuMessage(this, IsDirty ? MenuOption.Done : MenuOption.None));
                     });
                     return AddTextEditor(view, card, cardDetailsProperty, watcher, HasEditPermission);
                 }

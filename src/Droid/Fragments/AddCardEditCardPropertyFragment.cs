@@ -11,6 +11,7 @@ using JalvaLix.Core.Domain;
 using JalvaLix.Core.ViewModels;
 using JalvaLix.Core.Utility;
 using JalvaLix.Droid.Application;
+using JalvaLix.Droid.Utility;
 using TinyIoC;
 using JalvaLix.Core.ApplicationServices;
 

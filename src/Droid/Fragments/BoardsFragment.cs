@@ -276,7 +276,13 @@ namespace JalvaLix.Droid.Fragments
 
         private async AndroidTask LoadBoards()
         {
-            await _viewModel.RefreshCommand.Execute();
+            await _viewModel.LoadBoards();
+            Activity?.RunOnUiThread(() =>
+            {
+                ShowBoards();
+                UpdateEmptyView();
+                _messageService.PublishAsync(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Stop));
+            });
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using JalvaLix.Core;
 using JalvaLix.Core.Domain;
-using JalvaLix.Core.FileTransfer;
 using JalvaLix.Core.Interfaces;
 using JalvaLix.Core.Logging;
 using JalvaLix.Core.Messages;

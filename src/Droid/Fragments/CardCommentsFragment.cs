@@ -9,9 +9,7 @@ using Android.Text.Method;
 
 using JalvaLix.Core;
 using JalvaLix.Core.Domain;
-using JalvaLix.Core.Events;
 using JalvaLix.Core.Interfaces;
-using JalvaLix.Core.Lifecycle;
 using JalvaLix.Core.Logging;
 using JalvaLix.Core.Messages;
 using JalvaLix.Core.Models;

@@ -9,6 +9,7 @@ using Android.Support.V7.Widget;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
+using ServiceStack;
 using ServiceStack.Text;
 using TinyIoC;
 using JalvaLix.Core;

@@ -11,7 +11,6 @@ namespace JalvaLix.Droid.Utility {
     using Android.Widget;
     using JalvaLix.Core.Domain;
     using JalvaLix.Droid.Interfaces;
-    using JalvaLix.Droid.V2;
     using JalvaLix.Core.Extensions;
     using JalvaLix.Core.Interfaces;
     using JalvaLix.Core.Logging;
@@ -27,7 +26,7 @@ namespace JalvaLix.Droid.Utility {
         /// Any failure or null typeface leaves the current font unchanged; the existing style
         /// (bold, italic) is kept.
         /// </summary>
-        public static void SetCustomFont(TextView textView, string asset) {
+        public static void SetCustomFont(this TextView textView, string asset) {
             Typeface tf;
             try {
                 tf = Typefaces.GetTypeface(textView.Context, asset);

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Widget;
-using JalvaLix.API.Client.Library.TransferObjects;
 using JalvaLix.Core.Messages;
 using JalvaLix.Droid.Utility;
 
@@ -41,9 +40,9 @@ namespace JalvaLix.Droid.Views
                 {
                     var resource = Resource.Drawable.icon_add_card;
                     _addCardDrawable =
-                        new BitmapDrawable(BitmapUtility.DecodeSampledBitmapFromResource(Application.Context.Resources,
-                            resource, ViewUtility.ConvertToDIPs(Application.Context, BoardConstants.CardLayoutWidth),
-                            ViewUtility.ConvertToDIPs(Application.Context, BoardConstants.CardLayoutHeightWithMargin)));
+                        new BitmapDrawable(BitmapUtility.DecodeSampledBitmapFromResource(Android.App.Application.Context.Resources,
+                            resource, ViewUtility.ConvertToDIPs(Android.App.Application.Context, BoardConstants.CardLayoutWidth),
+                            ViewUtility.ConvertToDIPs(Android.App.Application.Context, BoardConstants.CardLayoutHeightWithMargin)));
                 }
                 return _addCardDrawable;
             }
@@ -57,9 +56,9 @@ namespace JalvaLix.Droid.Views
                 {
                     var resource = Resource.Drawable.hover;
                     _dropCardDrawable =
-                        new BitmapDrawable(BitmapUtility.DecodeSampledBitmapFromResource(Application.Context.Resources,
-                            resource, ViewUtility.ConvertToDIPs(Application.Context, BoardConstants.CardLayoutWidth),
-                            ViewUtility.ConvertToDIPs(Application.Context, BoardConstants.CardLayoutHeightWithMargin)));
+                        new BitmapDrawable(BitmapUtility.DecodeSampledBitmapFromResource(Android.App.Application.Context.Resources,
+                            resource, ViewUtility.ConvertToDIPs(Android.App.Application.Context, BoardConstants.CardLayoutWidth),
+                            ViewUtility.ConvertToDIPs(Android.App.Application.Context, BoardConstants.CardLayoutHeightWithMargin)));
                 }
                 return _dropCardDrawable;
             }

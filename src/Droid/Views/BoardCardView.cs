@@ -12,7 +12,6 @@ using JalvaLix.Droid.Interfaces;
 using JalvaLix.Core.Messages;
 using JalvaLix.Core.Domain;
 using JalvaLix.Core.ViewModels;
-using JalvaLix.Core.Helpers.Extensions.System;
 using JalvaLix.Droid.Utility;
 
 
@@ -49,8 +48,8 @@ namespace JalvaLix.Droid.Views {
 			get {
 				if ( _selectedCheckDrawable == null )
 					_selectedCheckDrawable = new BitmapDrawable( BitmapUtility.DecodeSampledBitmapFromResource( 
-							Application.Context.Resources, Resource.Drawable.dropdown_check, ViewUtility.ConvertToDIPs( Application.Context, BoardConstants.SelectedCheckWidth ),
-							ViewUtility.ConvertToDIPs( Application.Context, BoardConstants.SelectedCheckHeight ) ) );
+							Android.App.Application.Context.Resources, Resource.Drawable.dropdown_check, ViewUtility.ConvertToDIPs( Android.App.Application.Context, BoardConstants.SelectedCheckWidth ),
+							ViewUtility.ConvertToDIPs( Android.App.Application.Context, BoardConstants.SelectedCheckHeight ) ) );
 				return _selectedCheckDrawable;
 			}
 		}

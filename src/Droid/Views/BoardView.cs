@@ -361,7 +361,7 @@ namespace JalvaLix.Droid.Views
 
 			// Add-card opens only when no card is picked for moving; otherwise the tap does
 			// nothing.
-			if (message.LaneActionType == LaneActionType.AddCard && !_viewModel.HasCardSelectedForMove)
+			if (message.LaneActionType == LaneActionType.AddOrDropCard && !_viewModel.HasCardSelectedForMove)
 			{
 				TrackingHelper.Track(TrackingEvents.AddBoardCard, JalvaLixApp.UserContext);
 

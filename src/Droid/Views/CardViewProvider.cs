@@ -221,8 +221,8 @@ namespace JalvaLix.Droid.Views
 			switch (state)
 			{
 				case ProgressSummaryState.ConnectionsError: return Resource.Drawable.icon_dependency_error;
-				case ProgressSummaryState.ConnectionsComplete: return Resource.Drawable.icon_dependency_notComplete;
-				case ProgressSummaryState.ConnectionsNotComplete: return Resource.Drawable.icon_dependency_complete;
+				case ProgressSummaryState.ConnectionsComplete: return Resource.Drawable.icon_dependency_complete;
+				case ProgressSummaryState.ConnectionsNotComplete: return Resource.Drawable.icon_dependency_notComplete;
 				case ProgressSummaryState.ConnectionsWarning: return Resource.Drawable.icon_dependency_warning;
 				case ProgressSummaryState.ConnectionsUnavailable: return Resource.Drawable.icon_dependency_unavailable;
 				case ProgressSummaryState.TasksComplete: return Resource.Drawable.icon_task;

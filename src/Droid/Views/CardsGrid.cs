@@ -390,8 +390,8 @@ namespace JalvaLix.Droid.Views
 			// Blocks further touches so repeated taps do not open the details twice.
 			activity.Window.AddFlags(WindowManagerFlags.NotTouchable);
 			var detailsCaller = activity.GetType() == typeof(TasksActivity)
-				? CardDetailsCaller.CardSearch
-				: CardDetailsCaller.Boards;
+				? CardDetailsCaller.Tasks
+				: CardDetailsCaller.MyCards;
 			ActivityUtility.GoToCard(activity, detailsCaller, card.BoardId, card.Id);
 		}
 

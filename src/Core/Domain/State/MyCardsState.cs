@@ -21,6 +21,16 @@ namespace JalvaLix.Core.Domain.State
         public int TotalPages { get; set; }
         public int LastPage { get; set; }
 
+        /// <summary>
+        /// Marks page as the last one loaded and takes the totals from its result.
+        /// </summary>
+        public void AddPageResult(int page, PaginationResult<Card> result)
+        {
+            LastPage = page;
+            TotalPages = result.TotalPages;
+            TotalResults = result.TotalResults;
+        }
+
         public override string ToString()
         {
             // Multi-line text for logging; the identity list may be empty.

@@ -32,7 +32,7 @@ namespace JalvaLix.Droid.Activities.Mocks
 			var relativePath = Intent.GetStringExtra("path");
 			// Images go to a fixed app-specific folder on external storage, with the "path" extra
 			// appended as a subfolder.
-			_path = $"{global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath}/Android/data/com.jalvalix.android/files/Pictures/{relativePath}";
+			_path = $"{(global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath)}/Android/data/com.jalvalix.android/files/Pictures/{relativePath}";
 
 			_attachmentImage = FindViewById<ImageView>(Resource.Id.AttachImageMock_Image);
 			_imageSaveDirectoryText = FindViewById<TextView>(Resource.Id.AttachImageMock_Text);

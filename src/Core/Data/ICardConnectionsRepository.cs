@@ -1,0 +1,8 @@
+using JalvaLix.Core.Domain;
+
+namespace JalvaLix.Core.Data
+{
+	public interface ICardConnectionsRepository : IRepository<CardConnections>
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace JalvaLix.Core.ViewModels
+{
+	/// <summary>
+	/// One organization in a list.
+	/// </summary>
+	public interface IOrganizationViewModel
+	{
+	}
+}
