@@ -45,7 +45,7 @@ namespace JalvaLix.Tests
 		public static IApplicationSettings CoreServices(int invalidateCacheInDays = 10)
 		{
 			var home = Path.Combine(Path.GetTempPath(), "jalvalix-tests");
-			Directory.CreateDirectory(home);
+			Directory.CreateDirectory(Path.Combine(home, "Documents"));
 			Environment.SetEnvironmentVariable("HOME", home);
 			var settings = Of<IApplicationSettings>(("InvalidateCacheInDays", invalidateCacheInDays), ("LogLevel", "Error"));
 			TinyIoCContainer.Current.Register<IApplicationSettings>(settings);
