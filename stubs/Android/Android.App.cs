@@ -276,7 +276,7 @@ namespace Android.App
 
 		public virtual void OnBackPressed() => Finish();
 
-		public virtual bool DispatchTouchEvent(MotionEvent ev) => Window.DecorView.DispatchTouchEvent(ev);
+		public virtual bool DispatchTouchEvent(MotionEvent ev) => (Window.TouchTarget ?? Window.DecorView).DispatchTouchEvent(ev);
 
 		// Entry points for the host, which drives the lifecycle.
 		internal void PerformCreate(Bundle state) => OnCreate(state);

@@ -651,6 +651,9 @@ namespace Android.Views
 
 		internal WindowManagerFlags Flags { get; private set; }
 
+		// The view a tap of the host goes to; without one, touches go down the tree from the decor view.
+		internal View TouchTarget { get; set; }
+
 		public View DecorView => _decor;
 
 		public void AddFlags(WindowManagerFlags flags) => Flags |= flags;

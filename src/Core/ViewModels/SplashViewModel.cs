@@ -34,7 +34,7 @@ namespace JalvaLix.Core.ViewModels
 		/// </summary>
 		public async Task<LoginRouteResult> ProcessLogin ()
 		{
-			var status = await _loginService.GetAccountStatus (JalvaLixApp.DeepLink as OrganizationDeepLink);
+			var status = await _loginService.GetAccountStatus (JalvaLixApp.DeepLink is OverrideEnvironmentDeepLink ? null : JalvaLixApp.DeepLink as OrganizationDeepLink);
 
 			switch (status.AccountStatus) {
 			case AccountStatus.HasCurrentAccount:
