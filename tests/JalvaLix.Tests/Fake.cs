@@ -44,9 +44,9 @@ namespace JalvaLix.Tests
 		/// </summary>
 		public static IApplicationSettings CoreServices(int invalidateCacheInDays = 10)
 		{
-			var home = Path.Combine(Path.GetTempPath(), "jalvalix-tests");
-			Directory.CreateDirectory(Path.Combine(home, "Documents"));
-			Environment.SetEnvironmentVariable("HOME", home);
+			Directory.CreateDirectory(App.FilesDir);
+			Environment.SetEnvironmentVariable("HOME", App.FilesDir);
+			Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", App.FilesDir);
 			var settings = Of<IApplicationSettings>(("InvalidateCacheInDays", invalidateCacheInDays), ("LogLevel", "Error"));
 			TinyIoCContainer.Current.Register<IApplicationSettings>(settings);
 			TinyIoCContainer.Current.Register<IMessageService, MessageService>();

@@ -50,8 +50,8 @@ namespace Android.Host
 		/// <summary>Intents the app sent to other apps (browser, chooser, camera ...), in order.</summary>
 		public Intent[] ExternalIntents => Ui(() => { lock (stack.PendingActivities) return stack.PendingActivities.ToArray(); });
 
-		/// <summary>Creates the application, runs its OnCreate and starts the launcher activity, or the given intent (a VIEW intent goes to the launcher).</summary>
-		public void Start(Type applicationType, Intent intent = null)
+		/// <summary>Creates the application, runs its OnCreate and starts the launcher activity, or the given intent (a VIEW intent goes to the launcher), on a device online or not; created runs after the application's OnCreate, before the first activity.</summary>
+		public void Start(Type applicationType, Intent intent = null, bool online = true, Action created = null)
 		{
 			Directory.CreateDirectory(filesDir);
 			// SpecialFolder.Personal is XDG_DOCUMENTS_DIR (else $HOME/Documents) on this runtime.
@@ -76,12 +76,13 @@ namespace Android.Host
 			stack = new ActivityStack(looper, resources);
 			Looper.MainLooper = looper;
 			ActivityThread.Current = stack;
-			ConnectivityManager.Online = true;
+			ConnectivityManager.Online = online;
 			Act(() => () =>
 			{
 				var app = (Android.App.Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
 				Android.App.Application.Context = app;
 				app.OnCreate();
+				created?.Invoke();
 				intent = intent ?? new Intent(ActionMain);
 				if (intent.ComponentType == null)
 					intent.SetClass(app, launcher);
@@ -233,7 +234,7 @@ namespace Android.Host
 		public void Idle(TimeSpan? timeout = null)
 		{
 			var end = DateTime.UtcNow + (timeout ?? DefaultTimeout);
-			long executed = -1, completed = -1;
+			long executed = -1;
 			for (int quiet = 0; quiet < 5 && DateTime.UtcNow < end; Thread.Sleep(20))
 			{
 				ThreadPool.GetMaxThreads(out var max, out _);
@@ -243,11 +244,13 @@ namespace Android.Host
 				if (timers > lastTimers)
 					timerRose = DateTime.UtcNow;
 				lastTimers = timers;
+				// Threads the process keeps busy apart from the app (a test runner's) lower the baseline when they end.
+				if (working < 0)
+					baselineWorkers += working;
 				var busy = looper.HasWork(1000) || ThreadPool.PendingWorkItemCount > 0 || working > 0 || HttpWatch.Instance.InFlight > 0
 					|| timers > settledTimers && DateTime.UtcNow - timerRose < TimeSpan.FromSeconds(1)
-					|| looper.Executed != executed || ThreadPool.CompletedWorkItemCount != completed;
+					|| looper.Executed != executed;
 				executed = looper.Executed;
-				completed = ThreadPool.CompletedWorkItemCount;
 				quiet = busy ? 0 : quiet + 1;
 			}
 			settledTimers = lastTimers;

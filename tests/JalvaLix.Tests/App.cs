@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using Android.Content;
+using Android.Host;
+using JalvaLix.Core;
+using JalvaLix.Droid;
+using JalvaLix.Droid.Activities;
+using JalvaLix.Server;
+using Microsoft.AspNetCore.Builder;
+using SQLite;
+using TinyIoC;
+
+namespace JalvaLix.Tests
+{
+	/// <summary>
+	/// The app as a user runs it: the stand-in server on 127.0.0.1:80 (fresh from its seed) and the
+	/// application on the Android stand-in, with the http protocol set on the settings the application
+	/// registered, started with a link or from its launcher icon.
+	/// </summary>
+	public sealed class App : IDisposable
+	{
+		public const string OverrideLink = "https://login.service.example/overrideenvironment/http";
+		public static readonly string FilesDir = Path.Combine(Path.GetTempPath(), "jalvalix-app");
+
+		public readonly AndroidHost Host = new AndroidHost(FilesDir);
+		readonly WebApplication _server;
+
+		/// <param name="keepData">Start again on the device's data of the last run, as a user reopens the app.</param>
+		public App(string link = null, bool keepData = false, bool online = true)
+		{
+			_server = BoardServer.StartAsync().Result;
+			SQLiteAsyncConnection.ResetPool();
+			if (!keepData && Directory.Exists(FilesDir))
+				Directory.Delete(FilesDir, true);
+			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
+				() => {
+					JalvaLixApp.Clear();
+					JalvaLixApp.DeepLink = null;
+					TinyIoCContainer.Current.Resolve<IApplicationSettings>().Protocol = "http";
+				});
+			Host.Idle();
+		}
+
+		public string Screen => Host.Screen();
+
+		/// <summary>Hostname, email and password typed as a user does, up to the start page.</summary>
+		public void SignIn(string organization = "acme", string email = "ann@acme.example", string password = "pass")
+		{
+			Host.Type("hostname_et", organization);
+			Host.Tap("continue_btn");
+			Host.Type("login_email_input", email);
+			Host.Type("password_input", password);
+			Host.Tap("login_button");
+			Host.WaitUntil(() => Host.CurrentActivity is MyCardsActivity);
+			Host.Idle();
+		}
+
+		public void Dispose()
+		{
+			Host.Dispose();
+			_server.StopAsync().Wait();
+			_server.DisposeAsync().AsTask().Wait();
+		}
+	}
+}
