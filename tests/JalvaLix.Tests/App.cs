@@ -20,7 +20,7 @@ namespace JalvaLix.Tests
 	public sealed class App : IDisposable
 	{
 		public const string OverrideLink = "https://login.service.example/overrideenvironment/http";
-		public static readonly string FilesDir = Path.Combine(Path.GetTempPath(), "jalvalix-app");
+		public static readonly string FilesDir = Path.Combine(AppContext.BaseDirectory, "appdata");
 
 		public readonly AndroidHost Host = new AndroidHost(FilesDir);
 		readonly WebApplication _server;
