@@ -418,6 +418,7 @@ namespace Android.Widget
 		public const int InvalidPosition = -1;
 
 		IListAdapter _adapter;
+		List<int> rowTypes = new List<int>();
 
 		protected AdapterView(Context context) : base(context) { }
 
@@ -462,12 +463,25 @@ namespace Android.Widget
 			Looper.MainLooper.Post(BuildRows, 0, this);
 		}
 
+		// An old row is the convert view only of a row of the same view type, as the recycler gives it.
 		void BuildRows()
 		{
 			var old = Enumerable.Range(0, ChildCount).Select(GetChildAt).ToList();
+			var oldTypes = rowTypes;
+			rowTypes = new List<int>();
 			RemoveAllViews();
 			for (int i = 0; i < Count; i++)
-				AddView(_adapter.GetView(i, i < old.Count ? old[i] : null, this));
+			{
+				int type = (_adapter as BaseAdapter)?.GetItemViewType(i) ?? 0, j = oldTypes.IndexOf(type);
+				var convert = j < 0 || j >= old.Count ? null : old[j];
+				if (j >= 0)
+				{
+					old.RemoveAt(j);
+					oldTypes.RemoveAt(j);
+				}
+				rowTypes.Add(type);
+				AddView(_adapter.GetView(i, convert, this));
+			}
 			OnRowsBuilt();
 		}
 
@@ -659,6 +673,10 @@ namespace Android.Widget
 		public void NotifyDataSetChanged() => DataSetChanged?.Invoke();
 
 		public virtual bool IsEnabled(int position) => true;
+
+		public virtual int ViewTypeCount => 1;
+
+		public virtual int GetItemViewType(int position) => 0;
 	}
 
 	public abstract class BaseAdapter<T> : BaseAdapter

@@ -28,6 +28,8 @@ namespace JalvaLix.Tests
 		/// <param name="keepData">Start again on the device's data of the last run, as a user reopens the app.</param>
 		public App(string link = null, bool keepData = false, bool online = true)
 		{
+			// A new process: no message subscriptions of an earlier run's screens.
+			TinyIoCContainer.Current.Register<TinyMessenger.ITinyMessengerHub, TinyMessenger.TinyMessengerHub>();
 			_server = BoardServer.StartAsync().Result;
 			SQLiteAsyncConnection.ResetPool();
 			if (!keepData && Directory.Exists(FilesDir))

@@ -426,7 +426,7 @@ namespace JalvaLix.Core.ViewModels
 			// fresh Board reflects the move.
 			await _boardService.UpdateCacheAfterCardMove(_moveCardManager.State, Board, _userContext.ToActionContext());
 
-			Board = await _boardService.Get(_boardId, _userContext.ToActionContext());
+			Board = await _boardService.Get(_boardId, _userContext.ToActionContext(), true);
 			InitializeBacklogViewModel();
 			InitializeTopLevelLaneViewModels();
 
@@ -611,10 +611,10 @@ namespace JalvaLix.Core.ViewModels
 		{
 			if (laneId == Board.BacklogTopLevelLaneId)
 			{
-				return LaneType.Backlog;
+				return LaneType.Ready;
 			}
 
-			return laneId == Board.ArchiveTopLevelLaneId ? LaneType.Archive : LaneType.Unknown;
+			return laneId == Board.ArchiveTopLevelLaneId ? LaneType.Completed : LaneType.Untyped;
 		}
 
 		public CardLongPressedResult CardLongPressed(long cardId, ILaneViewModel sourceLaneViewModel, int index)

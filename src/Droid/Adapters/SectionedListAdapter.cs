@@ -57,6 +57,19 @@ namespace JalvaLix.Droid.Adapters
             return _rows[position].IsEnabled;
         }
 
+        /// <summary>
+        /// Headers and items are two view types, so a recycled row is always of the item's kind.
+        /// </summary>
+        public override int ViewTypeCount
+        {
+            get { return 2; }
+        }
+
+        public override int GetItemViewType(int position)
+        {
+            return _rows[position].IsHeader ? 0 : 1;
+        }
+
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
             return _getView(convertView, parent, _rows[position]);

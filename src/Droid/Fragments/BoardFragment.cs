@@ -76,6 +76,8 @@ namespace JalvaLix.Droid.Fragments
 		public override void OnResume()
 		{
 			base.OnResume();
+			// The board view blocks touches while it opens a card or the add-card screen.
+			Activity.Window.ClearFlags(WindowManagerFlags.NotTouchable);
 			_reloadButton.Click += OnReloadClicked;
 			_returnTextView.Click += OnReturnClicked;
 			_returnCancelView.Click += OnReturnCanceled;
@@ -243,11 +245,11 @@ namespace JalvaLix.Droid.Fragments
 			var laneType = _viewModel.GetLaneType(message.LaneId);
 			RunOnUiThread(() =>
 			{
-				_boardView?.ToggleLaneCollapse(Activity, laneType == LaneType.Backlog ? LaneType.Ready : laneType == LaneType.Archive ? LaneType.Completed : laneType, _viewModel, message.Collapse);
+				_boardView?.ToggleLaneCollapse(Activity, laneType, _viewModel, message.Collapse);
 				_zoomableView?.ContentChanged();
 			});
 
-			if (laneType == LaneType.Archive && !message.Collapse && !_viewModel.IsArchiveLoaded)
+			if (laneType == LaneType.Completed && !message.Collapse && !_viewModel.IsArchiveLoaded)
 				_viewModel.LoadArchive();
 		}
 

@@ -90,8 +90,9 @@ namespace Android.Host
 			});
 		}
 
-		/// <summary>The id of a view or menu item by its name in the app's Resource.Id ("home" is the up button).</summary>
-		public int Id(string name) => resources.IdNames.ContainsValue(name) ? resources.Lookup("Id", name) : throw new ArgumentException("No id named " + name);
+		/// <summary>The id of a view or menu item by its name in the app's Resource.Id ("home" is the up button), or "#n" as the screen shows a view built in code.</summary>
+		public int Id(string name) => resources.IdNames.ContainsValue(name) ? resources.Lookup("Id", name)
+			: name.StartsWith("#") && int.TryParse(name.Substring(1), out var id) ? id : throw new ArgumentException("No id named " + name);
 
 		public void Tap(string id) => Tap(Id(id));
 
@@ -114,6 +115,9 @@ namespace Android.Host
 		public void LongTap(string id) => LongTap(Id(id));
 
 		public void LongTap(int id) => Input(id, (a, v) => v.Enabled ? () => v.PerformLongClick() : (Action)null);
+
+		/// <summary>Pulls the refresh layout down, as a person does at the top of its list.</summary>
+		public void Pull(string id) => Input(Id(id), (a, v) => (v as SwipeRefreshLayout ?? throw new InvalidOperationException(id + " is no refresh layout")).Pull);
 
 		public void Type(string id, string text) => Type(Id(id), text);
 
@@ -292,7 +296,9 @@ namespace Android.Host
 			var activity = Top();
 			if (OpenDialog() != null)
 				throw new InvalidOperationException("A dialog is open");
-			var view = VisibleViews(activity).Select(v => v.View).FirstOrDefault(v => v.Id == id)
+			// A list row's own views (a button in a header row) take input too.
+			var view = VisibleViews(activity).SelectMany(v => v.View is AdapterView list ? Enumerable.Range(0, list.ChildCount).SelectMany(i => Visible(list.GetChildAt(i), 0)).Select(r => r.View).Prepend(list) : new[] { v.View })
+				.FirstOrDefault(v => v.Id == id)
 				?? throw new InvalidOperationException("No visible view '" + Name(id) + "' on " + activity.GetType().Name);
 			var appCode = input(activity, view);
 			return (activity.Window.Flags & WindowManagerFlags.NotTouchable) == 0 ? appCode : null;
@@ -392,7 +398,7 @@ namespace Android.Host
 								+ (list.GetChildAt(i) is ICheckable c && c.Checked ? " (checked)" : ""));
 					if (view is NavigationView nav)
 						foreach (var item in ((Menu)nav.Menu).Items.Where(i => i.Visible))
-							sb.Append(indent + "  item ").AppendLine(Quote(item.Title));
+							sb.Append(indent + "  item ").AppendLine(Quote(item.Title) + (item.Checked ? " checked" : "") + (item.Enabled ? "" : " disabled"));
 				}
 				if (record.MenuShown)
 					foreach (var item in record.OptionsMenu.Items.Where(i => i.Visible))
