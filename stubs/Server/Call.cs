@@ -142,8 +142,8 @@ namespace JalvaLix.Server
 				Token = S.DeviceTokens.Find(t => t.Token == value && t.Final == (mode != Auth.AddDevice) && (Org == null || t.Org == Org.HostName));
 				Me = Token == null ? null : S.User(Token.UserId);
 			}
-			// GetHostnames also runs with no header, or with a Basic header that the route checks itself.
-			if (Me != null && (mode != Auth.AddDevice || Token != null) || mode == Auth.Lookup && (header == null || BasicPassword != null))
+			// GetHostnames runs with any header: the route marks credentials it cannot verify.
+			if (Me != null && (mode != Auth.AddDevice || Token != null) || mode == Auth.Lookup)
 				return;
 			throw new Fail(401, "Bad credentials.");
 		}

@@ -206,7 +206,7 @@ namespace JalvaLix.Server
 			return Ok(users.Select(u => (u, o: s.Orgs.Find(o => o.HostName == u.Org))).Where(x => x.o != null).OrderBy(x => x.o.Title).Select(x => new
 			{
 				Link = $"{c.H.Request.Scheme}://{x.o.HostName}.{domain}{c.Port}", Text = x.o.Title, x.o.HostName, x.o.Title,
-				IsPasswordVerified = c.BasicPassword == null || c.BasicPassword == x.u.Password, UserId = x.u.Id
+				IsPasswordVerified = c.Token != null || (c.BasicPassword ?? (c.H.Request.Headers.Authorization.Count == 0 ? x.u.Password : null)) == x.u.Password, UserId = x.u.Id
 			}).ToList());
 		}
 

@@ -9,6 +9,7 @@ using JalvaLix.Server;
 using Microsoft.AspNetCore.Builder;
 using SQLite;
 using TinyIoC;
+using TinyMessenger;
 
 namespace JalvaLix.Tests
 {
@@ -32,6 +33,8 @@ namespace JalvaLix.Tests
 			SQLiteAsyncConnection.ResetPool();
 			if (!keepData && Directory.Exists(FilesDir))
 				Directory.Delete(FilesDir, true);
+			// A new hub, as in a new process: no subscribers of an earlier run, built after the app registers its error handler.
+			TinyIoCContainer.Current.Register<ITinyMessengerHub, TinyMessengerHub>();
 			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
 				() => {
 					JalvaLixApp.Clear();

@@ -49,7 +49,7 @@ namespace JalvaLix.Core.ApplicationServices
 					Username = email,
 					Password = secret,
 					Hostname = hostname,
-					Authenticate = false,
+					Authenticate = true,
 					Domain = domain ?? _applicationSettings.Domain,
 					Protocol = _applicationSettings.Protocol,
 				};
