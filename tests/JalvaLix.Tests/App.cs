@@ -29,14 +29,16 @@ namespace JalvaLix.Tests
 		/// <param name="keepData">Start again on the device's data of the last run, as a user reopens the app.</param>
 		public App(string link = null, bool keepData = false, bool online = true)
 		{
-			_server = BoardServer.StartAsync().Result;
 			SQLiteAsyncConnection.ResetPool();
 			if (!keepData && Directory.Exists(FilesDir))
 				Directory.Delete(FilesDir, true);
 			// A new hub, as in a new process: no subscribers of an earlier run, built after the app registers its error handler.
 			TinyIoCContainer.Current.Register<ITinyMessengerHub, TinyMessengerHub>();
+			_server = BoardServer.StartAsync().Result;
 			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
 				() => {
+					// The last run's pending work may have reopened a database the start deleted.
+					SQLiteAsyncConnection.ResetPool();
 					JalvaLixApp.Clear();
 					JalvaLixApp.DeepLink = null;
 					TinyIoCContainer.Current.Resolve<IApplicationSettings>().Protocol = "http";
@@ -58,11 +60,19 @@ namespace JalvaLix.Tests
 			Host.Idle();
 		}
 
+		/// <summary>Lets the app finish its work (its files are the next start's), then stops it and the server.</summary>
 		public void Dispose()
 		{
-			Host.Dispose();
-			_server.StopAsync().Wait();
-			_server.DisposeAsync().AsTask().Wait();
+			try
+			{
+				Host.Idle();
+			}
+			finally
+			{
+				Host.Dispose();
+				_server.StopAsync().Wait();
+				_server.DisposeAsync().AsTask().Wait();
+			}
 		}
 	}
 }

@@ -138,7 +138,7 @@ namespace JalvaLix.Tests
 		}
 
 		[Fact]
-		public void Job7_RemovingAnAccountDeletesTheDeviceAndTheLocalData()
+		public void Job7_RemovingAnAccountDeletesTheDeviceAndTheLocalDataThenItCanSignInAnew()
 		{
 			using (var app = new App(link: AddDeviceLink))
 			{
@@ -156,6 +156,8 @@ namespace JalvaLix.Tests
 				Assert.Contains("accountLogin_listView ListView 0 rows", app.Screen);
 				Assert.False(File.Exists(Path.Combine(App.FilesDir, "data-1.db")));
 				Assert.Empty(Run(() => login.Login("acme", "ann@acme.example", token, AuthorizationType.Token)));
+				app.Host.Tap("accountLogin_relativeLayout_newAccountLogin");
+				app.SignIn();
 			}
 		}
 

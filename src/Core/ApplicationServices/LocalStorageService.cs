@@ -73,6 +73,7 @@ namespace JalvaLix.Core.ApplicationServices
             {
                 var dbPath = RepositoryBase.GetUserDbPath(userId);
                 log.Debug("Deleting user database [{0}].", dbPath);
+                await new SQLite.SQLiteAsyncConnection(dbPath, storeDateTimeAsTicks: false).CloseAsync();
                 System.IO.File.Delete(dbPath);
 
                 RemoveAttachmentFiles();
