@@ -276,7 +276,19 @@ namespace Android.App
 
 		public virtual void OnBackPressed() => Finish();
 
-		public virtual bool DispatchTouchEvent(MotionEvent ev) => (Window.TouchTarget ?? Window.DecorView).DispatchTouchEvent(ev);
+		// A touch the target view does not take goes up to the views that hold it.
+		public virtual bool DispatchTouchEvent(MotionEvent ev)
+		{
+			var target = Window.TouchTarget;
+			if (target == null)
+				return Window.DecorView.DispatchTouchEvent(ev);
+			if (target.DispatchTouchEvent(ev))
+				return true;
+			for (var v = target.Parent as View; v != null; v = v.Parent as View)
+				if (v.Touch(ev))
+					return true;
+			return false;
+		}
 
 		// Entry points for the host, which drives the lifecycle.
 		internal void PerformCreate(Bundle state) => OnCreate(state);

@@ -361,12 +361,9 @@ namespace Android.Views
 
 		protected virtual void DispatchDraw(Canvas canvas) { }
 
-		public virtual bool DispatchTouchEvent(MotionEvent e)
-		{
-			if (_onTouch != null && Enabled && _onTouch.OnTouch(this, e))
-				return true;
-			return OnTouchEvent(e);
-		}
+		public virtual bool DispatchTouchEvent(MotionEvent e) => Touch(e);
+
+		internal bool Touch(MotionEvent e) => _onTouch != null && Enabled && _onTouch.OnTouch(this, e) || OnTouchEvent(e);
 
 		// A press and release on a clickable view is a click.
 		public virtual bool OnTouchEvent(MotionEvent e)

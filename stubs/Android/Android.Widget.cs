@@ -444,7 +444,9 @@ namespace Android.Widget
 
 		public int Count => _adapter?.Count ?? 0;
 
-		public int FirstVisiblePosition => 0;
+		public int FirstVisiblePosition => Math.Min(FirstVisible, Math.Max(0, ChildCount - 1));
+
+		internal int FirstVisible { get; set; }
 
 		public int LastVisiblePosition => ChildCount - 1;
 
@@ -452,7 +454,7 @@ namespace Android.Widget
 
 		public Java.Lang.Object GetItemAtPosition(int position) => _adapter == null || position < 0 ? null : _adapter.GetItem(position);
 
-		public void SetSelection(int position) => Selection = position;
+		public void SetSelection(int position) => Selection = FirstVisible = position;
 
 		internal virtual void OnAdapterChanged() { }
 
@@ -604,6 +606,15 @@ namespace Android.Widget
 		public void ClearChoices() => CheckedItemPositions?.Clear();
 
 		public void SmoothScrollToPosition(int position) => ScrollTarget = position;
+
+		// A person's swipe to the last row: the list scrolls, then comes to rest.
+		internal void ScrollToEnd()
+		{
+			_scrollListener?.OnScrollStateChanged(this, ScrollState.TouchScroll);
+			FirstVisible = ChildCount - 1;
+			_scrollListener?.OnScroll(this, FirstVisiblePosition, ChildCount, Count);
+			_scrollListener?.OnScrollStateChanged(this, ScrollState.Idle);
+		}
 
 		// In a choice mode the checked state changes before the item click listener runs.
 		public override bool PerformItemClick(View view, int position, long id)

@@ -211,6 +211,7 @@ namespace JalvaLix.Server
 			var tb = S.TaskBoards.Find(t => t.Id == k.CurrentTaskBoardId);
 			var tot = tb == null ? default : S.Totals(tb);
 			var users = k.AssignedUserIds.Select(S.User).Where(u => u != null).ToList();
+			var links = S.Connected(k);
 			return new
 			{
 				k.Id, k.BoardId, BoardTitle = b.Title, k.LaneId, LaneTitle = lane?.Title, k.Title, k.Description,
@@ -219,13 +220,46 @@ namespace JalvaLix.Server
 				AssignedUsers = users.Select(u => new { u.Id, u.FullName, u.EmailAddress, GravatarLink = Avatar(u.Id), SmallGravatarLink = Avatar(u.Id) }).ToList(),
 				k.IsBlocked, k.BlockReason, k.Index, StartDate = Date(k.StartDate), DueDate = Date(k.DueDate),
 				k.ExternalSystemName, k.ExternalSystemUrl, k.ExternalCardID, ExternalCardIdPrefix = b.Prefix, k.Tags,
-				HasDrillThroughBoard = false, HasMultipleDrillThroughBoards = false, k.ParentTaskboardId,
+				HasDrillThroughBoard = links.Count > 0, HasMultipleDrillThroughBoards = links.Select(x => x.BoardId).Distinct().Count() > 1,
+				CardDrillThroughBoardIds = links.Select(x => x.BoardId).Distinct().ToList(), DrillThroughStatistics = links.Count == 0 ? null : ConnectionStats(k, links, true),
+				DrillThroughProgressTotal = links.Count == 0 ? null : (int?)links.Count, DrillThroughProgressComplete = links.Count(x => S.Lane(x.LaneId)?.Type == 3),
+				ParentCardIds = k.ParentCardIds.Count == 0 ? null : k.ParentCardIds, k.ParentTaskboardId,
 				k.ClassOfServiceId, ClassOfServiceTitle = cos?.Title, ClassOfServiceIconPath = cos?.IconPath, ClassOfServiceColorHex = cos?.ColorHex,
 				CurrentTaskBoardId = tb?.Id, TaskBoardCompletionPercent = tb == null ? null : (int?)tot.Percent,
 				TaskBoardTotalCards = tb == null ? null : (int?)tot.Count, TaskBoardTotalSize = tb == null ? null : (int?)tot.Size,
 				TaskBoardCompletedCardCount = tot.DoneCount, TaskBoardCompletedCardSize = tot.DoneSize,
 				DateArchived = Date(k.DateArchived), CommentsCount = S.Comments.Count(x => x.CardId == k.Id), AttachmentsCount = S.Attachments.Count(x => x.CardId == k.Id),
 				k.SystemType, BoardVersion = b.Version, b.EnableTaskBoards, b.IsHeaderEnabled, Me.DateFormat
+			};
+		}
+
+		/// <summary>
+		/// Figures of a card's connected cards, for the card (DrillThroughStatistics) or for one board: by lane type
+		/// (3 finished, 2 started, else not started) counts and sizes (each at least 1), blocked, late (unfinished and
+		/// past due), planned dates, and whether one is due after the card.
+		/// </summary>
+		public object ConnectionStats(CardRec parent, List<CardRec> cards, bool forCard)
+		{
+			var today = DateOnly.FromDateTime(DateTime.Today);
+			int phase(CardRec k) => S.Lane(k.LaneId)?.Type is int t && (t == 2 || t == 3) ? t : 1;
+			int size(int p) => cards.Where(k => p == 0 || phase(k) == p).Sum(k => Math.Max(k.Size, 1));
+			int blocked = cards.Count(k => k.IsBlocked), late = cards.Count(k => phase(k) != 3 && k.DueDate < today);
+			bool projectedLate = parent.DueDate != null && cards.Any(k => k.DueDate > parent.DueDate);
+			DateOnly? start = cards.Min(k => k.StartDate), finish = cards.Max(k => k.DueDate);
+			decimal progress = size(0) == 0 ? 0 : size(3) * 100m / size(0);
+			if (forCard)
+				return new
+				{
+					TotalNumberOfCards = cards.Count, TotalSizeOfCards = size(0), TotalSizeOfCardsNotStarted = size(1), TotalSizeOfCardsStarted = size(2),
+					TotalSizeOfCardsCompleted = size(3), TotalProgressPercentage = progress, BlockedCards = blocked, NumberOfCardsPastDue = late,
+					IsAnyCardProjectedFinishDatePastParentCardProjectedFinishedDate = projectedLate, ProjectedStartDate = Date(start), ProjectedFinishDate = Date(finish),
+					ParentCard = new { parent.Id, parent.IsBlocked, parent.Size, PlannedStartDate = Date(parent.StartDate), PlannedFinishDate = Date(parent.DueDate) }
+				};
+			return new
+			{
+				cards.Count, NotStartedCount = cards.Count(k => phase(k) == 1), StartedCount = cards.Count(k => phase(k) == 2), CompletedCount = cards.Count(k => phase(k) == 3),
+				Size = size(0), NotStartedSize = size(1), StartedSize = size(2), CompletedSize = size(3), Progress = progress, BlockedCount = blocked, PastDueCount = late,
+				PlannedStart = start?.ToString("yyyy-MM-dd"), PlannedFinish = finish?.ToString("yyyy-MM-dd"), HasCardProjectedLate = projectedLate
 			};
 		}
 
@@ -251,7 +285,7 @@ namespace JalvaLix.Server
 				b.ClassOfServiceEnabled, b.IsCardIdEnabled, b.IsHeaderEnabled, IsPrefixEnabled = !string.IsNullOrEmpty(b.Prefix), b.Prefix, b.IsHyperlinkEnabled,
 				b.AllowMultiUserAssignments, b.ArchiveCardDays, b.BaseWipOnCardSize, b.AvailableTags, b.AllowAttachments, b.MaxFileSize, b.DisallowedFileExtensions,
 				b.CustomIconFieldLabel, b.AllowUsersToDeleteCards, IsLoaded = true, b.AllowComments, b.EnableTaskBoards, EnableDrillThroughDoneLane = false,
-				CardContexts = new List<object>(), EnableDrillThroughBoards = false, EnableMultipleDrillThroughBoards = false, ParentCards = new List<object>(),
+				CardContexts = new List<object>(), b.EnableDrillThroughBoards, EnableMultipleDrillThroughBoards = false, ParentCards = new List<object>(),
 				CardsLoaded = withCards
 			};
 		}

@@ -118,8 +118,22 @@ namespace JalvaLix.Server
 			Legacy("POST", "/API/Board/{b:long}/MoveCardWithWipOverrideLite/{c:long}/Lane/{l:long}/Position/{pos:int}", c => MoveCard(c, s, true));
 			Legacy("GET", "/API/Card/GetMyAssignedCards", c => MyCards(c, s, k => k.AssignedUserIds.Contains(c.Me.Id)));
 			Legacy("GET", "/API/Card/GetMySubscribedCards", c => MyCards(c, s, k => s.Subscriptions.Any(x => x.UserId == c.Me.Id && x.CardId == k.Id)));
-			RestOn("GET", "/node/api/card/{c:long}/statistics", c => Rest(new { Id = c.VisibleCard(c.Id("c")).Item1.Id, Boards = new List<object>() }));
-			RestOn("GET", "/node/api/card/{c:long}/connection", c => Rest(new { Id = c.VisibleCard(c.Id("c")).Item1.Id, Connections = new List<object>() }));
+			RestOn("GET", "/node/api/card/{c:long}/statistics", c =>
+			{
+				var k = c.VisibleCard(c.Id("c")).Item1;
+				return Rest(new { k.Id, Boards = s.Connected(k).GroupBy(x => x.BoardId).Select(g => new { BoardId = g.Key, CardStats = c.ConnectionStats(k, g.ToList(), false) }).ToList() });
+			});
+			RestOn("GET", "/node/api/card/{c:long}/connection", c =>
+			{
+				var k = c.VisibleCard(c.Id("c")).Item1;
+				return Rest(new
+				{
+					k.Id, Connections = s.Connected(k).GroupBy(x => s.Boards.Find(b => b.Id == x.BoardId)).Select(g => new
+					{
+						CardId = k.Id, BoardId = g.Key.Id, BoardTitle = g.Key.Title, IsFollowable = c.RoleOn(g.Key) != Role.None, IsArchived = g.All(s.IsArchived)
+					}).ToList()
+				});
+			});
 
 			// Comments
 			Legacy("GET", "/API/Card/GetComments/{b:long}/{c:long}", c =>

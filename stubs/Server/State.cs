@@ -56,7 +56,7 @@ namespace JalvaLix.Server
 		public int Version = 1, MaxFileSize, ArchiveCardDays;
 		public string Org, Title, Description, CardColorField = "CardType", Prefix, CustomIconFieldLabel, DisallowedFileExtensions, AvailableTags;
 		public bool ClassOfServiceEnabled, IsCardIdEnabled, IsHeaderEnabled, IsHyperlinkEnabled, AllowMultiUserAssignments, BaseWipOnCardSize, AllowAttachments;
-		public bool AllowComments = true, AllowUsersToDeleteCards = true, EnableTaskBoards = true;
+		public bool AllowComments = true, AllowUsersToDeleteCards = true, EnableTaskBoards = true, EnableDrillThroughBoards;
 		public Dictionary<long, Role> Users = new Dictionary<long, Role>();
 		public List<CardTypeRec> CardTypes = new List<CardTypeRec>();
 		public List<ClassOfServiceRec> ClassesOfService = new List<ClassOfServiceRec>();
@@ -79,7 +79,7 @@ namespace JalvaLix.Server
 		public Priority Priority = Priority.Normal;
 		public bool IsBlocked;
 		public DateOnly? StartDate, DueDate, DateArchived;
-		public List<long> AssignedUserIds = new List<long>();
+		public List<long> AssignedUserIds = new List<long>(), ParentCardIds = new List<long>();
 	}
 
 	public class CommentRec
@@ -162,6 +162,9 @@ namespace JalvaLix.Server
 		/// <summary>The lanes of one class in tree order: each lane followed by its children.</summary>
 		public IEnumerable<LaneRec> Tree(List<LaneRec> owner, LaneClass cls, long parent = 0) =>
 			owner.Where(l => l.ClassType == cls && l.ParentLaneId == parent).OrderBy(l => l.Index).SelectMany(l => new[] { l }.Concat(Tree(owner, cls, l.Id)));
+
+		/// <summary>The cards connected to a card: those that name it as their parent.</summary>
+		public List<CardRec> Connected(CardRec k) => Cards.Where(x => x.ParentCardIds.Contains(k.Id)).ToList();
 
 		public bool IsArchived(CardRec k) => Lane(k.LaneId)?.ClassType == LaneClass.Archive;
 

@@ -53,9 +53,9 @@ namespace JalvaLix.Core.ApplicationServices
             if (_reachabilityManager.HasConnection)
             {
                 // Only cards not already held in session state are requested from the server;
-                // cards that are held are not added to the result, so the returned list can be
-                // shorter than ids.
+                // cards that are held come from the local cache.
                 var missingCardIds = ids.Where(i => !_sessionStateManager.HasCard(actionContext.SessionState, i.CardId, i.BoardId)).ToList();
+                cards = await _cardRepository.GetByIdAsync(ids.Except(missingCardIds).ToList(), actionContext);
                 var remoteCards = await _api.GetCards(missingCardIds, actionContext);
                 if (remoteCards != null && remoteCards.Count > 0)
                 {

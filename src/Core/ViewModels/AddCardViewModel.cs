@@ -217,6 +217,13 @@ namespace JalvaLix.Core.ViewModels
                 saveResponse = new CardSaveResponse(Card.Id, updateResponse.ResponseType, updateResponse.Message) { Card = updateResponse.Card };
             }
 
+            // The screen asks for a reason and then adds again with it.
+            if (saveResponse.ResponseType == SaveResponseType.WipOverrideCommentRequired)
+            {
+                _messageService.PublishAsync(new CardAddWipViolationMessage(this, saveResponse.Message));
+                return;
+            }
+
             if (saveResponse.IsError)
             {
                 validationText = string.Format("Error Adding Card:\n{0}", string.Join("\n", saveResponse.ServiceErrors));
@@ -234,6 +241,7 @@ namespace JalvaLix.Core.ViewModels
                     cardToPublish = result.Card ?? Card;
                     var message = new CardAddedMessage<Card>(this, cardToPublish);
                     _messageService.PublishAsync(message);
+                    _messageService.PublishAsync(new CardSaveMessage(this, CardSaveType.Add));
                 }
                 else
                 {
@@ -241,7 +249,7 @@ namespace JalvaLix.Core.ViewModels
 
                 }
             }
-            // Runs on every path, including after a successful add, so CardOperationFailedMessage
+            // Runs on every other path, including after a successful add, so CardOperationFailedMessage
             // is published with the added card and an empty text as well.
             _messageService.Publish(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Stop));
             _messageService.PublishAsync(new CardOperationFailedMessage<Card, CardValidationMessage>(this, cardToPublish, new CardValidationMessage(validationText, true)));

@@ -20,7 +20,7 @@ namespace JalvaLix.Droid.Fragments
 {
 	/// <summary>
 	/// New card form: one row per card property, each opening its editor; the Add menu item adds
-	/// the card, and a successful add is announced as CardSaveMessage(Add) for the activity.
+	/// the card, and a reason is asked for when the add breaks a WIP limit.
 	/// </summary>
 	public class AddCardFragment : Fragment
 	{
@@ -161,7 +161,6 @@ namespace JalvaLix.Droid.Fragments
 		void OnCardAdded(CardAddedMessage<Card> message)
 		{
 			_viewModel.IsDirty = false;
-			_messageService.Publish(new CardSaveMessage(this, CardSaveType.Add));
 		}
 
 		/// <summary>

@@ -76,6 +76,8 @@ namespace JalvaLix.Droid.Fragments
 		public override void OnResume()
 		{
 			base.OnResume();
+			// Opening a card or the add-card screen blocked touches until the board is back.
+			Activity.Window.ClearFlags(WindowManagerFlags.NotTouchable);
 			_reloadButton.Click += OnReloadClicked;
 			_returnTextView.Click += OnReturnClicked;
 			_returnCancelView.Click += OnReturnCanceled;

@@ -34,6 +34,16 @@ namespace JalvaLix.Droid.Fragments
         protected override int LayoutId { get { return Resource.Layout.cardsfragmentbase; } }
         protected override PageTrackingEvent PageTrackingEvent { get { return (PageTrackingEvent)_cardProgress.ToPageName(); } }
 
+        /// <summary>
+        /// The lanes share one view model, whose loading messages reach every lane page, so a page
+        /// back from a stop gets its grid's adapter again at once, not only when next shown.
+        /// </summary>
+        public override void OnResume()
+        {
+            _cardsGrid.InitializeListView();
+            base.OnResume();
+        }
+
         protected override bool IsRelevantMessage(TinyMessageBase message)
         {
             return message.Sender == ViewModel && !(message is CardsLoadedMessage);

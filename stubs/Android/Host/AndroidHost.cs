@@ -1,5 +1,5 @@
 // Stand-in for an Android device running the app, as driven by a person: starts the application and its launcher activity,
-// shows the screen as text and delivers taps, typing, list and menu picks, back, dialog buttons, links and network changes.
+// shows the screen as text and delivers taps, typing, list and menu picks, pulls and scrolls, back, dialog buttons, links and network changes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,13 +90,13 @@ namespace Android.Host
 			});
 		}
 
-		/// <summary>The id of a view or menu item by its name in the app's Resource.Id ("home" is the up button).</summary>
-		public int Id(string name) => resources.IdNames.ContainsValue(name) ? resources.Lookup("Id", name) : throw new ArgumentException("No id named " + name);
+		/// <summary>The id of a view or menu item by its name in the app's Resource.Id ("home" is the up button), or "#N" as the screen shows a generated id.</summary>
+		public int Id(string name) => name.StartsWith("#") && int.TryParse(name.Substring(1), out var n) ? n : resources.IdNames.ContainsValue(name) ? resources.Lookup("Id", name) : throw new ArgumentException("No id named " + name);
 
-		public void Tap(string id) => Tap(Id(id));
+		public void Tap(string id, int index = 0) => Tap(Id(id), index);
 
-		/// <summary>Presses and releases the visible view: its touch listener, OnTouchEvent and click run as on a device.</summary>
-		public void Tap(int id) => Input(id, (a, v) => () =>
+		/// <summary>Presses and releases the visible view (the index-th of those with this id): its touch listener, OnTouchEvent and click run as on a device.</summary>
+		public void Tap(int id, int index = 0) => Input(id, (a, v) => () =>
 		{
 			a.Window.TouchTarget = v;
 			try
@@ -109,7 +109,7 @@ namespace Android.Host
 			{
 				a.Window.TouchTarget = null;
 			}
-		});
+		}, index);
 
 		public void LongTap(string id) => LongTap(Id(id));
 
@@ -135,6 +135,12 @@ namespace Android.Host
 		public void LongItem(string listId, int position) => LongItem(Id(listId), position);
 
 		public void LongItem(int listId, int position) => Input(listId, (a, v) => Row(v, position, (list, row) => list.PerformItemLongClick(row, position, list.Adapter.GetItemId(position))));
+
+		/// <summary>Pulls the visible pull-to-refresh layout down and lets go.</summary>
+		public void Pull(string id) => Input(Id(id), (a, v) => (v as SwipeRefreshLayout ?? throw new InvalidOperationException(id + " is no pull-to-refresh layout")).Pull);
+
+		/// <summary>Swipes the visible list up until its last row shows, and lets it come to rest.</summary>
+		public void Scroll(string listId) => Input(Id(listId), (a, v) => (v as AbsListView ?? throw new InvalidOperationException("Not a list")).ScrollToEnd);
 
 		static Action Row(View view, int position, Action<AdapterView, View> pick)
 		{
@@ -287,12 +293,12 @@ namespace Android.Host
 		}
 
 		// An input to a visible view; a window that takes no touches ignores it.
-		void Input(int id, Func<Activity, View, Action> input) => Act(() =>
+		void Input(int id, Func<Activity, View, Action> input, int index = 0) => Act(() =>
 		{
 			var activity = Top();
 			if (OpenDialog() != null)
 				throw new InvalidOperationException("A dialog is open");
-			var view = VisibleViews(activity).Select(v => v.View).FirstOrDefault(v => v.Id == id)
+			var view = VisibleViews(activity).Select(v => v.View).Where(v => v.Id == id).ElementAtOrDefault(index)
 				?? throw new InvalidOperationException("No visible view '" + Name(id) + "' on " + activity.GetType().Name);
 			var appCode = input(activity, view);
 			return (activity.Window.Flags & WindowManagerFlags.NotTouchable) == 0 ? appCode : null;

@@ -48,12 +48,15 @@ namespace Android.Host
 		string NameOf(string kind, int id) => table[kind].FirstOrDefault(p => p.Value == id).Key
 			?? throw new Resources.NotFoundException(kind + " resource ID #0x" + id.ToString("x"));
 
-		// Strings, colours, dimensions (in pixels), integers and booleans by id; drawables as the path of their file.
+		// Ids, strings, colours, dimensions (in pixels), integers and booleans by id; drawables as the path of their file.
 		void LoadValues()
 		{
 			var kinds = new Dictionary<string, string> { ["string"] = "String", ["color"] = "Color", ["dimen"] = "Dimension", ["integer"] = "Integer", ["bool"] = "Boolean" };
 			lock (Resources.Values)
 			{
+				// aapt stores each id as the boolean false, which reads as the text "false".
+				foreach (var id in table["Id"].Values)
+					Resources.Values[id] = "false";
 				foreach (var file in Directory.GetFiles(Path.Combine(folder, "values"), "*.xml"))
 					foreach (var e in XDocument.Load(file).Root.Elements())
 					{
