@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using JalvaLix.Core;
 using JalvaLix.Core.ApplicationServices;
@@ -33,11 +34,15 @@ namespace JalvaLix.Tests
 			return app;
 		}
 
-		/// <summary>The first view of a type on a board after a text, by the generated id the screen shows.</summary>
-		static string First(App app, string type, string after = "")
+		/// <summary>
+		/// Taps the first view of a type on the board after a text, by the generated id the screen shows, once the board
+		/// takes touches: it ignores them for 250 ms after loading.
+		/// </summary>
+		static void TapBoard(App app, string type, string after = "")
 		{
+			Thread.Sleep(300);
 			var screen = app.Screen;
-			return Regex.Match(screen.Substring(screen.IndexOf(after)), @"(#\d+) " + type).Groups[1].Value;
+			app.Host.Tap(Regex.Match(screen.Substring(screen.IndexOf(after)), @"(#\d+) " + type).Groups[1].Value);
 		}
 
 		static void AddCard(App app, string title)
@@ -53,7 +58,7 @@ namespace JalvaLix.Tests
 		{
 			using (var app = OnBoard(2))
 			{
-				app.Host.Tap(First(app, "BoardAddCardView"));
+				TapBoard(app, "BoardAddCardView");
 				Assert.Contains("[2] LANE | To Do", app.Screen);
 				app.Host.Menu("menu_addcard");
 				Assert.Contains("toast \"Card title is a required field.\"", app.Screen);
@@ -63,7 +68,7 @@ namespace JalvaLix.Tests
 				var screen = app.Screen;
 				Assert.InRange(screen.IndexOf("\"Lane card\""), screen.IndexOf("\"To Do\""), screen.IndexOf("\"Doing\""));
 				// The board takes taps again. Dev is in Doing, at its WIP limit: a reason is asked for.
-				app.Host.Tap(First(app, "BoardAddCardView", "\"Dev\""));
+				TapBoard(app, "BoardAddCardView", "\"Dev\"");
 				AddCard(app, "Over");
 				Assert.Contains("editText EditText hint \"Enter a WIP override comment to continue\"", app.Screen);
 			}
@@ -162,7 +167,7 @@ namespace JalvaLix.Tests
 		{
 			using (var app = OnBoard(1))
 			{
-				app.Host.Tap(First(app, "BoardCardView"));
+				TapBoard(app, "BoardCardView");
 				app.Host.Tap("tab_icon", 3);
 				app.Host.WaitUntil(() => app.Screen.Contains("Cards: 2"));
 				Assert.Contains("\"Team Board\"", app.Screen);
@@ -172,6 +177,7 @@ namespace JalvaLix.Tests
 
 				app.Host.Tap("CardConnections_GoToBoard");
 				app.Host.WaitUntil(() => app.Screen.Contains("Return to Ops Board") && app.Screen.Contains("Release notes"));
+				Thread.Sleep(300);
 				app.Host.Tap("board_returnText");
 				app.Host.WaitUntil(() => app.Screen.Contains("Renew certificates"));
 				Assert.DoesNotContain("Return to", app.Screen);

@@ -107,9 +107,9 @@ namespace JalvaLix.Core.ViewModels
 
         public void Initialize()
         {
-            // Start of the loading overlay; the matching stop is published by AddCard, not by
-            // Initialize.
-            _messageService.PublishAsync(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Start));
+            // Start of the loading overlay, delivered before the load begins so that the stop
+            // sent once the details are loaded cannot come first.
+            _messageService.Publish(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Start));
             TaskUtility.RunAsync(async () =>
             {
                 Throw.IfAnyNull(() => UserContext, () => UserContext.User);
