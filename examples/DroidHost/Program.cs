@@ -1,5 +1,6 @@
 // Starts the app on the Android stand-in (argument: a URL to open as a VIEW intent) and runs typed commands:
-// screen, tap ID, type ID TEXT, item ID N, longitem ID N, menu ID, back, dialog TEXT, link URL, offline, online, quit.
+// screen, tap ID [N] (the Nth view with the id), type ID TEXT, item ID N, longitem ID N, menu ID, back, dialog TEXT, link URL, offline, online,
+// pick FILE (the file the next file picker hands back), quit.
 using System;
 using Android.Content;
 using Android.Host;
@@ -26,7 +27,7 @@ static class Program
 					switch (words[0])
 					{
 						case "screen": host.Idle(); break;
-						case "tap": host.Tap(rest); break;
+						case "tap": host.Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 0); break;
 						case "type": host.Type(words[1], words.Length > 2 ? words[2] : ""); break;
 						case "item": host.Item(words[1], int.Parse(words[2])); break;
 						case "longitem": host.LongItem(words[1], int.Parse(words[2])); break;
@@ -36,6 +37,7 @@ static class Program
 						case "link": host.Link(rest); break;
 						case "offline": host.SetOnline(false); break;
 						case "online": host.SetOnline(true); break;
+						case "pick": host.PickFile(rest); break;
 						default: throw new InvalidOperationException("unknown command: " + line);
 					}
 				});

@@ -313,6 +313,14 @@ namespace Android.Support.V4.App
 			if (!Added.Contains(fragment))
 				Added.Add(fragment);
 			MoveToState(fragment, state);
+			InvalidateMenu(fragment);
+		}
+
+		// A fragment with a shown menu that comes or goes changes the options menu.
+		void InvalidateMenu(Fragment fragment)
+		{
+			if (fragment.HasOptionsMenu && fragment.MenuVisible)
+				activity.SupportInvalidateOptionsMenu();
 		}
 
 		/// <summary>A fragment kept for the back stack stays created (view destroyed); otherwise it leaves the manager.</summary>
@@ -320,6 +328,7 @@ namespace Android.Support.V4.App
 		{
 			Added.Remove(fragment);
 			MoveToState(fragment, keep ? Fragment.Created : Fragment.Initializing);
+			InvalidateMenu(fragment);
 			if (!keep)
 				active?.Remove(fragment);
 		}

@@ -359,18 +359,33 @@ namespace Xamarin.Media
 
 		public MediaPicker(Context context) => this.context = context;
 
-		/// <summary>The stand-in device has no camera.</summary>
+		/// <summary>The stand-in device has a camera: MediaPickerActivity.</summary>
 		public bool IsCameraAvailable
 		{
-			get { return false; }
+			get { return true; }
 		}
 
 		/// <summary>The camera activity writes the photo to the path extra and hands that extra back in its result.</summary>
 		public Intent GetTakePhotoUI(StoreCameraMediaOptions options)
 		{
-			var intent = new Intent("android.media.action.IMAGE_CAPTURE");
+			var intent = new Intent(context, typeof(MediaPickerActivity));
 			intent.PutExtra(PathExtra, System.IO.Path.Combine(context.GetExternalFilesDir(null).AbsolutePath, options.Directory ?? "", options.Name));
 			return intent;
+		}
+	}
+
+	/// <summary>The camera: takes a small photo at once, writes it as a JPEG to the path extra and hands that extra back.</summary>
+	public class MediaPickerActivity : Android.App.Activity
+	{
+		protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			var path = Intent.GetStringExtra(MediaPicker.PathExtra);
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+			using (var file = System.IO.File.Create(path))
+				Android.Graphics.Bitmap.CreateBitmap(64, 48, Android.Graphics.Bitmap.Config.Argb8888).Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 90, file);
+			SetResult(Android.App.Result.Ok, new Intent().PutExtra(MediaPicker.PathExtra, path));
+			Finish();
 		}
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Android.Content;
 using Android.Host;
 using JalvaLix.Core;
@@ -9,6 +10,7 @@ using JalvaLix.Server;
 using Microsoft.AspNetCore.Builder;
 using SQLite;
 using TinyIoC;
+using TinyMessenger;
 
 namespace JalvaLix.Tests
 {
@@ -24,12 +26,16 @@ namespace JalvaLix.Tests
 
 		public readonly AndroidHost Host = new AndroidHost(FilesDir);
 		readonly WebApplication _server;
+		readonly long _timers;
 
 		/// <param name="keepData">Start again on the device's data of the last run, as a user reopens the app.</param>
 		public App(string link = null, bool keepData = false, bool online = true)
 		{
 			_server = BoardServer.StartAsync().Result;
+			_timers = Timer.ActiveCount;
 			SQLiteAsyncConnection.ResetPool();
+			// A new process has a new message hub: the last run's screens hear nothing of this one.
+			TinyIoCContainer.Current.Register<ITinyMessengerHub, TinyMessengerHub>();
 			if (!keepData && Directory.Exists(FilesDir))
 				Directory.Delete(FilesDir, true);
 			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
@@ -57,9 +63,19 @@ namespace JalvaLix.Tests
 
 		public void Dispose()
 		{
-			Host.Dispose();
-			_server.StopAsync().Wait();
-			_server.DisposeAsync().AsTask().Wait();
+			try
+			{
+				// What the app put off (a sync 3 s after My Cards shows) runs now, not into the next start's fresh data.
+				for (var end = DateTime.UtcNow.AddSeconds(5); Timer.ActiveCount > _timers && DateTime.UtcNow < end;)
+					Thread.Sleep(50);
+				Host.Idle();
+			}
+			finally
+			{
+				Host.Dispose();
+				_server.StopAsync().Wait();
+				_server.DisposeAsync().AsTask().Wait();
+			}
 		}
 	}
 }

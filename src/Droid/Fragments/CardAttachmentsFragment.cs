@@ -273,15 +273,15 @@ namespace JalvaLix.Droid.Fragments
 		{
 			switch ( v.Id )
 			{
-				case Resource.Id.CardAttachments_Item_Overflow:
+				case Resource.Id.cardAttachmentEditIcon:
 					if ( this._viewModel == null )
 						return;
 					else
 					{
-						// The row's overflow view carries the attachment id as a boxed long under
+						// The row's edit icon carries the attachment id as a boxed long under
 						// its own id key. Unboxing fails if that tag is missing or has a different
 						// type.
-						var attachmentId = ( long )v.GetTag( Resource.Id.CardAttachments_Item_Overflow );
+						var attachmentId = ( long )v.GetTag( Resource.Id.cardAttachmentEditIcon );
 						// SingleOrDefault throws if two attachments share the same id.
 						var viewModel = this._viewModel.Attachments.SingleOrDefault( c => c.Attachment.Id == attachmentId );
 						if ( viewModel != null && viewModel.Attachment != null && this.Activity != null )
@@ -292,8 +292,8 @@ namespace JalvaLix.Droid.Fragments
 					}
 					break;
 
-				// Any view other than the overflow button is treated as a row tap, and its id is
-				// read from the background tag.
+				// Any view other than the edit icon is treated as a row tap, and its id is
+				// read from the row's tag.
 				default:
 					TrackingHelper.Track( TrackingEvents.OpenAttachment, JalvaLixApp.UserContext );
 					if ( this._viewModel == null )
@@ -307,7 +307,7 @@ namespace JalvaLix.Droid.Fragments
 						break;
 					}
 
-					var attachmentId2 = ( long )v.GetTag( Resource.Id.CardAttachments_Item_Background );
+					var attachmentId2 = ( long )v.GetTag( Resource.Id.cardAttachmentCardId );
 					var viewModel2 = this._viewModel.Attachments.SingleOrDefault( c => c.Attachment.Id == attachmentId2 );
 					if ( viewModel2 == null || viewModel2.Attachment == null || !viewModel2.CanOpen )
 						break;

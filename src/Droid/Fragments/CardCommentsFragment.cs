@@ -505,7 +505,7 @@ namespace JalvaLix.Droid.Fragments
 
 			// The adapter is expected to tag each clickable row with its comment id as a long; a
 			// missing tag makes this cast throw.
-			var commentId = (long)v.GetTag (Resource.Id.comment_id);
+			var commentId = (long)v.GetTag (Resource.Id.cardCommentEditIcon);
 			// Single throws if the tag's id matches no comment, or more than one, in the current
 			// list.
 			var commentViewModel = _viewModel.Comments.Single (c => c.Comment.Id == commentId);

@@ -37,7 +37,11 @@ namespace Android.Host
 
 		internal Record Top => Records.LastOrDefault();
 
-		// Activities of the app are launched on the UI looper, after the caller's code has run; other intents are only recorded.
+		// The file the next file picker started for a result hands back; null: the picker stays open.
+		internal string PickedFile;
+
+		// Activities of the app are launched on the UI looper, after the caller's code has run; other intents are only recorded,
+		// but a file picker (GET_CONTENT, or a chooser of it) covers the caller and hands back the picked file, as a file URI.
 		internal override void StartActivity(Context from, Intent intent, int requestCode, object resultTarget)
 		{
 			var type = intent.ComponentType;
@@ -45,6 +49,19 @@ namespace Android.Host
 			{
 				base.StartActivity(from, intent, requestCode, resultTarget);
 				HostLog.Add("ActivityManager", "START " + intent);
+				var target = intent.Action == Intent.ActionChooser ? intent.Extras[Intent.ExtraIntent] as Intent : intent;
+				if (requestCode >= 0 && PickedFile != null && target?.Action == Intent.ActionGetContent)
+				{
+					var data = new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(PickedFile)));
+					PickedFile = null;
+					var top = Top;
+					looper.Post(() =>
+					{
+						Stop(top);
+						Deliver(resultTarget, requestCode, Result.Ok, data);
+						Resume(top);
+					}, 0, null);
+				}
 				return;
 			}
 			looper.Post(() => Launch(intent, type, requestCode, resultTarget), 0, null);
@@ -116,15 +133,18 @@ namespace Android.Host
 			Pause(record);
 			Records.Remove(record);
 			if (record.RequestCode >= 0)
-			{
-				if (record.ResultTarget is Activity caller && Records.Any(r => r.Activity == caller))
-					caller.PerformActivityResult(record.RequestCode, activity.ResultCode, activity.ResultData);
-				else if (record.ResultTarget is Fragment fragment && fragment.Activity != null)
-					fragment.OnActivityResult(record.RequestCode, (int)activity.ResultCode, activity.ResultData);
-			}
+				Deliver(record.ResultTarget, record.RequestCode, activity.ResultCode, activity.ResultData);
 			if (wasTop && Top != null)
 				Resume(Top);
 			Destroy(record);
+		}
+
+		void Deliver(object resultTarget, int requestCode, Result resultCode, Intent data)
+		{
+			if (resultTarget is Activity caller && Records.Any(r => r.Activity == caller))
+				caller.PerformActivityResult(requestCode, resultCode, data);
+			else if (resultTarget is Fragment fragment && fragment.Activity != null)
+				fragment.OnActivityResult(requestCode, (int)resultCode, data);
 		}
 
 		static void Pause(Record r)

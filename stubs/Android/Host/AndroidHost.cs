@@ -50,6 +50,9 @@ namespace Android.Host
 		/// <summary>Intents the app sent to other apps (browser, chooser, camera ...), in order.</summary>
 		public Intent[] ExternalIntents => Ui(() => { lock (stack.PendingActivities) return stack.PendingActivities.ToArray(); });
 
+		/// <summary>The file (a path on this machine) the next file picker the app opens hands back, as a person picks it there.</summary>
+		public void PickFile(string path) => Ui(() => stack.PickedFile = Path.GetFullPath(path));
+
 		/// <summary>Creates the application, runs its OnCreate and starts the launcher activity, or the given intent (a VIEW intent goes to the launcher), on a device online or not; created runs after the application's OnCreate, before the first activity.</summary>
 		public void Start(Type applicationType, Intent intent = null, bool online = true, Action created = null)
 		{
@@ -93,11 +96,14 @@ namespace Android.Host
 		/// <summary>The id of a view or menu item by its name in the app's Resource.Id ("home" is the up button).</summary>
 		public int Id(string name) => resources.IdNames.ContainsValue(name) ? resources.Lookup("Id", name) : throw new ArgumentException("No id named " + name);
 
-		public void Tap(string id) => Tap(Id(id));
+		public void Tap(string id, int nth = 0) => Tap(Id(id), nth);
 
-		/// <summary>Presses and releases the visible view: its touch listener, OnTouchEvent and click run as on a device.</summary>
-		public void Tap(int id) => Input(id, (a, v) => () =>
+		/// <summary>Presses and releases the nth visible view with the id (a view that takes no touch passes it to its clickable parent): its touch listener, OnTouchEvent and click run as on a device.</summary>
+		public void Tap(int id, int nth = 0) => Input(id, (a, v) => () =>
 		{
+			for (var p = v; !v.Clickable && !v.LongClickable && p != null; p = p.Parent as View)
+				if (p.Clickable)
+					v = p;
 			a.Window.TouchTarget = v;
 			try
 			{
@@ -109,7 +115,7 @@ namespace Android.Host
 			{
 				a.Window.TouchTarget = null;
 			}
-		});
+		}, nth);
 
 		public void LongTap(string id) => LongTap(Id(id));
 
@@ -287,12 +293,12 @@ namespace Android.Host
 		}
 
 		// An input to a visible view; a window that takes no touches ignores it.
-		void Input(int id, Func<Activity, View, Action> input) => Act(() =>
+		void Input(int id, Func<Activity, View, Action> input, int nth = 0) => Act(() =>
 		{
 			var activity = Top();
 			if (OpenDialog() != null)
 				throw new InvalidOperationException("A dialog is open");
-			var view = VisibleViews(activity).Select(v => v.View).FirstOrDefault(v => v.Id == id)
+			var view = VisibleViews(activity, true).Select(v => v.View).Where(v => v.Id == id).ElementAtOrDefault(nth)
 				?? throw new InvalidOperationException("No visible view '" + Name(id) + "' on " + activity.GetType().Name);
 			var appCode = input(activity, view);
 			return (activity.Window.Flags & WindowManagerFlags.NotTouchable) == 0 ? appCode : null;
@@ -335,20 +341,20 @@ namespace Android.Host
 
 		string Name(int id) => id == View.NoId ? "-" : resources.IdNames.TryGetValue(id, out var name) ? name : "#" + id;
 
-		// The views a person sees: visible ones, only the current page of a pager, the drawer only when open.
-		static IEnumerable<(View View, int Depth)> VisibleViews(Activity activity)
+		// The views a person sees: visible ones, only the current page of a pager, the drawer only when open, with list rows' views or not.
+		static IEnumerable<(View View, int Depth)> VisibleViews(Activity activity, bool rows = false)
 		{
 			var content = (ViewGroup)activity.Window.DecorView.FindViewById(Window.IdAndroidContent);
-			return Enumerable.Range(0, content.ChildCount).SelectMany(i => Visible(content.GetChildAt(i), 0));
+			return Enumerable.Range(0, content.ChildCount).SelectMany(i => Visible(content.GetChildAt(i), 0, rows));
 		}
 
-		static IEnumerable<(View View, int Depth)> Visible(View view, int depth)
+		static IEnumerable<(View View, int Depth)> Visible(View view, int depth, bool rows = false)
 		{
 			if (view == null || view.Visibility != ViewStates.Visible)
 				yield break;
 			yield return (view, depth);
 			IEnumerable<View> children;
-			if (view is AdapterView)
+			if (view is AdapterView && !rows)
 				children = Enumerable.Empty<View>();
 			else if (view is ViewPager pager && pager.Adapter is FragmentPagerAdapter pages)
 				children = new[] { pages.Primary?.View };
@@ -358,7 +364,7 @@ namespace Android.Host
 			else
 				children = Enumerable.Empty<View>();
 			foreach (var child in children)
-				foreach (var v in Visible(child, depth + 1))
+				foreach (var v in Visible(child, depth + 1, rows))
 					yield return v;
 		}
 
