@@ -1,5 +1,6 @@
 // Starts the app on the Android stand-in (argument: a URL to open as a VIEW intent) and runs typed commands:
-// screen, tap ID [N], longtap ID, pull ID, scroll ID, type ID TEXT, item ID N, longitem ID N, menu ID, back, dialog TEXT, link URL, offline, online, quit.
+// screen, tap ID [N] (the Nth view with the id), longtap ID, pull ID, scroll ID, type ID TEXT, item ID N, longitem ID N, menu ID, back,
+// dialog TEXT, link URL, offline, online, pick FILE (the file the next file picker hands back), quit.
 using System;
 using Android.Content;
 using Android.Host;
@@ -39,6 +40,7 @@ static class Program
 						case "link": host.Link(rest); break;
 						case "offline": host.SetOnline(false); break;
 						case "online": host.SetOnline(true); break;
+						case "pick": host.PickFile(rest); break;
 						default: throw new InvalidOperationException("unknown command: " + line);
 					}
 				});

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Android.Content;
 using Android.Host;
 using JalvaLix.Core;
@@ -25,6 +26,7 @@ namespace JalvaLix.Tests
 
 		public readonly AndroidHost Host = new AndroidHost(FilesDir);
 		readonly WebApplication _server;
+		readonly long _timers;
 
 		/// <param name="keepData">Start again on the device's data of the last run, as a user reopens the app.</param>
 		public App(string link = null, bool keepData = false, bool online = true)
@@ -35,6 +37,7 @@ namespace JalvaLix.Tests
 			// A new hub, as in a new process: no subscribers of an earlier run, built after the app registers its error handler.
 			TinyIoCContainer.Current.Register<ITinyMessengerHub, TinyMessengerHub>();
 			_server = BoardServer.StartAsync().Result;
+			_timers = Timer.ActiveCount;
 			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
 				() => {
 					// The last run's pending work may have reopened a database the start deleted.
@@ -65,6 +68,9 @@ namespace JalvaLix.Tests
 		{
 			try
 			{
+				// What the app put off (a sync 3 s after My Cards shows) runs now, not into the next start's fresh data.
+				for (var end = DateTime.UtcNow.AddSeconds(5); Timer.ActiveCount > _timers && DateTime.UtcNow < end;)
+					Thread.Sleep(50);
 				Host.Idle();
 			}
 			finally
