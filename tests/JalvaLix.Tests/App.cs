@@ -9,6 +9,7 @@ using JalvaLix.Server;
 using Microsoft.AspNetCore.Builder;
 using SQLite;
 using TinyIoC;
+using TinyMessenger;
 
 namespace JalvaLix.Tests
 {
@@ -34,6 +35,10 @@ namespace JalvaLix.Tests
 				Directory.Delete(FilesDir, true);
 			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
 				() => {
+					// A new process: connections (a former run's late work may have opened them before the
+					// schema check wiped the files) and message subscriptions start afresh.
+					SQLiteAsyncConnection.ResetPool();
+					TinyIoCContainer.Current.Register<ITinyMessengerHub, TinyMessengerHub>();
 					JalvaLixApp.Clear();
 					JalvaLixApp.DeepLink = null;
 					TinyIoCContainer.Current.Resolve<IApplicationSettings>().Protocol = "http";

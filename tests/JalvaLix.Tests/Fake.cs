@@ -33,8 +33,9 @@ namespace JalvaLix.Tests
 		protected override object Invoke(MethodInfo method, object[] args)
 		{
 			var name = method.Name.StartsWith("get_") ? method.Name.Substring(4) : method.Name;
+			// A delegate given for a member that returns no delegate stands for its body.
 			if (_values.TryGetValue(name, out var value))
-				return value;
+				return value is Delegate body && !typeof(Delegate).IsAssignableFrom(method.ReturnType) ? body.DynamicInvoke(args) : value;
 			return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
 		}
 

@@ -63,6 +63,9 @@ namespace Android.Host
 						object value = kind == "dimen" ? Dimension(e.Value) : kind == "integer" ? int.Parse(e.Value) : kind == "bool" ? bool.Parse(e.Value) : (object)e.Value;
 						Resources.Values[Lookup(kinds[kind], ((string)e.Attribute("name")).Replace('.', '_'))] = value;
 					}
+				// An id's value is a boolean false, which a string lookup gives as "false", as on a device.
+				foreach (var id in table["Id"].Values)
+					Resources.Values[id] = "false";
 				foreach (var file in Directory.GetFiles(Path.Combine(folder, "drawable")))
 					Resources.Values[Lookup("Drawable", Path.GetFileName(file).Split('.')[0])] = file;
 			}
