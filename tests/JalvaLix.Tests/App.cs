@@ -1,9 +1,12 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Android.Content;
 using Android.Host;
 using JalvaLix.Core;
+using JalvaLix.Core.Interfaces;
+using JalvaLix.Core.Tracking;
 using JalvaLix.Droid;
 using JalvaLix.Droid.Activities;
 using JalvaLix.Server;
@@ -44,6 +47,8 @@ namespace JalvaLix.Tests
 					SQLiteAsyncConnection.ResetPool();
 					JalvaLixApp.Clear();
 					JalvaLixApp.DeepLink = null;
+					// Tracking tells online from offline by the reachability of this run's app.
+					typeof(TrackingHelper).GetField("_reachabilityManager", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, TinyIoCContainer.Current.Resolve<IReachabilityManager>());
 					TinyIoCContainer.Current.Resolve<IApplicationSettings>().Protocol = "http";
 				});
 			Host.Idle();
