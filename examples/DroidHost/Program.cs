@@ -1,5 +1,5 @@
 // Starts the app on the Android stand-in (argument: a URL to open as a VIEW intent) and runs typed commands:
-// screen, tap ID, type ID TEXT, item ID N, longitem ID N, menu ID, back, dialog TEXT, link URL, offline, online, quit.
+// screen, tap ID (or LIST N ID: a view in a list's row), type ID TEXT (a date picker: yyyy-MM-dd), item ID N, longitem ID N, menu ID, back, dialog TEXT, link URL, offline, online, quit.
 using System;
 using Android.Content;
 using Android.Host;

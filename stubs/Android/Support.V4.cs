@@ -313,6 +313,14 @@ namespace Android.Support.V4.App
 			if (!Added.Contains(fragment))
 				Added.Add(fragment);
 			MoveToState(fragment, state);
+			InvalidateMenu(fragment);
+		}
+
+		// A fragment with an options menu coming or going rebuilds the activity's menu.
+		void InvalidateMenu(Fragment fragment)
+		{
+			if (fragment.HasOptionsMenu && fragment.MenuVisible)
+				activity.SupportInvalidateOptionsMenu();
 		}
 
 		/// <summary>A fragment kept for the back stack stays created (view destroyed); otherwise it leaves the manager.</summary>
@@ -322,6 +330,7 @@ namespace Android.Support.V4.App
 			MoveToState(fragment, keep ? Fragment.Created : Fragment.Initializing);
 			if (!keep)
 				active?.Remove(fragment);
+			InvalidateMenu(fragment);
 		}
 
 		internal void DispatchState(int newState)

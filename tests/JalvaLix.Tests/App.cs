@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Android.Content;
 using Android.Host;
 using JalvaLix.Core;
@@ -30,10 +31,15 @@ namespace JalvaLix.Tests
 		{
 			_server = BoardServer.StartAsync().Result;
 			SQLiteAsyncConnection.ResetPool();
-			if (!keepData && Directory.Exists(FilesDir))
-				Directory.Delete(FilesDir, true);
+			// A new process: the last run's subscribers (its activities and fragments) stay in the old hub.
+			TinyIoCContainer.Current.Register<TinyMessenger.ITinyMessengerHub, TinyMessenger.TinyMessengerHub>();
+			// Work the last run left pending (its delayed sync) may still be writing there.
+			while (!keepData && Directory.Exists(FilesDir))
+				try { Directory.Delete(FilesDir, true); } catch (IOException) { Thread.Sleep(50); }
 			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
 				() => {
+					// That work may also have opened files the schema check just deleted.
+					SQLiteAsyncConnection.ResetPool();
 					JalvaLixApp.Clear();
 					JalvaLixApp.DeepLink = null;
 					TinyIoCContainer.Current.Resolve<IApplicationSettings>().Protocol = "http";

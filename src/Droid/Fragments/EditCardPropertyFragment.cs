@@ -110,7 +110,7 @@ namespace JalvaLix.Droid.Fragments
 			{
 				case Resource.Id.saveCancelMenuDone:
 					TrackingHelper.Track(TrackingEvents.EditCardProperty.WithParameter(TrackingParameters.Property, _map.Title), JalvaLixApp.UserContext);
-					_messageService.PublishAsync(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Start));
+					_messageService.Publish(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Start));
 
 					// hide the keyboard
 					KeyboardUtility.HideKeyboard(View);
@@ -122,7 +122,7 @@ namespace JalvaLix.Droid.Fragments
 					PrepareReturnToCardDetails();
 
 					// stop the spinner
-					_messageService.PublishAsync(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Stop));
+					_messageService.Publish(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Stop));
 
 					var fragmentManager = Activity.SupportFragmentManager;
 					// pop the current fragment, card details is exposed

@@ -90,13 +90,32 @@ namespace Android.Host
 			});
 		}
 
-		/// <summary>The id of a view or menu item by its name in the app's Resource.Id ("home" is the up button).</summary>
-		public int Id(string name) => resources.IdNames.ContainsValue(name) ? resources.Lookup("Id", name) : throw new ArgumentException("No id named " + name);
+		/// <summary>The id of a view or menu item by its name in the app's Resource.Id ("home" is the up button), or "#N" as the screen shows a generated id.</summary>
+		public int Id(string name) => resources.IdNames.ContainsValue(name) ? resources.Lookup("Id", name) : name.StartsWith("#") && int.TryParse(name.Substring(1), out var id) ? id : throw new ArgumentException("No id named " + name);
 
-		public void Tap(string id) => Tap(Id(id));
+		/// <summary>"ID", or "LIST N ID" for a view in row N of a list.</summary>
+		public void Tap(string id)
+		{
+			var words = id.Split(' ');
+			if (words.Length == 3)
+				Tap(Id(words[0]), int.Parse(words[1]), Id(words[2]));
+			else
+				Tap(Id(id));
+		}
+
+		public void Tap(int listId, int position, int id) => Input(listId, (a, v) =>
+		{
+			Row(v, position, (list, row) => { });
+			var child = ((AdapterView)v).GetChildAt(position).FindViewById(id);
+			if (child == null || child.Visibility != ViewStates.Visible)
+				throw new InvalidOperationException("No visible view '" + Name(id) + "' in row " + position);
+			return Press(a, child);
+		});
 
 		/// <summary>Presses and releases the visible view: its touch listener, OnTouchEvent and click run as on a device.</summary>
-		public void Tap(int id) => Input(id, (a, v) => () =>
+		public void Tap(int id) => Input(id, Press);
+
+		static Action Press(Activity a, View v) => () =>
 		{
 			a.Window.TouchTarget = v;
 			try
@@ -109,7 +128,7 @@ namespace Android.Host
 			{
 				a.Window.TouchTarget = null;
 			}
-		});
+		};
 
 		public void LongTap(string id) => LongTap(Id(id));
 
@@ -117,10 +136,17 @@ namespace Android.Host
 
 		public void Type(string id, string text) => Type(Id(id), text);
 
-		/// <summary>Focuses the field and replaces its text, which tells its listeners as typing does.</summary>
+		/// <summary>Focuses the field and replaces its text (a number field takes only digits, as its keyboard), which tells its listeners as typing does; a date picker is set to the date (yyyy-MM-dd).</summary>
 		public void Type(int id, string text) => Input(id, (a, v) =>
 		{
+			if (v is DatePicker picker)
+			{
+				var date = DateTime.ParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+				return !v.Enabled ? (Action)null : () => picker.UpdateDate(date.Year, date.Month - 1, date.Day);
+			}
 			var field = v as TextView ?? throw new InvalidOperationException(Name(id) + " is no text field");
+			if ((field.InputType & Android.Text.InputTypes.ClassNumber) != 0)
+				text = new string(text.Where(char.IsDigit).ToArray());
 			return !v.Enabled ? (Action)null : () =>
 			{
 				v.RequestFocus();
