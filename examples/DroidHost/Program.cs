@@ -1,6 +1,7 @@
 // Starts the app on the Android stand-in (argument: a URL to open as a VIEW intent) and runs typed commands:
-// screen, tap ID [N] (the Nth view with the id), longtap ID, pull ID, scroll ID, type ID TEXT, item ID N, longitem ID N, menu ID, back,
-// dialog TEXT, link URL, offline, online, pick FILE (the file the next file picker hands back), quit.
+// screen, tap ID [N] (the Nth view with the id) or tap LIST N ID (a view in row N of a list), longtap ID, pull ID, scroll ID,
+// type ID TEXT (a date picker: yyyy-MM-dd), item ID N, longitem ID N, menu ID, back, dialog TEXT, link URL, offline, online,
+// pick FILE (the file the next file picker hands back), quit.
 using System;
 using Android.Content;
 using Android.Host;
@@ -27,7 +28,7 @@ static class Program
 					switch (words[0])
 					{
 						case "screen": host.Idle(); break;
-						case "tap": host.Tap(words[1], words.Length > 2 ? int.Parse(words[2]) : 0); break;
+						case "tap": if (words.Length > 2 && int.TryParse(words[2], out var nth)) host.Tap(words[1], nth); else host.Tap(rest); break;
 						case "longtap": host.LongTap(rest); break;
 						case "pull": host.Pull(rest); break;
 						case "scroll": host.Scroll(rest); break;

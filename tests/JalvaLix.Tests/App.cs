@@ -35,8 +35,9 @@ namespace JalvaLix.Tests
 		public App(string link = null, bool keepData = false, bool online = true)
 		{
 			SQLiteAsyncConnection.ResetPool();
-			if (!keepData && Directory.Exists(FilesDir))
-				Directory.Delete(FilesDir, true);
+			// Work the last run left pending (its delayed sync) may still be writing there.
+			while (!keepData && Directory.Exists(FilesDir))
+				try { Directory.Delete(FilesDir, true); } catch (IOException) { Thread.Sleep(50); }
 			// A new hub, as in a new process: no subscribers of an earlier run, built after the app registers its error handler.
 			TinyIoCContainer.Current.Register<ITinyMessengerHub, TinyMessengerHub>();
 			_server = BoardServer.StartAsync().Result;
