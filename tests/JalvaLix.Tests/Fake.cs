@@ -52,6 +52,8 @@ namespace JalvaLix.Tests
 			TinyIoCContainer.Current.Register<IApplicationSettings>(settings);
 			TinyIoCContainer.Current.Register<IMessageService, MessageService>();
 			LogManager.LogFactory = new ConsoleLogFactory(settings);
+			// Fresh connections, as in a new process: a test that deletes its database gets a new file.
+			SQLite.SQLiteAsyncConnection.ResetPool();
 			return settings;
 		}
 	}
