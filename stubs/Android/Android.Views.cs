@@ -31,8 +31,7 @@ namespace Android.Views
 	[Flags]
 	public enum WindowManagerFlags
 	{
-		NotTouchable = 0x10,
-		NotouchModal = 0x20
+		NotTouchable = 0x10
 	}
 
 	[Flags]

@@ -86,8 +86,17 @@ namespace JalvaLix.Tests
 
 				app.Host.Menu("add_card");
 				app.Host.Item("BoardsFragment_ListView", 2);
+				// Each Done returns to the form, which takes the next property.
+				foreach (var (row, text) in new[] { (9, "5"), (10, "ui,web") })
+				{
+					app.Host.Item("CardProperties_List", row);
+					app.Host.Type("CardTitleEditText", text);
+					Assert.Contains("menu saveCancelMenuDone \"Done\"", app.Screen);
+					app.Host.Menu("saveCancelMenuDone");
+				}
+				Assert.Contains("[10] TAGS | ui,web", app.Screen);
 				AddCard(app, "Mine");
-				app.Host.WaitUntil(() => app.Host.CurrentActivity is MyCardsActivity && app.Screen.Contains("Mine"));
+				app.Host.WaitUntil(() => app.Host.CurrentActivity is MyCardsActivity && app.Screen.Contains("Mine | 5"));
 				Assert.Contains("ASSIGNED", app.Screen);
 			}
 		}
@@ -115,6 +124,9 @@ namespace JalvaLix.Tests
 				Assert.Contains("TITLE | Pick a provider", app.Screen);
 				app.Host.Back();
 				Assert.IsType<TasksActivity>(app.Host.CurrentActivity);
+				app.Host.Tap("tab_text", 0);
+				app.Host.Item("cardsList", 0);
+				Assert.Contains("TITLE | Design the form", app.Screen);
 			}
 		}
 
@@ -159,6 +171,9 @@ namespace JalvaLix.Tests
 				Assert.Contains("cardsList GridView 25 rows", app.Screen);
 				app.Host.Item("cardsList", 0);
 				Assert.Contains("TITLE | Write the login page", app.Screen);
+				app.Host.Back();
+				app.Host.Item("cardsList", 1);
+				Assert.Contains("== CardDetailsActivity", app.Screen);
 			}
 		}
 

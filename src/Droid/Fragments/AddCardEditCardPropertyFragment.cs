@@ -82,7 +82,7 @@ namespace JalvaLix.Droid.Fragments
 			_menu.Clear();
 			// The Done item is added in code rather than inflated, so only it appears, always in
 			// the action bar.
-			_menu.Add(0, Resource.Id.saveCancelMenuDone, 0, Resource.Id.saveCancelMenuDone).SetShowAsAction(ShowAsAction.Always);
+			_menu.Add(0, Resource.Id.saveCancelMenuDone, 0, Resource.String.saveCancelMenuDone).SetShowAsAction(ShowAsAction.Always);
 		}
 
 		public override void OnPrepareOptionsMenu(IMenu menu)
@@ -105,7 +105,7 @@ namespace JalvaLix.Droid.Fragments
 			switch (item.ItemId)
 			{
 				case Resource.Id.saveCancelMenuDone:
-					_messageService.PublishAsync(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Start));
+					_messageService.Publish(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Start));
 
 					KeyboardUtility.HideKeyboard(View);
 
@@ -113,7 +113,7 @@ namespace JalvaLix.Droid.Fragments
 					_map.SaveCardProperty(_view, _addCardViewModel);
 
 					// stop the spinner
-					_messageService.PublishAsync(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Stop));
+					_messageService.Publish(new LoadingOverlayMessage<LoadingIconState>(this, LoadingIconState.Stop));
 
 					var fragmentManager = Activity.SupportFragmentManager;
 					// pop the current fragment off the navigation stack

@@ -95,8 +95,8 @@ namespace JalvaLix.Droid.Fragments
             _messageService.Subscribe<LoadingIconMessage<LoadingIconState>>(this, OnLoadingIconMessage);
 
             Subscribe();
-            // Clears NotouchModal so touches outside the window reach it again.
-            Activity.Window.ClearFlags(WindowManagerFlags.NotouchModal);
+            // Clears NotTouchable, set when a card was opened, so the grid takes touches again.
+            Activity.Window.ClearFlags(WindowManagerFlags.NotTouchable);
             
             _cardsGrid.Subscribe();
             _reachabilityManager.ConnectionChanged += HandleConnectionChanged;            

@@ -169,6 +169,7 @@ namespace Android.Host
 			Stop(r);
 			Records.Remove(r);
 			r.Activity.PerformDestroy();
+			lock (Dialogs) Dialogs.RemoveAll(d => d.Context == r.Activity);
 		}
 
 		// The options menu is made once the activity first shows, as the action bar asks for it.

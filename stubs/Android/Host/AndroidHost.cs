@@ -183,10 +183,14 @@ namespace Android.Host
 			return () => pick(list, list.GetChildAt(position));
 		}
 
-		/// <summary>Picks an item by id name or title: of the action mode, the open navigation drawer or the options menu ("home" is the up button).</summary>
+		/// <summary>Picks an item by id name or title: of the action mode, the open navigation drawer or the options menu ("home" is the up button); they sit in the window, so a dialog or an untouchable window refuses them.</summary>
 		public void Menu(string item) => Act(() =>
 		{
 			var activity = Top();
+			if (OpenDialog() != null)
+				throw new InvalidOperationException("A dialog is open");
+			if ((activity.Window.Flags & WindowManagerFlags.NotTouchable) != 0)
+				throw new InvalidOperationException(activity.GetType().Name + " takes no touches now");
 			int id = resources.IdNames.ContainsValue(item) ? Id(item) : 0;
 			Func<IMenuItem, bool> match = i => ((MenuItem)i).Visible && ((MenuItem)i).Enabled && (id != 0 ? i.ItemId == id : i.TitleFormatted?.ToString() == item);
 			var mode = activity.CurrentActionMode;
@@ -339,10 +343,11 @@ namespace Android.Host
 
 		Activity Top() => stack.Top?.Activity ?? throw new InvalidOperationException("No activity is shown");
 
+		// The last dialog shown over the current activity: a dialog goes with the activity that showed it.
 		Dialog OpenDialog()
 		{
 			lock (stack.Dialogs)
-				return stack.Dialogs.LastOrDefault();
+				return stack.Dialogs.LastOrDefault(d => d.Context == stack.Top?.Activity);
 		}
 
 		static void LayOut(Activity activity)
