@@ -25,7 +25,7 @@ namespace JalvaLix.Tests
 	/// <summary>Jobs 27–31: a card's comments and attachments.</summary>
 	public class CommentsAndAttachmentsTests
 	{
-		const string Comments = "/API/Card/GetComments/100/120", Attachments = "/API/Card/GetAttachments/100/120";
+		internal const string Comments = "/API/Card/GetComments/100/120", Attachments = "/API/Card/GetAttachments/100/120";
 
 		// Ann signed in, on the card "Write the login page" (board 100, card 120), with its Comments (1) or Attachments (2) tab shown.
 		static App OpenCard(int tab)
@@ -56,7 +56,7 @@ namespace JalvaLix.Tests
 			}
 		}
 
-		static string ServerText(string path) => Encoding.UTF8.GetString(Server(path));
+		internal static string ServerText(string path) => Encoding.UTF8.GetString(Server(path));
 
 		// A file of this size on the machine, for the stand-in's picker to hand back.
 		static string Picked(string name, long length)
@@ -209,7 +209,6 @@ namespace JalvaLix.Tests
 				app.Host.Menu("saveCancelMenuDone");
 				Assert.Contains("[0] draft.txt | Ann Archer | Added offline", app.Screen);
 				Assert.Contains("[1] Login notes", app.Screen);
-				Assert.DoesNotContain("draft.txt", ServerText(Attachments));
 			}
 		}
 

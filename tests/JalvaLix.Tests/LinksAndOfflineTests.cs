@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -93,7 +94,6 @@ namespace JalvaLix.Tests
 			using (var app = new App(link: App.OverrideLink))
 			{
 				app.SignIn();
-				var signedIn = DateTime.UtcNow;
 				Open(app, CardLink);
 				app.Host.Back();
 				app.Host.Menu("home");
@@ -121,10 +121,8 @@ namespace JalvaLix.Tests
 				app.Host.Menu("saveCancelMenuDone");
 				Assert.Contains("[0] Offline plan | plan.txt | Ann Archer | Added offline", app.Screen);
 
-				// A sync starts at most every 30 seconds; the last one started at sign-in.
-				var wait = signedIn.AddSeconds(31) - DateTime.UtcNow;
-				if (wait > TimeSpan.Zero)
-					Thread.Sleep(wait);
+				WaitOutSyncWindow();
+				Assert.Contains("Added offline", app.Screen);
 				app.Host.SetOnline(true);
 				app.Host.WaitUntil(() => !app.Host.Screen().Contains("Added offline"));
 				Assert.Matches(@"\[0\] Offline plan \| plan.txt \| Ann Archer \| \d\d/\d\d/\d{4}", app.Screen);
@@ -132,6 +130,58 @@ namespace JalvaLix.Tests
 				Assert.Matches(@"\[0\] Ann Archer \| \d\d/\d\d/\d{4} at [^|]+\| Offline remark", app.Screen);
 				Open(app, BoardLink);
 				Assert.Contains("card_title_bar TextView \"Offline card\"", app.Screen);
+			}
+		}
+
+		/// <summary>A sync starts at most every 30 s after the last one started: waits until that start is 30 s old.</summary>
+		static void WaitOutSyncWindow()
+		{
+			var started = (DateTime)typeof(SyncService).GetField("lastSyncTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(JalvaLixApp.SyncService);
+			var wait = started.AddSeconds(30.1) - DateTime.UtcNow;
+			if (wait > TimeSpan.Zero)
+				Thread.Sleep(wait);
+		}
+
+		[Fact]
+		public void OnABoardTheSyncAfterComingBackOnlineSendsTheQueuedCommentAndAttachment()
+		{
+			using (var app = new App(link: App.OverrideLink))
+			{
+				app.SignIn();
+				Open(app, CardLink);
+				app.Host.SetOnline(false);
+				Tab(app, 1);
+				app.Host.Menu("menu_newcomment");
+				app.Host.Type("editText", "Board remark");
+				app.Host.Menu("editMenuSaveComment");
+				Tab(app, 2);
+				app.Host.Menu("Menu_Action_NewAttachment");
+				app.Host.DialogButton("Choose A File");
+				Attach(app, "board.txt");
+				app.Host.Menu("saveCancelMenuDone");
+				Assert.Contains("board.txt | Ann Archer | Added offline", app.Screen);
+				app.Host.Back();
+				Assert.IsType<BoardActivity>(app.Host.CurrentActivity);
+
+				WaitOutSyncWindow();
+				app.Host.SetOnline(true);
+				app.Host.WaitUntil(() => CommentsAndAttachmentsTests.ServerText(CommentsAndAttachmentsTests.Comments).Contains("Board remark")
+					&& CommentsAndAttachmentsTests.ServerText(CommentsAndAttachmentsTests.Attachments).Contains("board.txt"));
+			}
+		}
+
+		[Fact]
+		public async Task OfflineTheAppsRequestsFailAsOnAPhone()
+		{
+			using (var app = new App(link: App.OverrideLink))
+			{
+				app.SignIn();
+				var api = TinyIoCContainer.Current.Resolve<IJalvaLixApi>();
+				var context = JalvaLixApp.UserContext.ToActionContext();
+				app.Host.SetOnline(false);
+				await Assert.ThrowsAsync<JalvaLixAPIException>(() => api.GetCardComments(100, 120, context));
+				app.Host.SetOnline(true);
+				Assert.Equal(2, (await api.GetCardComments(100, 120, context)).Count);
 			}
 		}
 
@@ -268,8 +318,10 @@ namespace JalvaLix.Tests
 			Func<string, SaveResponseType, Task<CardSaveResponse>> send = (item, answer) => { calls.Add("send " + item); return Task.FromResult(new CardSaveResponse(0, answer)); };
 			Func<string, Task> drop = item => { calls.Add("drop " + item); return Task.CompletedTask; };
 			var cards = Fake.Of<ICardService>(
-				("GetOfflineCards", Task.FromResult(new List<OfflineCard> { new OfflineCard { Id = 1, Card = new Card() }, new OfflineCard { Id = 2 }, new OfflineCard { Id = 3, Card = new Card() } })),
+				("GetOfflineCards", Task.FromResult(new List<OfflineCard> { new OfflineCard { Id = 1, Card = new Card() }, new OfflineCard { Id = 2 }, new OfflineCard { Id = 3, Card = new Card() },
+					new OfflineCard { Id = 4, CardMove = new CardMove { CardId = 120, LaneId = 112 } } })),
 				("SaveCardAsync", (Func<OfflineCard, Board, ActionContext, Task<CardSaveResponse>>)((c, b, x) => send("card " + c.Id, c.Id == 1 ? SaveResponseType.Succeeded : SaveResponseType.CardNotFound))),
+				("MoveCardAsync", (Func<CardMove, ActionContext, Task<CardSaveResponse>>)((m, x) => send("move " + m.CardId + " to " + m.LaneId, SaveResponseType.WipOverrideCommentRequired))),
 				("DeleteOfflineCard", (Func<long, ActionContext, Task>)((id, x) => drop("card " + id))),
 				("UpdateOfflineAsync", (Func<long, SaveResponseType, string, ActionContext, Task>)((id, r, m, x) => drop("card " + id + " " + r))));
 			var comments = Fake.Of<ICommentService>(
@@ -287,7 +339,8 @@ namespace JalvaLix.Tests
 			await sync.TryBeginSync(0);
 			await sync.TryBeginSync(0);
 
-			Assert.Equal(new[] { "send card 1", "drop card 1", "send card 3", "drop card 3 CardNotFound", "send comment", "send attachment", "drop attachment 1 Succeeded" }, calls);
+			Assert.Equal(new[] { "send card 1", "drop card 1", "send card 3", "drop card 3 CardNotFound", "send move 120 to 112", "drop card 4 WipOverrideCommentRequired",
+				"send comment", "send attachment", "drop attachment 1 Succeeded" }, calls);
 			Assert.Equal(2, completed);
 		}
 

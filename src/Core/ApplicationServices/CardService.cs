@@ -31,10 +31,12 @@ namespace JalvaLix.Core.ApplicationServices
         private readonly IJalvaLixApi _api;
         private readonly ITaskBoardService _taskBoardService;
         private readonly IOfflineService _offlineService;
+        private readonly IMoveCardService _moveCardService;
 
-        public CardService(IMessageService messageService, IReachabilityManager reachabilityManager, IJalvaLixApi api, ITaskBoardService taskBoardService, ICardRepository cardRepository, IOfflineCardRepository offlineCardRepository, IOfflineService offlineService, ICommentRepository commentRepository, IAttachmentRepository attachmentRepository, ISessionStateManager sessionStateManager)
+        public CardService(IMessageService messageService, IReachabilityManager reachabilityManager, IJalvaLixApi api, ITaskBoardService taskBoardService, ICardRepository cardRepository, IOfflineCardRepository offlineCardRepository, IOfflineService offlineService, ICommentRepository commentRepository, IAttachmentRepository attachmentRepository, ISessionStateManager sessionStateManager, IMoveCardService moveCardService)
             : base(cardRepository, sessionStateManager)
         {
+            _moveCardService = moveCardService;
             _offlineCardRepository = offlineCardRepository;
             _messageService = messageService;
             _reachabilityManager = reachabilityManager;
@@ -139,6 +141,19 @@ namespace JalvaLix.Core.ApplicationServices
         {
             log.Warn("Offline card {0} ended with {1}: {2}", id, responseType, message);
             await _offlineCardRepository.DeleteAsync(id, actionContext);
+        }
+
+        public async Task<CardSaveResponse> MoveCardAsync(CardMove move, ActionContext actionContext)
+        {
+            try
+            {
+                await _moveCardService.MoveCard(move.CardId, move.LaneId, move.Position, move.BoardId, move.WipOverrideComment, actionContext);
+                return new CardSaveResponse(move.CardId, SaveResponseType.Succeeded, string.Empty);
+            }
+            catch (JalvaLixAPIException jalvaLixAPIException)
+            {
+                return ProcessJalvaLixApiException(jalvaLixAPIException, move.CardId);
+            }
         }
 
         public async Task DeleteCard(Board board, long? taskBoardId, long cardId, ActionContext actionContext)

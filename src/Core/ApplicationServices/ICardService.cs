@@ -31,6 +31,10 @@ namespace JalvaLix.Core.ApplicationServices
 		/// Settles a queued card with the server's final answer; it leaves the queue.
 		/// </summary>
 		Task UpdateOfflineAsync (long id, SaveResponseType responseType, string message, ActionContext actionContext);
+		/// <summary>
+		/// Sends a queued card move to the server, as a move on the board does.
+		/// </summary>
+		Task<CardSaveResponse> MoveCardAsync (CardMove move, ActionContext actionContext);
 
 		/// <summary>
 		/// A non-null taskBoardId marks the card as a task inside a task board, which needs a

@@ -78,9 +78,9 @@ namespace JalvaLix.Core.ApplicationServices
             // Each kind of offline item that syncs at least one entry raises SyncCompleted on its
             // own, so listeners can be told up to three times in one pass; cards go first, then
             // comments, then attachments.
-            if (await SyncOfflineCards()) { SyncCompleted(this, EventArgs.Empty); }
-            if (await SyncOfflineComments()) { SyncCompleted(this, EventArgs.Empty); }
-            if (await SyncOfflineAttachments()) { SyncCompleted(this, EventArgs.Empty); }
+            if (await SyncOfflineCards()) { SyncCompleted?.Invoke(this, EventArgs.Empty); }
+            if (await SyncOfflineComments()) { SyncCompleted?.Invoke(this, EventArgs.Empty); }
+            if (await SyncOfflineAttachments()) { SyncCompleted?.Invoke(this, EventArgs.Empty); }
         }
 
         public void Unsubscribe()
@@ -178,8 +178,8 @@ namespace JalvaLix.Core.ApplicationServices
 			var listOfflineCards = await cardService.GetOfflineCards(_actionContext);
 			foreach (var offlineCard in listOfflineCards)
 			{
-				// An offline card holds a card added offline; an entry without one is skipped and
-				// left stored.
+				// An offline card holds either an update or a move; the update is checked first,
+				// and an entry with neither is skipped and left stored.
 				if (offlineCard.CardUpdate != null)
 				{
 					var update = offlineCard.CardUpdate.Reconstitute();
@@ -195,6 +195,21 @@ namespace JalvaLix.Core.ApplicationServices
 						await cardService.UpdateOfflineAsync(offlineCard.Id, response.ResponseType, response.Message, _actionContext);
 					}
 				}
+				else if (offlineCard.CardMove != null)
+				{
+					var move = offlineCard.CardMove.Reconstitute();
+                    var response = await cardService.MoveCardAsync(move, _actionContext);
+					if (response.ResponseType == SaveResponseType.Succeeded)
+					{
+						await cardService.DeleteOfflineCard(offlineCard.Id, _actionContext);
+                        loaded = true;
+                    }
+					else if (response.ResponseType.IsErrorClientSide())
+					{
+						// something is wrong on our end condition updates there 
+						await cardService.UpdateOfflineAsync(offlineCard.Id, response.ResponseType, response.Message, _actionContext);
+                    }
+                }
             }
 
             return loaded;

@@ -26,6 +26,11 @@ namespace JalvaLix.Core.Domain
 		public OfflineCard CardUpdate { get { return Card != null ? this : null; } }
 
 		/// <summary>
+		/// The queued move of a card, or null.
+		/// </summary>
+		public CardMove CardMove { get; set; }
+
+		/// <summary>
 		/// A deep copy of the entry to send, so the stored one stays as queued.
 		/// </summary>
 		public OfflineCard Reconstitute()

@@ -245,7 +245,7 @@ namespace Android.Host
 		public void Link(string url) => Act(() => () => stack.StartActivity(Android.App.Application.Context,
 			new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(url)).SetClass(Android.App.Application.Context, launcher).AddFlags(ActivityFlags.NewTask), -1, null));
 
-		/// <summary>Switches the network and sends the connectivity broadcast to the app's receivers.</summary>
+		/// <summary>Switches the network (offline, the app's HTTP requests fail) and sends the connectivity broadcast to the app's receivers.</summary>
 		public void SetOnline(bool online) => Act(() => () =>
 		{
 			ConnectivityManager.Online = online;
@@ -491,6 +491,7 @@ namespace Android.Host
 			if (looper == null)
 				return;
 			looper.Quit();
+			ConnectivityManager.Online = true;
 			ActivityThread.Current = new ActivityThread();
 			Looper.MainLooper = new Looper();
 			looper = null;

@@ -135,7 +135,8 @@ namespace Android.Host
 		}
 	}
 
-	// Counts the HTTP requests in flight from the events HttpClient writes to its diagnostic listener.
+	// Counts the HTTP requests in flight from the events HttpClient writes to its diagnostic listener; while the device is
+	// offline a request fails as it starts, as one does on a phone without a network.
 	sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
 	{
 		static HttpWatch instance;
@@ -164,6 +165,8 @@ namespace Android.Host
 
 		public void OnNext(KeyValuePair<string, object> e)
 		{
+			if (e.Key == "System.Net.Http.HttpRequestOut.Start" && !Android.Net.ConnectivityManager.Online)
+				throw new System.Net.Http.HttpRequestException("Network is unreachable", new System.Net.Sockets.SocketException((int)System.Net.Sockets.SocketError.NetworkUnreachable));
 			if (e.Key == "System.Net.Http.HttpRequestOut.Start")
 				Interlocked.Increment(ref inFlight);
 			else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
