@@ -236,7 +236,8 @@ namespace JalvaLix.Server
 		/// <summary>
 		/// Figures of a card's connected cards, for the card (DrillThroughStatistics) or for one board: by lane type
 		/// (3 finished, 2 started, else not started) counts and sizes (each at least 1), blocked, late (unfinished and
-		/// past due), planned dates, and whether one is due after the card.
+		/// past due), planned dates, whether one is due after the card, and actual dates: the earliest start, and the
+		/// latest finish once all are finished.
 		/// </summary>
 		public object ConnectionStats(CardRec parent, List<CardRec> cards, bool forCard)
 		{
@@ -246,6 +247,7 @@ namespace JalvaLix.Server
 			int blocked = cards.Count(k => k.IsBlocked), late = cards.Count(k => phase(k) != 3 && k.DueDate < today);
 			bool projectedLate = parent.DueDate != null && cards.Any(k => k.DueDate > parent.DueDate);
 			DateOnly? start = cards.Min(k => k.StartDate), finish = cards.Max(k => k.DueDate);
+			DateOnly? actualStart = cards.Min(k => k.ActualStart), actualFinish = cards.All(k => phase(k) == 3) ? cards.Max(k => k.ActualFinish) : null;
 			decimal progress = size(0) == 0 ? 0 : size(3) * 100m / size(0);
 			if (forCard)
 				return new
@@ -253,13 +255,16 @@ namespace JalvaLix.Server
 					TotalNumberOfCards = cards.Count, TotalSizeOfCards = size(0), TotalSizeOfCardsNotStarted = size(1), TotalSizeOfCardsStarted = size(2),
 					TotalSizeOfCardsCompleted = size(3), TotalProgressPercentage = progress, BlockedCards = blocked, NumberOfCardsPastDue = late,
 					IsAnyCardProjectedFinishDatePastParentCardProjectedFinishedDate = projectedLate, ProjectedStartDate = Date(start), ProjectedFinishDate = Date(finish),
-					ParentCard = new { parent.Id, parent.IsBlocked, parent.Size, PlannedStartDate = Date(parent.StartDate), PlannedFinishDate = Date(parent.DueDate) }
+					ActualStartDate = Date(actualStart), ActualFinishDate = Date(actualFinish),
+					ParentCard = new { parent.Id, parent.IsBlocked, parent.Size, PlannedStartDate = Date(parent.StartDate), PlannedFinishDate = Date(parent.DueDate),
+						ActualStartDate = Date(parent.ActualStart), ActualFinishDate = Date(parent.ActualFinish) }
 				};
 			return new
 			{
 				cards.Count, NotStartedCount = cards.Count(k => phase(k) == 1), StartedCount = cards.Count(k => phase(k) == 2), CompletedCount = cards.Count(k => phase(k) == 3),
 				Size = size(0), NotStartedSize = size(1), StartedSize = size(2), CompletedSize = size(3), Progress = progress, BlockedCount = blocked, PastDueCount = late,
-				PlannedStart = start?.ToString("yyyy-MM-dd"), PlannedFinish = finish?.ToString("yyyy-MM-dd"), HasCardProjectedLate = projectedLate
+				PlannedStart = start?.ToString("yyyy-MM-dd"), PlannedFinish = finish?.ToString("yyyy-MM-dd"), HasCardProjectedLate = projectedLate,
+				ActualStart = actualStart?.ToString("yyyy-MM-dd"), ActualFinish = actualFinish?.ToString("yyyy-MM-dd")
 			};
 		}
 

@@ -351,12 +351,7 @@ namespace JalvaLix.Server
 			if (v != null && !overrideWip)
 				throw new Fail(900, State.WipText(v));
 			if (overrideWip)
-			{
-				// The client sends the comment unencoded, so it is read from the raw query.
-				var q = c.H.Request.QueryString.Value ?? "";
-				var at = q.IndexOf("Comment=", StringComparison.OrdinalIgnoreCase);
-				s.Log.LogInformation("WIP override moving card {Id} to {Lane}: {Comment}", k.Id, lane.Title, at < 0 ? "" : Uri.UnescapeDataString(q.Substring(at + 8)));
-			}
+				s.Log.LogInformation("WIP override moving card {Id} to {Lane}: {Comment}", k.Id, lane.Title, c.Query("Comment") ?? "");
 			s.Place(k, lane.Id, lane.Id == k.LaneId && pos > k.Index ? pos - 1 : pos);
 			Changed(s, b, k);
 			var parent = s.TaskBoards.Find(t => t.Id == k.ParentTaskboardId)?.ParentCardId ?? 0;

@@ -78,7 +78,7 @@ namespace JalvaLix.Server
 		public string Title, Description, BlockReason, Tags, ExternalCardID, ExternalSystemName, ExternalSystemUrl, SystemType;
 		public Priority Priority = Priority.Normal;
 		public bool IsBlocked;
-		public DateOnly? StartDate, DueDate, DateArchived;
+		public DateOnly? StartDate, DueDate, DateArchived, ActualStart, ActualFinish;
 		public List<long> AssignedUserIds = new List<long>(), ParentCardIds = new List<long>();
 	}
 
@@ -201,7 +201,10 @@ namespace JalvaLix.Server
 		public static string WipText(LaneRec l) =>
 			$"Performing this action will cause the {l.Title} lane to exceed its WIP (Work In Process) limit. You must specify a reason for performing this override.";
 
-		/// <summary>Puts the card at index `at` (clamped) of the lane, and renumbers both lanes from 0.</summary>
+		/// <summary>
+		/// Puts the card at index `at` (clamped) of the lane, and renumbers both lanes from 0. A card's actual start is the day
+		/// it first enters a started lane (type 2), its actual finish the day it enters a finished one (type 3).
+		/// </summary>
 		public void Place(CardRec k, long laneId, int at)
 		{
 			var from = k.LaneId;
@@ -213,6 +216,10 @@ namespace JalvaLix.Server
 			if (from != laneId)
 				Reindex(from);
 			k.DateArchived = IsArchived(k) ? k.DateArchived ?? DateOnly.FromDateTime(DateTime.Now) : null;
+			var type = Lane(laneId)?.Type;
+			if (type == 2)
+				k.ActualStart ??= DateOnly.FromDateTime(DateTime.Now);
+			k.ActualFinish = type == 3 ? k.ActualFinish ?? DateOnly.FromDateTime(DateTime.Now) : null;
 		}
 
 		public void Reindex(long laneId)

@@ -188,7 +188,7 @@ namespace JalvaLix.Tests
 				Assert.Contains("\"Team Board\"", app.Screen);
 				Assert.Contains("Cards: 2\\nTotal size: 3\\nBlocked: 1", app.Screen);
 				Assert.Contains("Not Started (0)\\nStarted (3)\\nFinished (0)", app.Screen);
-				Assert.Contains("Planned start: 06/01/2030 (this card --)\\nPlanned finish: 06/30/2030", app.Screen);
+				Assert.Contains("Planned start: 06/01/2030 (this card --)\\nPlanned finish: 06/30/2030 (this card --)\\nActual start: 03/10/2025 (this card Not Started)\\nActual finish: Not Completed", app.Screen);
 
 				app.Host.Tap("CardConnections_GoToBoard");
 				app.Host.WaitUntil(() => app.Screen.Contains("Return to Ops Board") && app.Screen.Contains("Release notes"));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -11,6 +12,8 @@ using JalvaLix.Droid;
 using JalvaLix.Droid.Activities;
 using JalvaLix.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using SQLite;
 using TinyIoC;
 using TinyMessenger;
@@ -28,6 +31,8 @@ namespace JalvaLix.Tests
 		public static readonly string FilesDir = Path.Combine(AppContext.BaseDirectory, "appdata");
 
 		public readonly AndroidHost Host = new AndroidHost(FilesDir);
+		/// <summary>The lines the stand-in server logged.</summary>
+		public readonly List<string> ServerLog = new List<string>();
 		readonly WebApplication _server;
 		readonly long _timers;
 
@@ -41,6 +46,7 @@ namespace JalvaLix.Tests
 			// A new hub, as in a new process: no subscribers of an earlier run, built after the app registers its error handler.
 			TinyIoCContainer.Current.Register<ITinyMessengerHub, TinyMessengerHub>();
 			_server = BoardServer.StartAsync().Result;
+			_server.Services.GetRequiredService<ILoggerFactory>().AddProvider(new LogLines(ServerLog));
 			_timers = Timer.ActiveCount;
 			Host.Start(typeof(JalvaLixDroidApplication), link == null ? null : new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(link)), online,
 				() => {
@@ -67,6 +73,27 @@ namespace JalvaLix.Tests
 			Host.Tap("login_button");
 			Host.WaitUntil(() => Host.CurrentActivity is MyCardsActivity);
 			Host.Idle();
+		}
+
+		sealed class LogLines : ILoggerProvider, ILogger
+		{
+			readonly List<string> _lines;
+
+			public LogLines(List<string> lines) => _lines = lines;
+
+			public ILogger CreateLogger(string categoryName) => this;
+
+			public IDisposable BeginScope<TState>(TState state) => null;
+
+			public bool IsEnabled(LogLevel logLevel) => true;
+
+			public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
+			{
+				lock (_lines)
+					_lines.Add(formatter(state, exception));
+			}
+
+			public void Dispose() { }
 		}
 
 		/// <summary>Lets the app finish its work (its files are the next start's), then stops it and the server.</summary>

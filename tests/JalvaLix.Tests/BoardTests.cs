@@ -209,9 +209,10 @@ namespace JalvaLix.Tests
 				Move(app, "Payment flow", DropTile(app, "Dev"));
 				app.Host.Type("editText", "   ");
 				Assert.DoesNotContain("\"Save\"", app.Screen);
-				app.Host.Type("editText", "The release needs it");
+				app.Host.Type("editText", "Outage #4411 & hotfix");
 				app.Host.Menu("Save");
 				Board(app);
+				Assert.Contains("WIP override moving card 123 to Dev: Outage #4411 & hotfix", app.ServerLog);
 				Assert.Equal(new[] { "Fix the build", "Payment flow" }, Cards(app, "Dev"));
 				Assert.Contains("LaneHeaderWipTextView \"3/2\"", app.Screen);
 

@@ -179,11 +179,14 @@ namespace JalvaLix.Tests
 				Assert.Contains("[0] Login notes v2 | notes.txt", app.Screen);
 				Assert.Contains("\"Description\":\"Login notes v2\"", ServerText(Attachments));
 
+				Assert.Contains("badge_tab_count TextView \"1\"", app.Screen);
 				app.Host.Tap("cardAttachmentEditIcon", 0);
 				app.Host.DialogButton("Delete");
 				Assert.Contains("Are you sure you want to delete notes.txt?", app.Screen);
 				app.Host.DialogButton("Yes");
 				Assert.Contains("CardAttachments_NoAttachments TextView \"Tap  +  to add an attachment\"", app.Screen);
+				// The badge follows the list: none is shown for no attachments.
+				Assert.DoesNotContain("badge_tab_count TextView \"1\"", app.Screen);
 				Assert.DoesNotContain("notes.txt", ServerText(Attachments));
 			}
 		}

@@ -242,7 +242,7 @@ namespace JalvaLix.Core.API
 			}
 			else
 			{
-				url = StringUtility.Format("/API/Board/{0}/MoveCardWithWipOverrideLite/{1}/Lane/{2}/Position/{3}?Comment={4}", boardId, cardId, laneId, position, wipOverrideComment);
+				url = StringUtility.Format("/API/Board/{0}/MoveCardWithWipOverrideLite/{1}/Lane/{2}/Position/{3}?Comment={4}", boardId, cardId, laneId, position, Uri.EscapeDataString(wipOverrideComment));
 			}
 			return await _legacyApiProcessor.Post<CardMoveResult>(actionContext, url, null);
 		}

@@ -347,6 +347,7 @@ namespace JalvaLix.Core.ApplicationServices
                 if( reachabilityManager.HasConnection )
                 {
                     await this.api.DeleteAttachment( card.BoardId, card.Id, attachment.Id, actionContext );
+                    await cardService.AttachmentsChanged( card.Id, -1, actionContext );
                     await GetRemote( card, actionContext );
                     response = new CardSaveResponse( card.Id, SaveResponseType.Succeeded, string.Empty );
                 }
