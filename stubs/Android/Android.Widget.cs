@@ -363,13 +363,67 @@ namespace Android.Widget
 
 		internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
 
+		// A wrapped (or free) size is what the children take where their rules put them; an exact one is kept.
 		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
 		{
 			MeasureChildren(widthMeasureSpec, heightMeasureSpec);
-			base.OnMeasure(widthMeasureSpec, heightMeasureSpec);
+			int width = PaddingLeft + PaddingRight, height = PaddingTop + PaddingBottom;
+			foreach (var (child, x, y) in Frames(0, 0))
+			{
+				var lp = child.LayoutParameters as MarginLayoutParams;
+				width = Math.Max(width, x + child.MeasuredWidth + (lp?.RightMargin ?? 0) + PaddingRight);
+				height = Math.Max(height, y + child.MeasuredHeight + (lp?.BottomMargin ?? 0) + PaddingBottom);
+			}
+			int Size(int spec, int size) => MeasureSpec.GetMode(spec) == MeasureSpecMode.Exactly ? MeasureSpec.GetSize(spec)
+				: MeasureSpec.GetMode(spec) == MeasureSpecMode.AtMost ? Math.Min(size, MeasureSpec.GetSize(spec)) : size;
+			SetMeasuredDimension(Size(widthMeasureSpec, width), Size(heightMeasureSpec, height));
 		}
 
-		protected override void OnLayout(bool changed, int l, int t, int r, int b) => LayoutChildrenAtOrigin();
+		protected override void OnLayout(bool changed, int l, int t, int r, int b)
+		{
+			foreach (var (child, x, y) in Frames(r - l, b - t))
+				child.Layout(x, y, x + child.MeasuredWidth, y + child.MeasuredHeight);
+		}
+
+		// Where each child goes at its measured size: inside the padding and its margins at the top left, unless a rule puts it beside,
+		// below or level with a sibling (placed first) or in the centre.
+		IEnumerable<(View Child, int X, int Y)> Frames(int width, int height)
+		{
+			var children = Enumerable.Range(0, ChildCount).Select(GetChildAt).Where(c => c.Visibility != ViewStates.Gone).ToList();
+			var ids = children.Select(c => c.Id).ToHashSet();
+			var placed = new Dictionary<int, (int L, int T, int R, int B)>();
+			while (children.Count > 0)
+			{
+				Dictionary<LayoutRules, int> Rules(View c) => (c.LayoutParameters as LayoutParams)?.Rules ?? new Dictionary<LayoutRules, int>();
+				var child = children.FirstOrDefault(c => Rules(c).Values.All(a => a < 0 || !ids.Contains(a) || placed.ContainsKey(a))) ?? children[0];
+				children.Remove(child);
+				var rules = Rules(child);
+				var lp = child.LayoutParameters as MarginLayoutParams;
+				int ml = lp?.LeftMargin ?? 0, mt = lp?.TopMargin ?? 0, mr = lp?.RightMargin ?? 0, mb = lp?.BottomMargin ?? 0, w = child.MeasuredWidth, h = child.MeasuredHeight;
+				int x = PaddingLeft + ml, y = PaddingTop + mt;
+				bool Anchor(LayoutRules rule, out (int L, int T, int R, int B) frame)
+				{
+					frame = default;
+					return rules.TryGetValue(rule, out var id) && placed.TryGetValue(id, out frame);
+				}
+				if (Anchor(LayoutRules.RightOf, out var a))
+					x = a.R + ml;
+				if (Anchor(LayoutRules.LeftOf, out a))
+					x = a.L - mr - w;
+				if (Anchor(LayoutRules.Below, out a))
+					y = a.B + mt;
+				if (Anchor(LayoutRules.AlignTop, out a))
+					y = a.T + mt;
+				if (rules.ContainsKey(LayoutRules.CenterInParent))
+				{
+					x = Math.Max(0, width - w) / 2;
+					y = Math.Max(0, height - h) / 2;
+				}
+				// A sibling beside or below this one starts past its margins; one level with it, at its top.
+				placed[child.Id] = (x - ml, y, x + w + mr, y + h + mb);
+				yield return (child, x, y);
+			}
+		}
 
 		public new class LayoutParams : MarginLayoutParams
 		{

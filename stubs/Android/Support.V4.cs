@@ -722,7 +722,8 @@ namespace Android.Support.V4.View
 
 	public static class ViewCompat
 	{
-		public static void PostInvalidateOnAnimation(View view) => view.PostInvalidate();
+		// The view is drawn again at the next frame, 16 ms on.
+		public static void PostInvalidateOnAnimation(View view) => view.PostDelayed(() => view.Draw(new Android.Graphics.Canvas(null)), 16);
 	}
 }
 

@@ -112,25 +112,52 @@ namespace JalvaLix.Tests
 		}
 
 		[Fact]
-		public void Job12_PanAndZoomAreKeptWhenTheBoardReloadsButNotForAnotherBoard()
+		public void Job12_AFingerPansAndZoomsTheBoardAndTapsTheCardUnderItAndTheZoomIsKeptWhenTheBoardReloadsButNotForAnotherBoard()
 		{
 			using (var app = new App())
 			{
 				Open(app);
-				var state = ViewState(app);
-				state.GetType().GetProperty("Scale").SetValue(state, 0.5f);
-				state.GetType().GetProperty("PositionX").SetValue(state, -120f);
+				var width = Frame(app);
+				Assert.Equal(Z(720f / width, 0), Zoom(app));
+				// Fitted to the width, a double tap shows the board at its size around the point; a drag moves it.
+				app.Host.DoubleTap("board_container", 360, 200);
+				Assert.Equal(Z(1, 360 - width / 2f), Zoom(app));
+				app.Host.Touch("board_container", (500, 500), (400, 500), (300, 500));
+				Assert.Equal(Z(1, 160 - width / 2f), Zoom(app));
+				app.Host.DoubleTap("board_container", 360, 200);
+				Assert.Equal(Z(720f / width, 0), Zoom(app));
+				app.Host.DoubleTap("board_container", 180, 200);
+				var zoomed = Zoom(app);
+				Assert.Equal(Z(1, 180 - width / 4f), zoomed);
 
 				app.Host.Tap("activityTitle");
 				app.Host.Back();
-				Assert.Equal((0.5f, -120f), Zoom(app));
+				Frame(app);
+				Assert.Equal(zoomed, Zoom(app));
 				Move(app, "Payment flow", DropTile(app, "Done"));
-				Assert.Equal((0.5f, -120f), Zoom(app));
+				Frame(app);
+				Assert.Equal(zoomed, Zoom(app));
+
+				// The finger at the card's place on the scaled board opens that card.
+				var (x, y) = app.Host.Ui(() =>
+				{
+					var card = Find(app, "BoardCardView", "Fix the build");
+					var at = (X: card.Width / 2f, Y: card.Height / 2f);
+					for (var v = card; !(v is BoardView); v = (View)v.Parent)
+						at = (at.X + v.Left, at.Y + v.Top);
+					return at;
+				});
+				app.Host.Touch("board_container", (x + zoomed.Item2, y));
+				app.Host.WaitUntil(() => app.Host.CurrentActivity is CardDetailsActivity);
+				Assert.Contains("[0] TITLE | Fix the build", app.Screen);
+				app.Host.Back();
+				Board(app);
 
 				app.Host.Tap("activityTitle");
 				app.Host.Item("BoardsFragment_ListView", 3);
 				Board(app);
-				Assert.Equal((1f, 0f), Zoom(app));
+				width = Frame(app);
+				Assert.Equal(Z(Math.Min(1, 720f / width), 0), Zoom(app));
 			}
 		}
 
@@ -337,13 +364,23 @@ namespace JalvaLix.Tests
 		static string[] Cards(App app, string lane) => app.Host.Ui(() =>
 			Views(Find(app, "LaneView", lane)).Where(v => v.Id == JalvaLix.Droid.Resource.Id.card_title_bar).Select(v => ((TextView)v).Text).ToArray());
 
-		static object ViewState(App app) => app.Host.Ui(() =>
-			Views(app.Host.CurrentActivity.Window.DecorView).OfType<ZoomableView>().Single().SaveBundle().GetSerializable("viewState"));
+		// Lays the board's container out at 720 x 1000 pixels, the part of the screen a phone leaves it; returns the board's width.
+		static int Frame(App app) => app.Host.Ui(() =>
+		{
+			var container = app.Host.CurrentActivity.Window.DecorView.FindViewById(app.Host.Id("board_container"));
+			container.Measure(View.MeasureSpec.MakeMeasureSpec(720, MeasureSpecMode.Exactly), View.MeasureSpec.MakeMeasureSpec(1000, MeasureSpecMode.Exactly));
+			container.Layout(0, 0, 720, 1000);
+			return Views(container).OfType<BoardView>().Single().Width;
+		});
 
+		// The board's scale and horizontal position, as its ZoomableView keeps them.
 		static (float, float) Zoom(App app)
 		{
-			var state = ViewState(app);
-			return ((float)state.GetType().GetProperty("Scale").GetValue(state), (float)state.GetType().GetProperty("PositionX").GetValue(state));
+			var state = app.Host.Ui(() => Views(app.Host.CurrentActivity.Window.DecorView).OfType<ZoomableView>().Single().SaveBundle().GetSerializable("viewState"));
+			float Value(string name) => (float)state.GetType().GetProperty(name).GetValue(state);
+			return Z(Value("Scale"), Value("PositionX"));
 		}
+
+		static (float, float) Z(float scale, float x) => ((float)Math.Round(scale, 3), (float)Math.Round(x, 1));
 	}
 }

@@ -124,18 +124,39 @@ namespace Android.Host
 			for (var p = v; !v.Clickable && !v.LongClickable && p != null; p = p.Parent as View)
 				if (p.Clickable)
 					v = p;
+			Finger(a, v, SystemClock.UptimeMillis(), (v.Width / 2f, v.Height / 2f));
+		};
+
+		/// <summary>
+		/// A finger on the view with the id, at points in the view's own pixels: down at the first, moving through the others, up at the
+		/// last, 50 ms apart. The touch goes down the view's tree as on a device, where a view that intercepts touches takes them.
+		/// </summary>
+		public void Touch(string id, params (float X, float Y)[] points) => Input(Id(id), (a, v) => () => Finger(a, v, SystemClock.UptimeMillis(), points));
+
+		/// <summary>Two taps at a point of the view with the id, 150 ms apart.</summary>
+		public void DoubleTap(string id, float x, float y) => Input(Id(id), (a, v) => () =>
+		{
+			var time = SystemClock.UptimeMillis();
+			Finger(a, v, time, (x, y));
+			Finger(a, v, time + 150, (x, y));
+		});
+
+		static void Finger(Activity a, View v, long time, params (float X, float Y)[] points)
+		{
 			a.Window.TouchTarget = v;
 			try
 			{
-				var time = SystemClock.UptimeMillis();
-				a.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, v.Width / 2f, v.Height / 2f, 0));
-				a.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50, MotionEventActions.Up, v.Width / 2f, v.Height / 2f, 0));
+				a.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, points[0].X, points[0].Y, 0));
+				for (int i = 1; i < points.Length; i++)
+					a.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50 * i, MotionEventActions.Move, points[i].X, points[i].Y, 0));
+				var last = points[points.Length - 1];
+				a.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50 * points.Length, MotionEventActions.Up, last.X, last.Y, 0));
 			}
 			finally
 			{
 				a.Window.TouchTarget = null;
 			}
-		};
+		}
 
 		public void LongTap(string id) => LongTap(Id(id));
 
