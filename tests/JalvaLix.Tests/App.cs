@@ -96,15 +96,21 @@ namespace JalvaLix.Tests
 			public void Dispose() { }
 		}
 
+		/// <summary>Waits until what the app put off (a sync 3 s after My Cards shows) has run.</summary>
+		public void RunPutOffWork()
+		{
+			for (var end = DateTime.UtcNow.AddSeconds(5); Timer.ActiveCount > _timers && DateTime.UtcNow < end;)
+				Thread.Sleep(50);
+			Host.Idle();
+		}
+
 		/// <summary>Lets the app finish its work (its files are the next start's), then stops it and the server.</summary>
 		public void Dispose()
 		{
 			try
 			{
-				// What the app put off (a sync 3 s after My Cards shows) runs now, not into the next start's fresh data.
-				for (var end = DateTime.UtcNow.AddSeconds(5); Timer.ActiveCount > _timers && DateTime.UtcNow < end;)
-					Thread.Sleep(50);
-				Host.Idle();
+				// It runs now, not into the next start's fresh data.
+				RunPutOffWork();
 			}
 			finally
 			{

@@ -238,6 +238,8 @@ namespace JalvaLix.Tests
 			{
 				app.SignIn();
 				Assert.True(File.Exists(userDb));
+				// Its sync would open the database again after the removal.
+				app.RunPutOffWork();
 				app.Host.Menu("home");
 				app.Host.Menu("Accounts");
 				app.Host.LongItem("accountLogin_listView", 0);

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using JalvaLix.Core.Data;
 using JalvaLix.Core.Domain;
@@ -27,6 +28,20 @@ namespace JalvaLix.Tests
 			Fake.CoreServices(invalidateCacheInDays: 0);
 			repository.Purge(context);
 			Assert.Empty(await repository.GetAllAsync(context));
+		}
+
+		[Fact]
+		public async Task ListsSavedAtTheSameTimeInOneDatabaseAreAllSaved()
+		{
+			Fake.CoreServices(invalidateCacheInDays: 10);
+			var context = new ActionContext(new UserContext(null, new User { Id = 4343 }));
+			File.Delete(RepositoryBase.GetUserDbPath(4343));
+			var repository = new CardRepository();
+
+			// As a page's reload and a sync save the lists they fetched at once.
+			await Task.WhenAll(Enumerable.Range(0, 8).Select(n => Task.Run(() =>
+				repository.SaveAsync(Enumerable.Range(n * 50, 50).Select(i => new Card { Id = i, BoardId = 7 }).ToList(), context))));
+			Assert.Equal(400, (await repository.GetAllAsync(context)).Count);
 		}
 	}
 }

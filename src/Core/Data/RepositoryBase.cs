@@ -62,6 +62,8 @@ namespace JalvaLix.Core.Data {
 			Throw.IfAnyNull(() => actionContext, () => actionContext.UserContext, () => actionContext.UserContext.User);
 			string dbPath = GetUserDbPath(actionContext.UserContext.User.Id);
 			var conn = new SQLiteAsyncConnection(dbPath,storeDateTimeAsTicks: false);
+			// A pooled connection opened with FullMutex skips Lock(); the repositories hold it around their transactions.
+			conn.GetConnection().SkipLock = false;
 			// CreateTableAsync runs on every call, so a first read on a new database returns an
 			// empty table instead of failing.
 			await conn.CreateTableAsync<TBlob>();
