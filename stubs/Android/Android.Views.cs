@@ -87,6 +87,9 @@ namespace Android.Views
 		IOnClickListener _onClick;
 		IOnTouchListener _onTouch;
 		EventHandler _click;
+		EventHandler<LongClickEventArgs> _longClick;
+		readonly object _longPressToken = new object();
+		bool _tookLongClick;
 		ViewTreeObserver _treeObserver;
 		Bitmap _drawingCache;
 
@@ -195,7 +198,15 @@ namespace Android.Views
 			remove => _click -= value;
 		}
 
-		public event EventHandler<LongClickEventArgs> LongClick;
+		public event EventHandler<LongClickEventArgs> LongClick
+		{
+			add
+			{
+				_longClick += value;
+				LongClickable = true;
+			}
+			remove => _longClick -= value;
+		}
 
 		public event EventHandler<FocusChangeEventArgs> FocusChange;
 
@@ -316,8 +327,8 @@ namespace Android.Views
 		public bool PerformLongClick()
 		{
 			var args = new LongClickEventArgs(true);
-			LongClick?.Invoke(this, args);
-			return LongClick != null && args.Handled;
+			_longClick?.Invoke(this, args);
+			return _longClick != null && args.Handled;
 		}
 
 		public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
@@ -364,12 +375,22 @@ namespace Android.Views
 
 		internal bool Touch(MotionEvent e) => _onTouch != null && Enabled && _onTouch.OnTouch(this, e) || OnTouchEvent(e);
 
-		// A press and release on a clickable view is a click.
+		// A press and release on a clickable view is a click; a long-clickable view held down for 500 ms takes a long click,
+		// and the release after it is no click.
 		public virtual bool OnTouchEvent(MotionEvent e)
 		{
 			if (!Clickable && !LongClickable)
 				return false;
-			if (Enabled && (e.Action & MotionEventActions.Mask) == MotionEventActions.Up && Clickable)
+			var action = e.Action & MotionEventActions.Mask;
+			if (action == MotionEventActions.Down)
+			{
+				_tookLongClick = false;
+				if (Enabled && LongClickable)
+					Looper.MainLooper.Post(() => _tookLongClick = PerformLongClick(), 500, _longPressToken);
+			}
+			else if (action == MotionEventActions.Up || action == MotionEventActions.Cancel)
+				Looper.MainLooper.RemoveCallbacks(_longPressToken);
+			if (Enabled && action == MotionEventActions.Up && Clickable && !_tookLongClick)
 				PerformClick();
 			return true;
 		}

@@ -139,19 +139,22 @@ namespace JalvaLix.Tests
 				Assert.Equal(zoomed, Zoom(app));
 
 				// The finger at the card's place on the scaled board opens that card.
-				var (x, y) = app.Host.Ui(() =>
-				{
-					var card = Find(app, "BoardCardView", "Fix the build");
-					var at = (X: card.Width / 2f, Y: card.Height / 2f);
-					for (var v = card; !(v is BoardView); v = (View)v.Parent)
-						at = (at.X + v.Left, at.Y + v.Top);
-					return at;
-				});
-				app.Host.Touch("board_container", (x + zoomed.Item2, y));
+				app.Host.Touch("board_container", At(app, Id(app, "BoardCardView", "Fix the build")));
 				app.Host.WaitUntil(() => app.Host.CurrentActivity is CardDetailsActivity);
 				Assert.Contains("[0] TITLE | Fix the build", app.Screen);
 				app.Host.Back();
 				Board(app);
+
+				// On the board fitted again, a finger held on a card picks it up; a tap on a lane's drop tile moves it there.
+				Frame(app);
+				app.Host.DoubleTap("board_container", 360, 200);
+				Assert.Equal(Z(720f / width, 0), Zoom(app));
+				var (x, y) = At(app, Id(app, "BoardCardView", "Write the login page"));
+				app.Host.Hold("board_container", x, y, 700);
+				Assert.Contains("moveCard_moveText", app.Screen);
+				app.Host.Touch("board_container", At(app, DropTile(app, "Done")));
+				Board(app);
+				Assert.Equal(new[] { "Payment flow", "Write the login page" }, Cards(app, "Done"));
 
 				app.Host.Tap("activityTitle");
 				app.Host.Item("BoardsFragment_ListView", 3);
@@ -374,11 +377,27 @@ namespace JalvaLix.Tests
 		});
 
 		// The board's scale and horizontal position, as its ZoomableView keeps them.
-		static (float, float) Zoom(App app)
+		static (float, float) Zoom(App app) => Z(State(app, "Scale"), State(app, "PositionX"));
+
+		static float State(App app, string name)
 		{
 			var state = app.Host.Ui(() => Views(app.Host.CurrentActivity.Window.DecorView).OfType<ZoomableView>().Single().SaveBundle().GetSerializable("viewState"));
-			float Value(string name) => (float)state.GetType().GetProperty(name).GetValue(state);
-			return Z(Value("Scale"), Value("PositionX"));
+			return (float)state.GetType().GetProperty(name).GetValue(state);
+		}
+
+		// The middle of the board's view with the id, in the board container's pixels at the board's zoom.
+		static (float X, float Y) At(App app, int id)
+		{
+			var (x, y) = app.Host.Ui(() =>
+			{
+				var view = app.Host.CurrentActivity.Window.DecorView.FindViewById(id);
+				var at = (X: view.Width / 2f, Y: view.Height / 2f);
+				for (var v = view; !(v is BoardView); v = (View)v.Parent)
+					at = (at.X + v.Left, at.Y + v.Top);
+				return at;
+			});
+			var scale = State(app, "Scale");
+			return (x * scale + State(app, "PositionX"), y * scale + State(app, "PositionY"));
 		}
 
 		static (float, float) Z(float scale, float x) => ((float)Math.Round(scale, 3), (float)Math.Round(x, 1));

@@ -141,16 +141,40 @@ namespace Android.Host
 			Finger(a, v, time + 150, (x, y));
 		});
 
+		/// <summary>
+		/// A finger held still at a point of the view with the id for the time, then lifted. Its events are sent in real time, so
+		/// the app's own timers run while it is down.
+		/// </summary>
+		public void Hold(string id, float x, float y, int millis)
+		{
+			var time = SystemClock.UptimeMillis();
+			Action up = null;
+			Input(Id(id), (a, v) => () =>
+			{
+				time = SystemClock.UptimeMillis();
+				Send(a, v, MotionEvent.Obtain(time, time, MotionEventActions.Down, x, y, 0));
+				up = () => Send(a, v, MotionEvent.Obtain(time, time + millis, MotionEventActions.Up, x, y, 0));
+			}, settle: false);
+			Thread.Sleep((int)Math.Max(0, time + millis - SystemClock.UptimeMillis()));
+			Ui(() => { if (up != null) RunApp(up); return 0; });
+			Idle();
+		}
+
 		static void Finger(Activity a, View v, long time, params (float X, float Y)[] points)
+		{
+			Send(a, v, MotionEvent.Obtain(time, time, MotionEventActions.Down, points[0].X, points[0].Y, 0));
+			for (int i = 1; i < points.Length; i++)
+				Send(a, v, MotionEvent.Obtain(time, time + 50 * i, MotionEventActions.Move, points[i].X, points[i].Y, 0));
+			var last = points[points.Length - 1];
+			Send(a, v, MotionEvent.Obtain(time, time + 50 * points.Length, MotionEventActions.Up, last.X, last.Y, 0));
+		}
+
+		static void Send(Activity a, View v, MotionEvent e)
 		{
 			a.Window.TouchTarget = v;
 			try
 			{
-				a.DispatchTouchEvent(MotionEvent.Obtain(time, time, MotionEventActions.Down, points[0].X, points[0].Y, 0));
-				for (int i = 1; i < points.Length; i++)
-					a.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50 * i, MotionEventActions.Move, points[i].X, points[i].Y, 0));
-				var last = points[points.Length - 1];
-				a.DispatchTouchEvent(MotionEvent.Obtain(time, time + 50 * points.Length, MotionEventActions.Up, last.X, last.Y, 0));
+				a.DispatchTouchEvent(e);
 			}
 			finally
 			{
@@ -322,8 +346,8 @@ namespace Android.Host
 		}
 
 		// An input: on the UI thread the screen is laid out, the input checked (a wrong one throws here) and its app code run,
-		// where an exception crashes the app as on a device; then the app settles.
-		void Act(Func<Action> input)
+		// where an exception crashes the app as on a device; then the app settles, unless the input goes on.
+		void Act(Func<Action> input, bool settle = true)
 		{
 			Idle();
 			Ui(() =>
@@ -335,7 +359,8 @@ namespace Android.Host
 					RunApp(appCode);
 				return 0;
 			});
-			Idle();
+			if (settle)
+				Idle();
 		}
 
 		void RunApp(Action appCode)
@@ -351,7 +376,7 @@ namespace Android.Host
 		}
 
 		// An input to a visible view; a window that takes no touches ignores it.
-		void Input(int id, Func<Activity, View, Action> input, int nth = 0) => Act(() =>
+		void Input(int id, Func<Activity, View, Action> input, int nth = 0, bool settle = true) => Act(() =>
 		{
 			var activity = Top();
 			if (OpenDialog() != null)
@@ -360,7 +385,7 @@ namespace Android.Host
 				?? throw new InvalidOperationException("No visible view '" + Name(id) + "' on " + activity.GetType().Name);
 			var appCode = input(activity, view);
 			return (activity.Window.Flags & WindowManagerFlags.NotTouchable) == 0 ? appCode : null;
-		});
+		}, settle);
 
 		Activity Top() => stack.Top?.Activity ?? throw new InvalidOperationException("No activity is shown");
 
