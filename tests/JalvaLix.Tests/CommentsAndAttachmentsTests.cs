@@ -120,6 +120,12 @@ namespace JalvaLix.Tests
 					Assert.Contains(progress, m => m.Content == ProgressOverlayState.Progress && m.Progress.Filename == "notes.txt" && m.Progress.BytesReceived == 32 && m.Progress.TotalBytes == 32);
 					Assert.Contains(progress, m => m.Content == ProgressOverlayState.Stop);
 				}
+
+				// Offline, the file downloaded above opens again.
+				app.Host.SetOnline(false);
+				app.Host.Tap("cardAttachmentText", 0);
+				Assert.NotSame(view, app.Host.ExternalIntents.Last());
+				Assert.Equal(view.Data.Path, app.Host.ExternalIntents.Last().Data.Path);
 			}
 		}
 

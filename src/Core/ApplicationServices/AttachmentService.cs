@@ -151,20 +151,26 @@ namespace JalvaLix.Core.ApplicationServices
                 throw new ApplicationException(StringUtility.Format("Attachment {0} for Card {1} could not be found", attachmentId, card.Id));
             }
 
-            bool successful = false;
+            bool successful;
             string destination = GetFilePath(attachment.Id);
             if (reachabilityManager.HasConnection)
             {
                 var downloadResult = await this.api.DownloadAttachment(card.BoardId, card.Id, attachment, destination, progressReporter, actionContext);
                 successful = downloadResult.IsSuccess;
             }
+            else
+            {
+                // Offline, a file downloaded before is opened as it is.
+                successful = IsLoaded(attachment.Id);
+            }
 
-            if(!successful)
+            if(!successful && reachabilityManager.HasConnection)
             {
                 await cardService.Clear(card.Id, actionContext);
                 await Task.Delay(TimeSpan.FromMilliseconds(1500));
-                await Get(card, attachment.Id, actionContext);
-                return await Download(card, attachmentId, progressReporter, actionContext);
+                attachment = await Get(card, attachment.Id, actionContext);
+                var retryResult = await this.api.DownloadAttachment(card.BoardId, card.Id, attachment, destination, progressReporter, actionContext);
+                successful = retryResult.IsSuccess;
             }
             return successful;
         }
