@@ -81,8 +81,8 @@ namespace JalvaLix.Core.ApplicationServices
         public async Task<Card> Get(Board board, long cardId, ActionContext actionContext)
         {
             // The server is asked only when online and the card is not already in session state;
-            // otherwise the cache answers, and a card missing from the cache makes the log line
-            // below throw.
+            // otherwise the cache answers, and a card missing from the cache is returned as
+            // null.
             if (_reachabilityManager.HasConnection && !_sessionStateManager.HasCard(actionContext.SessionState, cardId, board.Id))
             {
                 var card = await _api.GetCard(board.Id, cardId, actionContext);
@@ -94,7 +94,7 @@ namespace JalvaLix.Core.ApplicationServices
             }
 
             var localCard = await _cardRepository.GetAsync(cardId, actionContext);
-            log.Debug("Get completed for cardId {0} from Cache.", localCard.Id);
+            log.Debug("Get completed for cardId {0} from Cache.", cardId);
 
             return localCard;
         }
