@@ -59,9 +59,9 @@ namespace JalvaLix.Core.ApplicationServices
         {
             foreach(var card in cards)
             {
-				// SingleOrDefault throws if two boards share an id, and yields null when the
+				// FirstOrDefault takes the first board with a matching id, and yields null when the
 				// card's board is absent from the list.
-				var board = boards.SingleOrDefault(b => b.Id == card.BoardId);
+				var board = boards.FirstOrDefault(b => b.Id == card.BoardId);
 				CardHelper.InitializeLocal(card, board, actionContext);
             }
 
