@@ -128,6 +128,7 @@ namespace JalvaLix.Core.ApplicationServices
                     // Offline cards go to the front of their lane, before the stored cards. Single
                     // throws if the lane is not on this task board.
                     var lane = result.Lanes.Single(l => l.Id == taskCard.LaneId);
+                    if (lane.Cards == null) lane.Cards = new List<Card>();
                     lane.Cards.Insert(0, taskCard);
                 }
             }
