@@ -25,9 +25,9 @@ namespace JalvaLix.Core.Data
             var database = await GetConnectionAsync(actionContext);
 
             var all = await GetAllAsync(actionContext);
-            // Ids follow the current row count: with two stored attachments the new one gets 3,
+            // Ids follow the highest stored id: the new one gets one more than the largest,
             // and an empty table starts at 1.
-            int lastId = all.Any() ? all.Count + 1 : 1;
+            int lastId = all.Any() ? (int)all.Max(a => a.Id) + 1 : 1;
             offlineAttachment.Id = lastId;
 
             var blob = new OfflineAttachmentBlob();
