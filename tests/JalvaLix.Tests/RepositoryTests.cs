@@ -43,5 +43,28 @@ namespace JalvaLix.Tests
 				repository.SaveAsync(Enumerable.Range(n * 50, 50).Select(i => new Card { Id = i, BoardId = 7 }).ToList(), context))));
 			Assert.Equal(400, (await repository.GetAllAsync(context)).Count);
 		}
+
+		[Fact]
+		public async Task AnOfflineCommentOrAttachmentQueuedAfterAnotherWasSentKeepsItsOwnId()
+		{
+			Fake.CoreServices(invalidateCacheInDays: 10);
+			var context = new ActionContext(new UserContext(null, new User { Id = 4444 }));
+			File.Delete(RepositoryBase.GetUserDbPath(4444));
+			var comments = new OfflineCommentRepository();
+			var attachments = new OfflineAttachmentRepository();
+			async Task Queue(string name)
+			{
+				await comments.AddAsync(new OfflineComment { Comment = new Comment { Text = name } }, context);
+				await attachments.AddAsync(new OfflineAttachment { Attachment = new Attachment { FileName = name } }, context);
+			}
+			await Queue("first");
+			await Queue("second");
+			// As a sync sends the first of each and leaves the second queued.
+			await comments.DeleteAsync(1, context);
+			await attachments.DeleteAsync(1, context);
+			await Queue("third");
+			Assert.Equal(new[] { "second", "third" }, (await comments.GetAllAsync(context)).Select(c => c.Comment.Text).OrderBy(t => t));
+			Assert.Equal(new[] { "second", "third" }, (await attachments.GetAllAsync(context)).Select(a => a.Attachment.FileName).OrderBy(t => t));
+		}
 	}
 }

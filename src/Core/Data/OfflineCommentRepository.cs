@@ -25,9 +25,9 @@ namespace JalvaLix.Core.Data
             var database = await GetConnectionAsync(actionContext);
 
             var all = await GetAllAsync(actionContext);
-            // Ids follow the current row count: with three stored comments the new one gets 4, and
+            // Ids follow the highest stored id: when the largest stored id is 3 the new one gets 4, and
             // an empty table starts at 1.
-            int lastId = all.Any() ? all.Count + 1 : 1;
+            int lastId = all.Any() ? (int)all.Max(c => c.Id) + 1 : 1;
             offlineComment.Id = lastId;
 
             var blob = new OfflineCommentBlob();
