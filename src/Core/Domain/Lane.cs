@@ -171,7 +171,7 @@ namespace JalvaLix.Core.Domain
 			{
 				// Ids with no matching lane are dropped by the join, and the order follows
 				// ChildLaneIds.
-				_sublanes = ChildLaneIds
+				_sublanes = (ChildLaneIds ?? new List<long>())
 					.Join(lanes, id => id, l => l.Id, (id, l) => l)
 					.ToList();
 			}

@@ -122,7 +122,7 @@ namespace JalvaLix.Core.Utility
 		{
 			// Descends through ChildLaneIds recursively, so a cycle in the ids never terminates.
 			// Child ids not present in the list are skipped.
-			var childLanes = lanes.Join(lane.ChildLaneIds, l => l.Id, i => i, (l, i) => l);
+			var childLanes = lanes.Join(lane.ChildLaneIds ?? new List<long>(), l => l.Id, i => i, (l, i) => l);
 			var childLanesList = new List<Lane>();
 			childLanesList.AddRange(childLanes);
 
