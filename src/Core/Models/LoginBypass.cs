@@ -48,7 +48,7 @@ namespace JalvaLix.Core.Models
 
 		public override string ToString ()
 		{
-			return string.Format ("[LoginBypass: UserId={0}, Hostname={1}, Username={2}, Secret={3}, AuthorizationType={4}, OrganizationText={5}, OrganizationLink={6}, OrganizationTitle={7}]", UserId, Hostname, Username, Secret, AuthorizationType, OrganizationText, OrganizationLink, OrganizationTitle);
+			return string.Format ("[LoginBypass: UserId={0}, Hostname={1}, Username={2}, Secret={3}, AuthorizationType={4}, OrganizationText={5}, OrganizationLink={6}, OrganizationTitle={7}]", UserId, Hostname, Username, Secret == null ? null : "***", AuthorizationType, OrganizationText, OrganizationLink, OrganizationTitle);
 		}
 	}
 }
