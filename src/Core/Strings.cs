@@ -7,10 +7,10 @@ namespace JalvaLix.Core
     public static class Strings
     {    
        /// <summary>
-       /// "hh" is the 12-hour clock with no AM/PM designator, so morning and afternoon times with
-       /// the same clock reading format identically.
+       /// "HH" is the 24-hour clock, so morning and afternoon times with the same clock reading
+       /// format distinctly.
        /// </summary>
-       public static string SqlDateFormat = "yyyy-MM-dd hh:mm:ss"; 
+       public static string SqlDateFormat = "yyyy-MM-dd HH:mm:ss"; 
        public static string CardTitleHint = "Card title is a required field."; 
        public static string CardTagsHint = "Enter Tags"; 
        public static string AddCard = "Add Card"; 
