@@ -11,7 +11,7 @@ namespace JalvaLix.Core.Utility
 
 		public static string ToIso8601DateString(this DateTime datetime)
 		{
-			return datetime.ToString(ISO8601_DATE_FORMAT);
+			return datetime.ToString(ISO8601_DATE_FORMAT, CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
