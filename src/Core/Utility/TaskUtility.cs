@@ -14,8 +14,8 @@ namespace JalvaLix.Core.Utility
 
         public static void RunAsync(Func<Task> action, Action<Exception> onExceptionAction = null)
         {
-            // This source is disposed in the outer finally as soon as the task is queued, while
-            // the task still holds its token and the cancel handler still calls Cancel on it.
+            // This source is disposed by the task once the action has finished and the cancel
+            // handler has been unsubscribed, or here if the task could not be queued.
             var backgroundTaskCancellationToken = new CancellationTokenSource();
             try
             {
@@ -58,13 +58,15 @@ namespace JalvaLix.Core.Utility
                     finally
                     {
                         _messengerHub.Unsubscribe<CancelBackgroundTaskMessage>(messageToken);
+                        backgroundTaskCancellationToken.Dispose();
                     }
                 }, backgroundTaskCancellationToken.Token);
             }
-            finally
+            catch
             {
                 if (backgroundTaskCancellationToken != null)
                     backgroundTaskCancellationToken.Dispose();
+                throw;
             }
         }
 
