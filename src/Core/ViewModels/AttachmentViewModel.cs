@@ -119,12 +119,13 @@ namespace JalvaLix.Core.ViewModels
         }
 
         /// <summary>
-        /// Only CanSave is raised on a connection change, although CanOpen also reads the
+        /// CanSave and CanOpen are raised on a connection change, since both read the
         /// connection state.
         /// </summary>
         void HandleConnectionChanged(object sender, ConnectionChangedEventArgs e)
         {
             OnPropertyChanged("CanSave");
+            OnPropertyChanged("CanOpen");
         }
 
         protected override void Dispose(bool disposing)
