@@ -158,7 +158,7 @@ namespace JalvaLix.Droid.Activities {
 		{
 			base.OnConfigurationChanged(newConfig);
 
-			if (_viewModel == null)
+			if (_viewModel == null || _pagerAdapter == null)
 				return;
 
 			DrawActionTabBar ();
@@ -422,7 +422,7 @@ namespace JalvaLix.Droid.Activities {
 
 				// This treats the first fragment in the manager as the details page, which is the
 				// only one asked about unsaved card edits before closing.
-				var cardFragment = fm.Fragments == null ? null : fm.Fragments [0] as CardDetailsFragment;
+				var cardFragment = fm.Fragments == null || fm.Fragments.Count == 0 ? null : fm.Fragments [0] as CardDetailsFragment;
 				if (cardFragment != null) {
 					cardFragment.HandleDirtyOnClose (close);
 				} else {
