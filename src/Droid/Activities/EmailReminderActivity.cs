@@ -117,6 +117,8 @@ namespace JalvaLix.Droid.Activities
 			var contactSupportUrlSpan = new Android.Text.Style.URLSpan(_viewModel.ContactSupportText);
 			contactSupportText.SetSpan(contactSupportUrlSpan, 0, _viewModel.ContactSupportText.Length, Android.Text.SpanTypes.ExclusiveExclusive);
 			_contactSupportTextView.TextFormatted = contactSupportText;
+
+			_messageService.Subscribe<SendReminderEmailMessage>(this, HandleSendReminderEmail);
 		}
 
 		protected override void OnResume()
@@ -127,7 +129,6 @@ namespace JalvaLix.Droid.Activities
 
 			// Every handler attached here is detached in OnPause, so handlers are never added
 			// twice across resume cycles.
-			_messageService.Subscribe<SendReminderEmailMessage>(this, HandleSendReminderEmail);
 			_reachabilityManager.ConnectionChanged += HandleConnectionChanged;
 			_viewModel.PropertyChanged += HandlePropertyChanged;
 			_emailEditText.TextChanged += OnTextChanged;
@@ -152,8 +153,13 @@ namespace JalvaLix.Droid.Activities
 			_emailEditText.TextChanged -= OnTextChanged;
 			_sendEmailButton.Click -= OnSendEmailClicked;
 			_contactSupportTextView.Click -= ContactSupportClicked;
+		}
 
+		protected override void OnDestroy()
+		{
 			_messageService.Unsubscribe(this);
+
+			base.OnDestroy();
 		}
 
 		protected override void OnSaveInstanceState(Bundle outState)
