@@ -286,7 +286,7 @@ namespace JalvaLix.Droid.Activities
 				_log.Error(exc);
 				// The failure callback may run off the UI thread; LoginFailed marshals its view
 				// updates with RunOnUiThread.
-				_loginButton.Enabled = _viewModel.LoginButtonEnabled;
+				RunOnUiThread ( ( )=> _loginButton.Enabled = _viewModel.LoginButtonEnabled );
 				LoginFailed ( new Android.Text.SpannableString ( Strings.LoginError ) );
 			} );
 		}
