@@ -46,6 +46,7 @@ namespace JalvaLix.Droid.Activities
         readonly INotificationService _notificationService = TinyIoCContainer.Current.Resolve<INotificationService>();
         private MyCardsTabPageIndicator _myCardsTabPageIndicator;
         private bool _isDeepLink;
+        private bool _isResumed;
 
         /// <summary>
         /// Both tab fragments are built once in the constructor and keyed by tab position; the
@@ -250,6 +251,7 @@ namespace JalvaLix.Droid.Activities
             _offlineIndicatorTextView.Visibility = _reachabilityManager.HasConnection ? ViewStates.Gone : ViewStates.Visible;
             _reachabilityManager.ConnectionChanged += HandleConnectionChanged;
             _myCardsTabPageIndicator.Subscribe();
+            _isResumed = true;
         }
 
         protected override void OnPause()
@@ -258,6 +260,7 @@ namespace JalvaLix.Droid.Activities
             // Every message subscription for this activity is dropped while it is paused.
             _messageService.Unsubscribe(this);
             _reachabilityManager.ConnectionChanged -= HandleConnectionChanged;
+            _isResumed = false;
             _myCardsTabPageIndicator.UnSubscribe();
         }
 
@@ -290,6 +293,8 @@ namespace JalvaLix.Droid.Activities
 
             _myCardsTabPageIndicator = new MyCardsTabPageIndicator(this);
             this.DrawActionBarTabs(viewPager, _tabLayout, _myCardsTabPageIndicator);
+            if (_isResumed)
+                _myCardsTabPageIndicator.Subscribe();
         }
     }
 }
