@@ -194,8 +194,8 @@ namespace JalvaLix.Droid.Adapters
                     rect.Bottom += extraTouchableArea;
                     rect.Right += extraTouchableArea;
 
-                    // The touch delegate is only set here and is never cleared in the other
-                    // branches. A recycled row can therefore keep a delegate from an earlier item.
+                    // The touch delegate is set here and cleared in the other branches, so a
+                    // recycled row does not keep a delegate from an earlier item.
                     row.TouchDelegate = new TouchDelegate( rect, editIcon );
                 } ) );
             }
@@ -203,11 +203,13 @@ namespace JalvaLix.Droid.Adapters
             {
                 row.SetOnClickListener( _cardAttachmentsFragment );
                 editIcon.SetOnClickListener( null );
+                row.TouchDelegate = null;
             }
             else
             {
                 row.SetOnClickListener( null );
                 editIcon.SetOnClickListener( null );
+                row.TouchDelegate = null;
             } 
             
             return row;
