@@ -51,9 +51,13 @@ namespace JalvaLix.Droid.Application
                 return;
             }
 
-            // Single throws if the card's type is absent from the filtered list or appears more
-            // than once. This can happen, for example, with a card type id on a task board.
-            var selected = cardTypes.Single(ct => ct.Id == card.Type.Id);
+            // The card's type may be absent from the filtered list, for example with a card type
+            // id on a task board; then nothing is pre-checked.
+            var selected = cardTypes.FirstOrDefault(ct => ct.Id == card.Type.Id);
+            if (selected == null)
+            {
+                return;
+            }
 
             // The checked row index matches the position in cardTypes, which is also the adapter's
             // order.
