@@ -37,6 +37,8 @@ namespace JalvaLix.Core.Utility
 	    }
 		public bool IsValidFile(string filePath)
 		{
+			if (filePath == null)
+				return false;
 			var file = new FileInfo(filePath);
 			// An existing empty file counts as invalid.
 			return file.Exists && file.Length > 0;

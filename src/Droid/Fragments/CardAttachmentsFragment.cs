@@ -616,7 +616,7 @@ namespace JalvaLix.Droid.Fragments
 			// does not match any branch of GetAttachmentFilePath.
 			string filePath = GetAttachmentFilePath( Activity, data.Data );
 
-			_viewModel.HandleIsValid( filePath, _localFileUtility.GetFileName( filePath ), () =>
+			_viewModel.HandleIsValid( filePath, filePath == null ? null : _localFileUtility.GetFileName( filePath ), () =>
 			{
 				this.OpenSaveAttachmentFragment( new Attachment(), filePath );
 			}, message =>
@@ -653,9 +653,12 @@ namespace JalvaLix.Droid.Fragments
 				else if ( "com.android.providers.downloads.documents".Equals( uri.Authority ) )
 				{
 					string id = DocumentsContract.GetDocumentId( uri );
-					// Downloads document ids are assumed to be numeric. long.Parse throws on any
-					// other id.
-					Uri contentUri = ContentUris.WithAppendedId( Uri.Parse( "content://downloads/public_downloads" ), long.Parse( id ) );
+					// Downloads document ids are expected to be numeric. Any other id is not
+					// resolved here and yields null.
+					long numericId;
+					if ( !long.TryParse( id, out numericId ) )
+						return null;
+					Uri contentUri = ContentUris.WithAppendedId( Uri.Parse( "content://downloads/public_downloads" ), numericId );
 					return this.GetDataColumn( context, contentUri, null, null );
 				}
 				// MediaProvider
@@ -681,8 +684,10 @@ namespace JalvaLix.Droid.Fragments
 					}
 
 					// Media document ids look like "image:42". The part after ':' becomes the _id
-					// in the selection. If the type is not image, video or audio, contentUri stays
-					// null for the query.
+					// in the selection. If the type is not image, video or audio, no path is
+					// resolved.
+					if ( contentUri == null )
+						return null;
 					string selection = "_id=?";
 					string[] selectionArgs = new string[] { split[1] };
 
@@ -742,24 +747,33 @@ namespace JalvaLix.Droid.Fragments
 			// touched on the thread that started the capture.
 			data.GetMediaFileExtraAsync( Activity ).ContinueWith( async t =>
 			{
-				var mediaFile = await t;
-
-				this.Activity.RunOnUiThread( () => this.Activity.Window.AddFlags( WindowManagerFlags.NotTouchable ) );
-				// The new photo is broadcast so the gallery indexes it, and its orientation is
-				// normalised before validation reads the file.
-				var mediaScannerIntent = new Intent( "android.intent.action.MEDIA_SCANNER_SCAN_FILE" );
-				var contentUri = Uri.Parse( mediaFile.Path );
-				mediaScannerIntent.SetData( contentUri );
-				this.Activity.SendBroadcast( mediaScannerIntent );
-				JalvaLix.Droid.Utility.BitmapUtility.EnsureImageOrientation( mediaFile.Path );
-
-				_viewModel.HandleIsValid( mediaFile.Path, _localFileUtility.GetFileName( mediaFile.Path ), () =>
+				try
 				{
-					this.OpenSaveAttachmentFragment( new Attachment(), mediaFile.Path );
-				}, message =>
+					var mediaFile = await t;
+
+					this.Activity.RunOnUiThread( () => this.Activity.Window.AddFlags( WindowManagerFlags.NotTouchable ) );
+					// The new photo is broadcast so the gallery indexes it, and its orientation is
+					// normalised before validation reads the file.
+					var mediaScannerIntent = new Intent( "android.intent.action.MEDIA_SCANNER_SCAN_FILE" );
+					var contentUri = Uri.Parse( mediaFile.Path );
+					mediaScannerIntent.SetData( contentUri );
+					this.Activity.SendBroadcast( mediaScannerIntent );
+					JalvaLix.Droid.Utility.BitmapUtility.EnsureImageOrientation( mediaFile.Path );
+
+					_viewModel.HandleIsValid( mediaFile.Path, _localFileUtility.GetFileName( mediaFile.Path ), () =>
+					{
+						this.OpenSaveAttachmentFragment( new Attachment(), mediaFile.Path );
+					}, message =>
+					{
+						AlertUtility.ShowAttachmentValidationAlert( new WeakReference<Android.App.Activity>( this.Activity ), message );
+					}, JalvaLixApp.UserContext );
+				}
+				catch ( Exception exc )
 				{
-					AlertUtility.ShowAttachmentValidationAlert( new WeakReference<Android.App.Activity>( this.Activity ), message );
-				}, JalvaLixApp.UserContext );
+					log.Error( exc );
+					this.ClearTouchableAndOverlays();
+					this.DisplayErrorMessage( "An error occurred while adding the photo." );
+				}
 
 			}, TaskScheduler.FromCurrentSynchronizationContext() );
 		}
@@ -995,8 +1009,16 @@ namespace JalvaLix.Droid.Fragments
 					}
 					catch ( Android.Content.ActivityNotFoundException e )
 					{
-						intent.SetDataAndType( Uri.FromFile( file ), "*/*" );
-						Activity.StartActivity( intent );
+						try
+						{
+							intent.SetDataAndType( uri, "*/*" );
+							Activity.StartActivity( intent );
+						}
+						catch ( Exception exc )
+						{
+							log.Error( exc );
+							this.DisplayErrorMessage( "An error occurred while trying to open the attachment." );
+						}
 					}
 				} );
 			}
