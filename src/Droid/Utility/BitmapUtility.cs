@@ -117,7 +117,7 @@ namespace JalvaLix.Droid.Utility
 
 					// The JPEG at quality 75 overwrites the original in place; a new rotated image
 					// is written, which loses the old EXIF data.
-					using (var stream = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Write))
+					using (var stream = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write))
 					{
 						bmp.Compress(Bitmap.CompressFormat.Jpeg, 75, stream);
 						stream.Flush ();
