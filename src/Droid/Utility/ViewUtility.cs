@@ -138,7 +138,7 @@ namespace JalvaLix.Droid.Utility {
             // Only RelativeLayout parameters support rules; any other kind is logged and ignored.
             RelativeLayout.LayoutParams ll = view.LayoutParameters as RelativeLayout.LayoutParams;
             if (ll == null) {
-                log.Warn(string.Format("Cannot add relative layout rule to view {0} with {1} layout parameters.", view.GetType().Name, view.LayoutParameters.GetType().Name));
+                log.Warn(string.Format("Cannot add relative layout rule to view {0} with {1} layout parameters.", view.GetType().Name, view.LayoutParameters == null ? "null" : view.LayoutParameters.GetType().Name));
                 return;
             }
 
@@ -153,7 +153,7 @@ namespace JalvaLix.Droid.Utility {
 
             RelativeLayout.LayoutParams ll = view.LayoutParameters as RelativeLayout.LayoutParams;
             if (ll == null) {
-                log.Warn(string.Format("Cannot add relative layout rule to view {0} with {1} layout parameters.", view.GetType().Name, view.LayoutParameters.GetType().Name));
+                log.Warn(string.Format("Cannot add relative layout rule to view {0} with {1} layout parameters.", view.GetType().Name, view.LayoutParameters == null ? "null" : view.LayoutParameters.GetType().Name));
                 return;
             }
 
