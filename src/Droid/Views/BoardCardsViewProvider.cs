@@ -149,8 +149,10 @@ namespace JalvaLix.Droid.Views
                     ((RelativeLayout.LayoutParams)dueDateIconView.LayoutParameters).AddRule(LayoutRules.LeftOf, infoViews.Last().Id);
 				}
 
-				// The date icon is never added to infoViews, so the date text is positioned left
-				// of the same view as the icon, not left of the icon.
+				infoViews.Add(dueDateIconView);
+
+				// The date icon is added to infoViews, so the date text is positioned left of the
+				// icon.
 				var dateTextView = GetInflatedView(Resource.Layout.card_date_text, view);
 				if (infoViews.Any())
                 {
