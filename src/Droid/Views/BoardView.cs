@@ -215,7 +215,16 @@ namespace JalvaLix.Droid.Views
 					ViewUtility.AddRelativeLayoutRule(_backlogLaneView, LayoutRules.AlignParentTop);
 					// The new backlog view has a new Id, so the first top-level lane must be
 					// anchored to it again or it loses its left neighbour.
-					ViewUtility.AddRelativeLayoutRule(_firstReadyLaneView, LayoutRules.RightOf, _backlogLaneView.Id);
+					if (_firstReadyLaneView != null)
+					{
+						ViewUtility.AddRelativeLayoutRule(_firstReadyLaneView, LayoutRules.RightOf, _backlogLaneView.Id);
+					}
+					else
+					{
+						// With no top-level lanes the archive sits directly right of the backlog.
+						_lastReadyLaneView = _backlogLaneView;
+						ViewUtility.AddRelativeLayoutRule(_archiveLaneView, LayoutRules.RightOf, _backlogLaneView.Id);
+					}
 					break;
 
 				case LaneType.Completed:
