@@ -166,7 +166,7 @@ namespace JalvaLix.Droid.Views
 				{
 					// Children are placed at their full measured size; panning and zooming come
 					// from the canvas transform in DispatchDraw, not from layout.
-					child.Layout(l, t, l + child.MeasuredWidth, t + child.MeasuredHeight);
+					child.Layout(0, 0, child.MeasuredWidth, child.MeasuredHeight);
 				}
 			}
 			_viewWidth = MeasuredWidth;
