@@ -627,7 +627,7 @@ namespace JalvaLix.Core.ViewModels
 				{
 					var result = new CardLongPressedResult
 					{
-						PreviouslySelectedCardId = (!_moveCardManager.MoveInProgress) ? (long?)null : state.CardId,
+						PreviouslySelectedCardId = (!_moveCardManager.MoveInProgress) ? null : state.CardId,
 						SelectionSuccessful = true,
 						SelectedCardId = cardId
 					};

@@ -82,7 +82,7 @@ namespace JalvaLix.Core.ViewModels
         /// With a total size of zero, the not-started bar fills the graph (1) and the other bars
         /// stay empty. For example, sizes 2, 3 and 5 give 0.2, 0.3 and 0.5.
         /// </summary>
-        public float NotStartedGraphValue => TotalSize != 0 ? (float)NotStarted/(float)TotalSize : 1;
+        public float NotStartedGraphValue => TotalSize != 0 ? (float)NotStarted/TotalSize : 1;
         public float StartedGraphValue => TotalSize != 0 ? (float)Started/ TotalSize : 0;
         public float FinishedGraphValue => TotalSize != 0 ? (float)Finished/ TotalSize : 0;
         /// <summary>

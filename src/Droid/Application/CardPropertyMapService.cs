@@ -142,7 +142,7 @@ namespace JalvaLix.Droid.Application
                     SetValue = (c, value) =>
                         {
                             var coz = (ClassOfService)value;
-                            c.ClassOfServiceId = (long?)coz.Id;
+                            c.ClassOfServiceId = coz.Id;
                             c.ClassOfServiceColorHex = coz.ColorHex;
                             c.ClassOfServiceIconPath = coz.IconPath;
                             c.ClassOfServiceTitle = coz.Title;

@@ -203,7 +203,7 @@ namespace JalvaLix.Droid.Fragments
             GridView listView = _cardsGrid.ListView;
             // Index of the last adapter item, e.g. 20 items gives 19; scrolling to it counts as
             // reaching the end.
-            int listHeight = ((AdapterView)scrollingListView).Count - 1;
+            int listHeight = scrollingListView.Count - 1;
             int lastItemOnScreen = listHeight;
 
             if (scrollingListView.Id == listView.Id)
@@ -236,7 +236,7 @@ namespace JalvaLix.Droid.Fragments
                 case ScrollState.Idle:
                     log.Debug("OnScrollStateChanged");
 
-                    bool endOfList = ((AdapterView)scrollingListView).LastVisiblePosition >= lastItemOnScreen;
+                    bool endOfList = scrollingListView.LastVisiblePosition >= lastItemOnScreen;
                     var allPagesLoaded = await ViewModel.AllPagesLoaded(JalvaLixApp.UserContext);
                     // After a fling, the next page loads only if the fling started at the end
                     // already, so a fast scroll that just passes by does not page.
@@ -253,7 +253,7 @@ namespace JalvaLix.Droid.Fragments
                 case ScrollState.Fling:
                     fling = true;                   
                     // Records whether the list was already at its end when the fling began.
-                    atTheListEndAlready = ((AdapterView)scrollingListView).LastVisiblePosition >= lastItemOnScreen;
+                    atTheListEndAlready = scrollingListView.LastVisiblePosition >= lastItemOnScreen;
                     break;
                 default:
                     break;

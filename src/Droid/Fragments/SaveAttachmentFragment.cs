@@ -115,7 +115,7 @@ namespace JalvaLix.Droid.Fragments
 			textPaint.SetTypeface(_fileNameTextView.Typeface);
 			// Only the text area counts; padding on either side is excluded from the width.
 			var displayWidth = _fileNameTextView.MeasuredWidth - _fileNameTextView.PaddingLeft - _fileNameTextView.PaddingRight;
-			var ellipsizedFileName = TextUtils.Ellipsize(_attachment.FileName, textPaint, (float)displayWidth, TextUtils.TruncateAt.Middle);
+			var ellipsizedFileName = TextUtils.Ellipsize(_attachment.FileName, textPaint, displayWidth, TextUtils.TruncateAt.Middle);
 			// Ellipsize can return empty when the width is zero or too small, so the full name is
 			// kept then.
 			_fileNameTextView.Text = string.IsNullOrWhiteSpace(ellipsizedFileName) ? _attachment.FileName : ellipsizedFileName;

@@ -77,7 +77,7 @@ namespace JalvaLix.Droid.Fragments
 			IInputFilter[] filters = new IInputFilter[1];
 			// The cap comes from the view model's MaxLength; the Math.Min with Int32.MaxValue is
 			// meant to keep the cast in int range.
-			filters [0] = new InputFilterLengthFilter((Int32) Math.Min(viewModel.MaxLength, Int32.MaxValue));
+			filters [0] = new InputFilterLengthFilter(Math.Min(viewModel.MaxLength, Int32.MaxValue));
 
 			editText.Hint = SaveCommentViewModel.PlaceholderHint;
 			editText.ClearComposingText();

@@ -92,7 +92,7 @@ namespace JalvaLix.Droid.Fragments
             });
 
             // Caps the reason at 255 characters; Math.Min with int.MaxValue leaves 255 unchanged.
-            var filters = new List<IInputFilter> { new InputFilterLengthFilter((int) Math.Min(255, int.MaxValue)) };
+            var filters = new List<IInputFilter> { new InputFilterLengthFilter(Math.Min(255, int.MaxValue)) };
 
             _wipOverrideEditText = view.FindViewById<EditText>(Resource.Id.editText);
             _wipOverrideEditText.Hint = "Enter a WIP override comment to continue";

@@ -477,7 +477,7 @@ namespace JalvaLix.Droid.Views
 			{
 				// Content wider than the view fits by width, e.g. view 1080 and content 2700 give
 				// a minimum of 0.4.
-				_viewState.MinScale = (float)_viewState.ViewWidth / (float)_viewState.ContentWidth;
+				_viewState.MinScale = (float)_viewState.ViewWidth / _viewState.ContentWidth;
 			} 
 			else 
 			{
@@ -519,8 +519,8 @@ namespace JalvaLix.Droid.Views
 			_minPosition.X = (int)(_viewState.ViewWidth - contentWidth);
 			_minPosition.Y = (int)(_viewState.ViewHeight - contentHeight);
 
-			position.X = Math.Max ((float)_minPosition.X, Math.Min (x, _maxPosition.X));
-			position.Y = Math.Max ((float)_minPosition.Y, Math.Min (y, _maxPosition.Y));
+			position.X = Math.Max (_minPosition.X, Math.Min (x, _maxPosition.X));
+			position.Y = Math.Max (_minPosition.Y, Math.Min (y, _maxPosition.Y));
 
 			// Content smaller than the view is pinned to the max position instead of the negative
 			// minimum.
