@@ -39,7 +39,7 @@ namespace JalvaLix.Core.Data
 				cardBlobs.ForEach(cb => cards.Add(ObjectSerializer.DeserializeObject<Card>(cb)));
 				
 				return cards;
-			} catch (InvalidOperationException ex) {
+			} catch (InvalidOperationException) {
 				// no results from query
 				log.Debug("No cards found for boardId {0}.", boardId);
 				return cards;
@@ -62,7 +62,7 @@ namespace JalvaLix.Core.Data
 				cardBlobs.ForEach(cb => cards.Add(ObjectSerializer.DeserializeObject<Card>(cb)));
 
 				return cards;
-			} catch (InvalidOperationException ex) {
+			} catch (InvalidOperationException) {
 				// No results from query
 				log.Debug("No cards found when calling GetByLaneIdsAsync");
 				return cards;
@@ -84,7 +84,7 @@ namespace JalvaLix.Core.Data
 				// which the catch below turns into a null result.
 				Card card = cardBlobs == null ? null : ObjectSerializer.DeserializeObject<Card> (cardBlobs.SingleOrDefault ());
 				return card;
-			} catch (InvalidOperationException ex) {
+			} catch (InvalidOperationException) {
 				// no results from query
 				log.Debug("No {0} found for boardId {1} and taskboardId {2}.", typeof(Card).Name, boardId, taskBoardId);
 				return null;

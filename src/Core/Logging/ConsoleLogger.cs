@@ -32,10 +32,9 @@ namespace JalvaLix.Core.Logging
         private void Log(LogLevel level, string message)
         {
             var logLevelString = level.AsString();
-            var currentTime = string.Empty;
             // Uses a 12-hour clock without an AM/PM marker. Example line: "03:14:07.1234 - [INFO]
             // (1) Foo - text".
-            currentTime = string.Format("{0} - ", DateTime.Now.ToString("hh:mm:ss.ffff", CultureInfo.InvariantCulture));
+            var currentTime = string.Format("{0} - ", DateTime.Now.ToString("hh:mm:ss.ffff", CultureInfo.InvariantCulture));
             var formattedMessage = string.Format("{0}[{1}] ({2}) {3} - {4}", currentTime, logLevelString, Thread.CurrentThread.ManagedThreadId, type, message);
 
             // Error and Fatal go to standard error and the other known levels to standard output.

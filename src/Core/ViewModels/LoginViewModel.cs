@@ -252,7 +252,6 @@ namespace JalvaLix.Core.ViewModels
         {
             _log.Debug("Calling login for list of organization links.");
             var organizationDeepLink = deepLink as OrganizationDeepLink;
-            var organization = organizationDeepLink?.Organization;
             var domain = organizationDeepLink?.Domain;
 
             List<OrganizationLink> organizations = await _loginService.Login(Hostname, EmailAddress, Password, AuthorizationType.Basic, domain);
