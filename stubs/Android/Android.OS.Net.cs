@@ -33,6 +33,7 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
+		Kitkat = 19,
 		N = 24
 	}
 

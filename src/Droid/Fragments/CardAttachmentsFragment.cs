@@ -634,7 +634,7 @@ namespace JalvaLix.Droid.Fragments
 		private string GetAttachmentFilePath( Context context, Uri uri )
 		{
 			// DocumentProvider
-			bool isKitKat = (int)Android.OS.Build.VERSION.SdkInt >= 19;
+			bool isKitKat = Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat;
 			if ( isKitKat && DocumentsContract.IsDocumentUri( Activity, uri ) )
 			{
 				// ExternalStorageProvider
