@@ -186,6 +186,14 @@ namespace JalvaLix.Tests
 				Assert.Contains("\"Description\":\"Login notes v2\"", ServerText(Attachments));
 
 				Assert.Contains("badge_tab_count TextView \"1\"", app.Screen);
+				// The network drops while the question is open: the delete is refused, not shown as done.
+				app.Host.Tap("cardAttachmentEditIcon", 0);
+				app.Host.DialogButton("Delete");
+				app.Host.SetOnline(false);
+				app.Host.DialogButton("Yes");
+				Assert.Contains("toast \"An error occurred while deleting the attachment.", app.Screen);
+				app.Host.SetOnline(true);
+
 				app.Host.Tap("cardAttachmentEditIcon", 0);
 				app.Host.DialogButton("Delete");
 				Assert.Contains("Are you sure you want to delete notes.txt?", app.Screen);

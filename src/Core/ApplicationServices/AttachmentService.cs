@@ -359,7 +359,8 @@ namespace JalvaLix.Core.ApplicationServices
                 }
                 else
                 {
-                    response = new CardSaveResponse( card.Id, SaveResponseType.OfflineSucceeded, string.Empty );
+                    // A delete is not queued offline, so it is reported as failed.
+                    response = new CardSaveResponse( card.Id, SaveResponseType.Failed, string.Empty );
                 }
             }
             catch( JalvaLixAPIException e )

@@ -52,13 +52,12 @@ namespace JalvaLix.Core.Maps
 			{
 				dto.externalLink = new ExternalLinkDto();
 			}
-			// Each member is set under the other field's non-blank check, so a link with only a
-			// name gets its url, not its label.
-			if(!string.IsNullOrWhiteSpace(card.ExternalSystemUrl))
+			// Each member is set under its own field's non-blank check.
+			if(!string.IsNullOrWhiteSpace(card.ExternalSystemName))
 			{
 				dto.externalLink.label = card.ExternalSystemName;
 			}
-			if(!string.IsNullOrWhiteSpace(card.ExternalSystemName))
+			if(!string.IsNullOrWhiteSpace(card.ExternalSystemUrl))
 			{
 				dto.externalLink.url = card.ExternalSystemUrl;
 			}

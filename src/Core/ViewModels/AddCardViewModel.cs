@@ -195,14 +195,14 @@ namespace JalvaLix.Core.ViewModels
         public async Task AddCard()
         {
             // Guards against double taps: calls within 300 ms of the previous one are ignored.
-            // Environment.TickCount is an int that wraps after about 24.9 days.
-            var sinceLastCardAdded = TimeSpan.FromMilliseconds(Environment.TickCount - whenLastCardAdded);
+            // Environment.TickCount64 does not wrap, as the int TickCount does after about 24.9 days.
+            var sinceLastCardAdded = TimeSpan.FromMilliseconds(Environment.TickCount64 - whenLastCardAdded);
             if (sinceLastCardAdded.TotalMilliseconds < 300)
             {
                 log.Info(string.Format("Hold on cowboy. Skip double-tapped AddCard. (~{0:f0}ms.)", sinceLastCardAdded.TotalMilliseconds));
                 return;
             }
-            whenLastCardAdded = Environment.TickCount;
+            whenLastCardAdded = Environment.TickCount64;
             ICardValidator cardValidator = UserContext.BoardProfile.GetValidator(Card);
             string validationText = cardValidator.ValidateForSave(Card);
             CardSaveResponse saveResponse;

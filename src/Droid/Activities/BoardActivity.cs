@@ -140,20 +140,9 @@ namespace JalvaLix.Droid.Activities
 			// The view model is created in the constructor and is never reassigned.
 			Throw.IfNull(() => _viewModel);
 
-			// Both values come from OnRestoreInstanceState. They are cleared after one restore so
-			// that a later resume reloads normally instead of restoring stale state.
-			if (_boardId != 0 && _moveCardState != null)
-			{
-				log.Debug($"Restoring BoardViewModel for board [{_boardId}]");
-				await _viewModel.Restore(_boardId, _moveCardState);
-				_boardId = 0;
-				_moveCardState = null;
-			}
-
-			await _viewModel.SetBoardSelection();
-
-			// Subscriptions and the connectivity handler are added on every resume and removed in
-			// OnPause. Moving either side breaks that pairing and leads to duplicate handlers.
+			// Subscriptions and the connectivity handler are added on every resume, before its first
+			// await, and removed in OnPause. Moving either side breaks that pairing and leads to
+			// duplicate handlers.
 			_messageService.Subscribe<BoardLoadingMessage<LoadingIconState>>(this, OnBoardLoadingMessage);
 			_messageService.Subscribe<BoardBusyMessage>(this, OnBoardBusyMessage);
 
@@ -170,6 +159,18 @@ namespace JalvaLix.Droid.Activities
 
 			_title.Click += BoardNameClicked;
 			_title.Enabled = _viewModel.AllowBoardSelection;
+
+			// Both values come from OnRestoreInstanceState. They are cleared after one restore so
+			// that a later resume reloads normally instead of restoring stale state.
+			if (_boardId != 0 && _moveCardState != null)
+			{
+				log.Debug($"Restoring BoardViewModel for board [{_boardId}]");
+				await _viewModel.Restore(_boardId, _moveCardState);
+				_boardId = 0;
+				_moveCardState = null;
+			}
+
+			await _viewModel.SetBoardSelection();
 
 			try
 			{
